@@ -1,0 +1,4 @@
+namespace Conversions
+{
+    public delegate void LogHandler(string message);
+}

@@ -1,0 +1,11 @@
+using System.Timers;
+
+namespace App.Logging
+{
+    public struct CommandRequest
+    {
+        public string type;
+        public string id;
+        public string data;
+    }
+}

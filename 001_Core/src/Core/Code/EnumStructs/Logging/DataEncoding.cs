@@ -1,0 +1,14 @@
+using System.Timers;
+
+namespace App.Logging
+{
+    public enum DataEncoding
+    {
+        BinASCHEX,
+        Raw,
+        TextASC,
+        TextUTF8,
+        HybridTextSingleQuote,
+        HybridTextDoubleQuote
+    }
+}

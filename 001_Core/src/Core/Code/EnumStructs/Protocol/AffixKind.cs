@@ -1,0 +1,12 @@
+using System.Timers;
+using Conversions;
+using System.IO.Ports;
+
+namespace Protocol
+{
+    public enum AffixKind
+    {
+        SUFFIX,
+        PREFIX
+    }
+}

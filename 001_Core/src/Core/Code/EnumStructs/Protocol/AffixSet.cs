@@ -1,0 +1,10 @@
+namespace Protocol
+{
+    public struct AffixSet
+    {
+        public string Prefix;
+        public string PrefixRes;
+        public string Suffix;
+        public string SuffixRes;
+    }
+}

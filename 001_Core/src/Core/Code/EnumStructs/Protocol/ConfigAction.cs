@@ -1,0 +1,11 @@
+namespace Protocol
+{
+    public enum ConfigAction
+    {
+        REMOVE,
+        ADD,
+        FIND,
+        ADD_OPT,
+        CHECK_CREATE
+    }
+}

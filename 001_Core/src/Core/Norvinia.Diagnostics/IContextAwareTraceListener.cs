@@ -1,0 +1,7 @@
+namespace Norvinia.Diagnostics
+{
+    public interface IContextAwareTraceListener
+    {
+        void WriteLineLE(LogEntry le);
+    }
+}

@@ -1,0 +1,48 @@
+namespace Messages2 {
+	using System.Collections.Generic;
+	using App.Logging;
+	using App.Text;
+	using Protocol;
+
+
+	public class GetValueRequest
+		: Q
+	{
+		private NmsId				_id;
+
+
+		public NmsId Id {
+			get { return _id; }
+		}
+
+
+		// DTYPE(1) ID
+		public GetValueRequest(NmsId id) : base( wz.GETVAL ) {
+			_id = id;
+		}
+
+		public GetValueRequest(List<byte> data) : base( wz.GETVAL ) {
+			_id = (NmsId)Y.B( data.GetRange( 1, 2 ).ToArray() );
+		}
+
+
+		public override void Serialize(List<byte> data) {
+			data.Add( (byte)_dType );
+			data.AddRange( Y.B( (ushort)_id ) );
+		}
+
+		public override string ToString() {
+			return b() + StringTable.GetString8() + _id.FormatId();
+		}
+
+		public override List<byte> ToBytes() {
+			return null;
+		}
+
+		public override void AppendData(List<byte> data) {}
+
+		public override NmsId GetKey() {
+			return _id;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Norvinia.Protocol
+{
+    public abstract class IProtocolFrame
+    {
+        protected IProtocolFrame()
+        {
+
+        }
+    }
+}
