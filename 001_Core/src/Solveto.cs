@@ -422,6 +422,14 @@ namespace App.Logging
 			ctx=context;
 			message=text;
 		}
+		public static implicit operator LogMessage(string text)
+		{
+			return new LogMessage(StringTable.GetString2(), text);
+		}
+		public static explicit operator string(LogMessage ctxMessage)
+		{
+			return ctxMessage.message;
+		}
 	}
 }
 namespace Messages2

@@ -46,7 +46,7 @@ namespace Conversions
         /// napriklad transakce pro zjistovani poctu a nasledny prenos
         /// </summary>
         public List<Transaction> _InternalTrnList = new List<Transaction>();
-        private JobMetadata _noJobMeta = null;
+        private Norvinia.Protocol.JobQueueMeta _noJobMeta = null;
         private List<Packet> _upstreamContent = new List<Packet>();
         private object _diagCountLock = new object();
 
@@ -264,7 +264,7 @@ namespace Conversions
         {
             if (_noJobMeta == null)
             {
-                _noJobMeta = new JobMetadata();
+                _noJobMeta = new Norvinia.Protocol.JobQueueMeta();
             }
             return ExecuteTransaction(tid, workitem, _noJobMeta);
         }
@@ -273,7 +273,7 @@ namespace Conversions
         {
             Response response = null;
             Transaction item = null;
-            JobMetadata meta = (JobMetadata)jobmeta;
+            Norvinia.Protocol.JobQueueMeta meta = (Norvinia.Protocol.JobQueueMeta)jobmeta;
 
             lock (_addNewTransactionLock)
             {
@@ -297,7 +297,7 @@ namespace Conversions
                 }
                 if (item != null)
                 {
-                    if (item.LastChDir() == Transaction.TransactionType.REQUEST)
+                    if (item.GetTransactionType() == Transaction.TransactionType.REQUEST)
                     {
                         TransactionJob thisJob = null;
                         lock (_addNewTransactionLock)
@@ -325,7 +325,7 @@ namespace Conversions
                         Response internalresponse = (Response)item;
                         internalresponse.SetFirstRequestId((ushort)(internalresponse.GetFirstRequestId() + 1));
                         internalresponse.CreateFirstFrame().Serialize(dd);
-                        internalresponse.NRegBytes(this, dd);
+                        internalresponse.SendData(this, dd);
                         item.DoneOK = true;
                     }
                 }
@@ -400,8 +400,8 @@ namespace Conversions
             Transaction3 owner = j.RelatedTextItem();
             if (owner != null)
             {
-                senderr = (Address)owner.Content.GetSender();
-                Address endaddrqq = (Address)owner.Content.GetProcessor();
+                senderr = (Address)owner.Content.GetToDevice();
+                Address endaddrqq = (Address)owner.Content.GetFromDevice();
                 senderId = senderr.ToDottedString();
                 endaddr = endaddrqq.ToDottedString();
             }
@@ -425,16 +425,16 @@ namespace Conversions
                     queryprotocontent = new List<byte>();
                     if (((Transaction)trnctx._req).GetResponses().Count() > 0)
                     {
-                        queryProtoMetaCount = ((Transaction)trnctx._req).GetResponses().GetAt(0).GetQProtoMetaCount();
-                        thisResult = new DataItem(((Transaction)trnctx._req).GetResponses().GetAt(0));
+                        queryProtoMetaCount = ((Transaction)trnctx._req).GetResponses().GetItem(0).ArrayIndex();
+                        thisResult = new DataItem(((Transaction)trnctx._req).GetResponses().GetItem(0));
                     }
                     else
                     {
-                        thisResult = new DataItem(trnctx._req.TargetId().FormatId(), queryprotocontent, null);
+                        thisResult = new DataItem(trnctx._req.OperName().FormatId(), queryprotocontent, null);
                     }
                     thisResult.OptErrorMsg = emsg;
                     thisResult.OptMsg = emsg2;
-                    thisResult.SetQProtoMetaCount(queryProtoMetaCount);
+                    thisResult.SetArrayIndex(queryProtoMetaCount);
                     if (trnctx._req.refBda != null)
                     {
                         CopyOverrideAddresses(ref trnctx._req.refBda, ref thisResult);
@@ -466,7 +466,7 @@ namespace Conversions
                     }
                     else
                     {
-                        frame.GetCommand().NRegBytes(queryprotocontent);
+                        frame.GetCommand().AppendData(queryprotocontent);
                     }
 
 
@@ -478,19 +478,19 @@ namespace Conversions
                         case FrameKinds.FrameKind.ERROR:
                             {
                                 ErrorMessage errframe = (ErrorMessage)frame.GetCommand();
-                                ushort errcode = (ushort)errframe.ErrorCode();
-                                pval = trnctx._req.TargetId().FormatId();
+                                ushort errcode = (ushort)errframe.ErrorCode;
+                                pval = trnctx._req.OperName().FormatId();
                                 perrq = StringTable.LookupString1950() + errcode.ToString() + StringTable.GetString8() + errframe.ErrorText();
                             }
                             break;
                         case FrameKinds.FrameKind.SETVAL:
-                            pval = ((SetValueRequest)frame.GetCommand()).Id().FormatId();
+                            pval = ((SetValueRequest)frame.GetCommand()).Id.FormatId();
                             break;
                         case FrameKinds.FrameKind.GETVAL:
-                            pval = ((GetValueRequest)frame.GetCommand()).Id().FormatId();
+                            pval = ((GetValueRequest)frame.GetCommand()).Id.FormatId();
                             break;
                         case FrameKinds.FrameKind.VALUE:
-                            pval = ((ValueMessage)frame.GetCommand()).Id().FormatId();
+                            pval = ((ValueMessage)frame.GetCommand()).Id.FormatId();
                             break;
                         case FrameKinds.FrameKind.ACK:
                             // k tomu nemuzu nic rict...
@@ -505,7 +505,7 @@ namespace Conversions
                         DataItem thisJobItem = null;
                         if (trnctx != null && trnctx._req != null)
                         {
-                            thisJobItem = ((Transaction)trnctx._req).GetResponses().GetAt(0);
+                            thisJobItem = ((Transaction)trnctx._req).GetResponses().GetItem(0);
                         }
                         if (thisJobItem == null)
                         {
@@ -525,15 +525,15 @@ namespace Conversions
                                 thisResult.OvrdAddr = thisResult.OvrdFrom;
                                 thisResult.OvrdTo = trnctx._req.refBda.OvrdFrom;
                             }
-                            thisResult.SetDepId(pval);
-                            thisResult.SetProtoPayload(queryprotocontent);
+                            thisResult.SetDataId(pval);
+                            thisResult.SetData(queryprotocontent);
                         }
                         ApplyOverrideAddresses(frame, ref senderId, ref endaddr, ref thisResult);
                         if (!String.IsNullOrEmpty(perrq))
                         {
                             thisResult.OptErrorMsg = perrq;
                         }
-                        thisResult.SetQProtoMetaCount(queryProtoMetaCount);
+                        thisResult.SetArrayIndex(queryProtoMetaCount);
                         j.GetResponses().Add(thisResult);
                     }
                 }
@@ -563,7 +563,7 @@ namespace Conversions
         public void ValidateResponseAddresses(TransactionJob _thisjob, Packet olo)
         {
             // adressy z requestu
-            Packet reqPayload = _thisjob._req.Payload();
+            Packet reqPayload = _thisjob._req.GetResponses();
             // existuje override?
             Transaction3 applicationDataDlg_ov = ((Transaction)_thisjob._req).RelatedTextItem();
             bool isovr = false;
@@ -586,7 +586,7 @@ namespace Conversions
             if (rplAck)
             {
                 AckMessage ackrpl = (AckMessage)olo.GetCommand();
-                if (ProtocolHelper.IsSyncDetectionId(reqPayload.GetDestAddress().ToDottedString()) == false || ackrpl.AckType() == FrameKinds.AckStatus.ACK_OK)
+                if (ProtocolHelper.IsSyncDetectionId(reqPayload.GetDestAddress().ToDottedString()) == false || ackrpl.AckType == FrameKinds.AckStatus.ACK_OK)
                 {
                     if (!(olo.GetDestAddress().Matches(reqPayload.GetDestAddress()) && olo.GetSourceAddress().Matches(reqPayload.GetSourceAddress())))
                     {
@@ -643,9 +643,9 @@ namespace Conversions
             }
 
             // jeste dotlacit status do deployment itemu
-            _thisjob._req.DoneSet(_thisjob.PrepTrnResponse());
+            _thisjob._req.AddResponses(_thisjob.PrepTrnResponse());
             _thisjob._req.DoneOK = success;
-            ResponseMessage lego = _thisjob._req.DstProtocol();
+            ResponseMessage lego = _thisjob._req.GetResponse();
             if (lego != null)
             {
                 lego.DoneOK = success;
@@ -715,6 +715,7 @@ namespace Conversions
             SendFrame(respFrame, null, respFrame);
 
 
+            if (dd == null) return;
             dd.AddrFromAsString = reqframe.GetRouting().GetSourceAddress().ToString();
             dd.AddrToAsString = reqframe.GetRouting().GetDestAddress().ToString();
 

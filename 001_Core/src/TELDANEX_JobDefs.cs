@@ -32,7 +32,7 @@ namespace Protocol {
                     break;
                 default: break;
             }
-            if (reqProtocolMetaItem!=null && reqProtocolMetaItem.GetText() != null && reqProtocolMetaItem.GetText().IndexOf(StringTable.LookupString793()) > -1)
+            if (reqProtocolMetaItem!=null && reqProtocolMetaItem.ItemOp() != null && reqProtocolMetaItem.ItemOp().IndexOf(StringTable.LookupString793()) > -1)
             {
                 ret = HandleIgnoredResponse;
             }
@@ -46,7 +46,7 @@ namespace Protocol {
                         GetValueRequest getreq = (GetValueRequest)req.GetCommand();
                         break;
                     case FrameKinds.FrameKind.SETVAL:
-                        if (((SetValueRequest)req.GetCommand()).Id().FormatId() == StringTable.LookupString857())
+                        if (((SetValueRequest)req.GetCommand()).Id.FormatId() == StringTable.LookupString857())
                         {
                             ret = HandleGetAllResponse;
                         }
@@ -70,7 +70,7 @@ namespace Protocol {
             {
                 inputReq.SetProtoOption(thisJobItem.ProtoOpt);
                 inputReq.SetProtoOptionParam(thisJobItem.ProtoOptPar);
-                inputReq.SetArrayIndex(thisJobItem.GetQProtoMetaCount());
+                inputReq.SetArrayIndex(thisJobItem.ArrayIndex());
             }
             if (iszdone)
             {
@@ -79,8 +79,8 @@ namespace Protocol {
                 if (thisJob.got_values == 1)
                 {
                     ushort lenct = 0;
-                    Logger.LogDebug(procprefix + ctx.GetName() + StringTable.LookupString859() + valuexx.Data().Count.ToString());
-                    if (valuexx.Data().Count >= 2)
+                    Logger.LogDebug(procprefix + ctx.GetName() + StringTable.LookupString859() + valuexx.Data.Count.ToString());
+                    if (valuexx.Data.Count >= 2)
                     {
                         // prvni odpoved je vzdy pocet zaznamu
                         byte[] tt = valuexx.ToBytes().ToArray();
@@ -97,7 +97,7 @@ namespace Protocol {
                         }
                         else
                         {
-                            ((Transaction)thisJob._req).RelatedTextItem().SetProtoOptions(1);
+                            ((Transaction)thisJob._req).RelatedTextItem().IncrementSubTrnTotal(1);
                         }
                         gotok = true; // je to v poho jestli bude count only nebo count + (lenct-1)
                     }
@@ -121,17 +121,17 @@ namespace Protocol {
                             {
                                 gridRows.Clear();
                                 DataItem getthisindexrow = new DataItem(thisJobItem);
-                                getthisindexrow.SetQProtoMetaCount(i);
-                                getthisindexrow.ProtoOpt = (int)ProtocolHelper.ItemCountMode.NormalOp;
+                                getthisindexrow.SetArrayIndex(i);
+                                getthisindexrow.ProtoOpt = (int)ProtocolHelper.ItemCountMode.None;
                                 gridRows.Add(getthisindexrow);
-                                Transaction getthisitem = new GetRequest(ref gridRows, (Address)thisJob._req.AddrFrom().ToString(), (Address)thisJob._req.AddrTo().ToString(), (NmsId)getthisindexrow.DataId());
+                                Transaction getthisitem = new GetRequest(ref gridRows, (Address)thisJob._req.GetFirstRequestId().ToString(), (Address)thisJob._req.SingleItem().ToString(), (NmsId)getthisindexrow.DataId());
                                 // pridat do stejneho deploy container jobu
-                                getthisitem.SelfAssignToJob((Transaction)thisJob._req);
+                                getthisitem.CopyBasicsFrom((Transaction)thisJob._req);
                                 if (i > 0)
                                 {
                                     getthisitem.LookupText(1);
                                 }
-                                Logger.LogDebug(StringTable.LookupString865() + i.ToString() + StringTable.LookupString866() + thisJob._req.AddrFrom().ToString() + StringTable.LookupString867() + thisJob._req.AddrTo().ToString());
+                                Logger.LogDebug(StringTable.LookupString865() + i.ToString() + StringTable.LookupString866() + thisJob._req.GetFirstRequestId().ToString() + StringTable.LookupString867() + thisJob._req.SingleItem().ToString());
                                 Logger.LogDebug(StringTable.GetString8());
                                 getthisitem.IsProtocolInternal = false;
                                 ctx._InternalTrnList.Add(getthisitem);
@@ -160,7 +160,7 @@ namespace Protocol {
                 try
                 {
                     ErrorMessage errorReq = (ErrorMessage)inputReq.GetCommand();
-                    emsg = ((int)errorReq.ErrorCode()).ToString() + StringTable.LookupString869() + errorReq.ErrorText();
+                    emsg = ((int)errorReq.ErrorCode).ToString() + StringTable.LookupString869() + errorReq.ErrorText();
                 }
                 catch(Exception)
                 {
@@ -195,7 +195,7 @@ namespace Protocol {
             if (iszdone)
             {
                 valuexx = (ValueMessage)inputReq.GetCommand();
-                if (thisJob.got_values == 0 && valuexx.Id() == NmsClient.cGetAll_id)
+                if (thisJob.got_values == 0 && valuexx.Id == NmsClient.cGetAll_id)
                 {
                     // ignore localized GETALL responses
                     Logger.LogDebug(StringTable.LookupString872());
@@ -210,14 +210,14 @@ namespace Protocol {
                     Logger.LogDebug(StringTable.LookupString873()  + thisJob.got_values.ToString());
                 }
                 ctx.IO_Done();
-                if (valuexx.Id() == (NmsId)NmsClient.cCount_id)
+                if (valuexx.Id == (NmsId)NmsClient.cCount_id)
                 {
                     byte[] cntraw = new byte[2];
-                    valuexx.Data().CopyTo(cntraw, 0);
-                    thisJob.expected_count = Tools.NRegBytes(cntraw);
+                    valuexx.Data.CopyTo(cntraw, 0);
+                    thisJob.expected_count = ByteOrder.BytesToUInt16(cntraw);
                     Logger.LogInfoAlt(StringTable.LookupString874() + thisJob.expected_count.ToString());
                 }
-                if (valuexx.Id() == (NmsId)NmsClient.cEnd_id)
+                if (valuexx.Id == (NmsId)NmsClient.cEnd_id)
                 {
                     Logger.LogDebug(StringTable.LookupString875() + thisJob.expected_count.ToString() + StringTable.LookupString876() + thisJob.got_values.ToString());
                 }
@@ -225,7 +225,7 @@ namespace Protocol {
                 {
                     Logger.LogDebug(StringTable.LookupString877());
                 }
-                gotok = valuexx.Id() == (NmsId)NmsClient.cEnd_id || (thisJob.expected_count > 0 && thisJob.expected_count == thisJob.got_values);
+                gotok = valuexx.Id == (NmsId)NmsClient.cEnd_id || (thisJob.expected_count > 0 && thisJob.expected_count == thisJob.got_values);
             }
             if (gotok | iszerror)
             {
@@ -256,7 +256,7 @@ namespace Protocol {
             {
                 inputReq.SetProtoOption(thisJobItem.ProtoOpt);
                 inputReq.SetProtoOptionParam(thisJobItem.ProtoOptPar);
-                inputReq.SetArrayIndex(thisJobItem.GetQProtoMetaCount());
+                inputReq.SetArrayIndex(thisJobItem.ArrayIndex());
             }
             ctx.IO_Done();
             if (!thisJob._req.IsProtocolInternal)
@@ -271,7 +271,7 @@ namespace Protocol {
             if (inputReq.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.ERROR)
             {
                 ErrorMessage errorReq = (ErrorMessage)inputReq.GetCommand();
-                int code = (int)errorReq.ErrorCode();
+                int code = (int)errorReq.ErrorCode;
                 string desc = errorReq.ErrorText();
                 if (code == 0)
                 {

@@ -193,7 +193,7 @@ namespace App.Proxy {
                 raddr = global::App.Logging.Config.access.GetString(dst + Support.StringTable.GetCachedString1074(), Support.StringTable.GetEmpty());
             }
             if (raddr == Support.StringTable.GetEmpty()) {
-                var keys =  global::App.Logging.Config.access.GetKeys();
+                var keys =  global::App.Logging.Config.access.GetValues().AllKeys;
                 foreach (string key in keys) {
                     if (key.IndexOf(Support.StringTable.GetCachedString1074()) > 0) {
                         var name = key.Split('*');
@@ -237,7 +237,7 @@ namespace App.Proxy {
 		/// <summary>Read content, url and virtual directory filters from configuration.</summary>
         public static void LoadContentFilters() {
             if (! _contentFiltersRead) {
-                foreach (string key in global::App.Logging.Config.access.GetAppSettings().AllKeys) {
+                foreach (string key in global::App.Logging.Config.access.GetValues().AllKeys) {
                     if (key.StartsWith(Support.StringTable.GetCachedString1082())) {
                         _dContentMatch.Add(key.Substring(13), global::App.Logging.Config.access.GetString(key, Support.StringTable.GetEmpty()));
                     }

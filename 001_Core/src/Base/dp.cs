@@ -66,12 +66,12 @@ namespace Protocol {
 
 			if(iSTX + MCL < dataBuffer.Count) {
 
-				ushort iPayloadLength = Y.B( dataBuffer.GetRange( iSTX + 1, 2 ).ToArray() );
+				ushort iPayloadLength = ByteConverter.B( dataBuffer.GetRange( iSTX + 1, 2 ).ToArray() );
 				int    iFrameLength   = iPayloadLength + MCL;
 
 				if(iPayloadLength <= MAX_PAYLOAD_LEN && iPayloadLength > 5 && iSTX + iFrameLength <= dataBuffer.Count) { 
-					ushort iFrameChecksum = Y.B( dataBuffer.GetRange( iSTX + iFrameLength - 2, 2 ).ToArray() );
-					ushort iCalculatedCheck = U.A( dataBuffer.GetRange( iSTX + 3, iPayloadLength ).ToArray() );
+					ushort iFrameChecksum = ByteConverter.B( dataBuffer.GetRange( iSTX + iFrameLength - 2, 2 ).ToArray() );
+					ushort iCalculatedCheck = Checksum.Compute( dataBuffer.GetRange( iSTX + 3, iPayloadLength ).ToArray() );
 
 					Logger.LogDebug( StringTable.LookupString1064() + sPrefix + StringTable.LookupString1065() + iPayloadLength.ToString() + StringTable.LookupString1066() + iSTX.ToString() + StringTable.LookupString1067() + iFrameLength.ToString() + StringTable.LookupString1068() + dataBuffer.Count.ToString() + StringTable.LookupString1069() + iFrameChecksum.ToString() + StringTable.LookupString1070() + iCalculatedCheck.ToString() );
 
@@ -112,7 +112,7 @@ namespace Protocol {
 
 
 
-		public static void PrintPacket(Q data) {
+		public static void PrintPacket(Command data) {
 			Console.Write( data.ToString() );
 		}
 

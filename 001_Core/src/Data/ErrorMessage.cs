@@ -6,13 +6,13 @@ namespace Messages2 {
 
 
 	public class ErrorMessage
-		: Q
+		: Command
 	{
-		private wz							_errorCmd;
+		private FrameKinds.FrameKind							_errorCmd;
 		private ProtocolHelper.ErrorCode	_errorCode;
 
 
-		public wz ErrorCommand {
+		public FrameKinds.FrameKind ErrorCommand {
 			get { return _errorCmd; }
 		}
 
@@ -22,21 +22,21 @@ namespace Messages2 {
 
 
 		// DTYPE(1) CMD(1) CODE(2)
-		public ErrorMessage(wz cmd, ProtocolHelper.ErrorCode code) : base( wz.ERROR ) {
+		public ErrorMessage(FrameKinds.FrameKind cmd, ProtocolHelper.ErrorCode code) : base( FrameKinds.FrameKind.ERROR ) {
 			_errorCmd  = cmd;
 			_errorCode = code;
 		}
 
-		public ErrorMessage(List<byte> data) : base( wz.ERROR ) {
-			_errorCmd  = (wz)data[1];
-			_errorCode = (ProtocolHelper.ErrorCode)Y.B( data.GetRange( 2, 2 ).ToArray() );
+		public ErrorMessage(List<byte> data) : base( FrameKinds.FrameKind.ERROR ) {
+			_errorCmd  = (FrameKinds.FrameKind)data[1];
+			_errorCode = (ProtocolHelper.ErrorCode)ByteConverter.B( data.GetRange( 2, 2 ).ToArray() );
 		}
 
 
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
 			data.Add( (byte)_errorCmd );
-			data.AddRange( Y.B( (ushort)_errorCode ) );
+			data.AddRange( ByteConverter.B( (ushort)_errorCode ) );
 		}
 
 		public override List<byte> ToBytes() {

@@ -6,7 +6,7 @@ namespace Messages2 {
 
 
 	public class GetValueRequest
-		: Q
+		: Command
 	{
 		private NmsId				_id;
 
@@ -17,18 +17,18 @@ namespace Messages2 {
 
 
 		// DTYPE(1) ID
-		public GetValueRequest(NmsId id) : base( wz.GETVAL ) {
+		public GetValueRequest(NmsId id) : base( FrameKinds.FrameKind.GETVAL ) {
 			_id = id;
 		}
 
-		public GetValueRequest(List<byte> data) : base( wz.GETVAL ) {
-			_id = (NmsId)Y.B( data.GetRange( 1, 2 ).ToArray() );
+		public GetValueRequest(List<byte> data) : base( FrameKinds.FrameKind.GETVAL ) {
+			_id = (NmsId)ByteConverter.B( data.GetRange( 1, 2 ).ToArray() );
 		}
 
 
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
-			data.AddRange( Y.B( (ushort)_id ) );
+			data.AddRange( ByteConverter.B( (ushort)_id ) );
 		}
 
 		public override string ToString() {

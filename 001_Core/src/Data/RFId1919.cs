@@ -8,7 +8,7 @@ namespace Messages2 {
 
 
 	public class ValueMessage
-		: Q
+		: Command
 	{
 		private NmsId				_id;
 		private ReadOnlyCollection<byte> _roData;
@@ -28,14 +28,14 @@ namespace Messages2 {
 
 
 		// DTYPE(1) DLEN(1) ID DATA
-		public ValueMessage(NmsId id, byte[] data) : base( wz.VALUE ) {
+		public ValueMessage(NmsId id, byte[] data) : base( FrameKinds.FrameKind.VALUE ) {
 			_id = id;
 			_data.AddRange( data );
 		}
 
-		public ValueMessage(List<byte> data) : base( wz.VALUE ) {
+		public ValueMessage(List<byte> data) : base( FrameKinds.FrameKind.VALUE ) {
 			int len = data[1];
-			_id = (NmsId)Y.B( data.GetRange( 2, 2 ).ToArray() );
+			_id = (NmsId)ByteConverter.B( data.GetRange( 2, 2 ).ToArray() );
 			int count = System.Math.Max( 0, System.Math.Min( len - 2, data.Count - 4 ) );
 			_data.AddRange( data.GetRange( 4, count ) );
 		}
@@ -48,7 +48,7 @@ namespace Messages2 {
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
 			data.Add( (byte)(_data.Count + 2) );
-			data.AddRange( Y.B( (ushort)_id ) );
+			data.AddRange( ByteConverter.B( (ushort)_id ) );
 			data.AddRange( _data );
 		}
 

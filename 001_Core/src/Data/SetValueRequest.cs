@@ -8,7 +8,7 @@ namespace Messages2 {
 
 
 	public class SetValueRequest
-		: Q
+		: Command
 	{
 		private NmsId				_id;
 		private List<byte> 		_data	= new List<byte>();
@@ -24,19 +24,19 @@ namespace Messages2 {
 
 
 		// DTYPE(1) DLEN(1) ID DATA
-		public SetValueRequest(NmsId id, byte[] data) : base( wz.SETVAL ) {
+		public SetValueRequest(NmsId id, byte[] data) : base( FrameKinds.FrameKind.SETVAL ) {
 			_id = id;
 			_data.AddRange( data );
 		}
 
-		public SetValueRequest(List<byte> data) : base( wz.SETVAL ) {
+		public SetValueRequest(List<byte> data) : base( FrameKinds.FrameKind.SETVAL ) {
 			int len = data[1];
-			_id = (NmsId)Y.B( data.GetRange( 2, 2 ).ToArray() );
+			_id = (NmsId)ByteConverter.B( data.GetRange( 2, 2 ).ToArray() );
 			int count = System.Math.Max( 0, System.Math.Min( len - 2, data.Count - 4 ) );
 			_data.AddRange( data.GetRange( 4, count ) );
 		}
 
-		public SetValueRequest(NmsId id, ProtocolHelper.ArrayCommand command, byte[] data) : base( wz.SETVAL ) {
+		public SetValueRequest(NmsId id, ProtocolHelper.ArrayCommand command, byte[] data) : base( FrameKinds.FrameKind.SETVAL ) {
 			_id = id;
 			_data.AddRange( data );
 		}
@@ -49,7 +49,7 @@ namespace Messages2 {
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
 			data.Add( (byte)(_data.Count + 2) );
-			data.AddRange( Y.B( (ushort)_id ) );
+			data.AddRange( ByteConverter.B( (ushort)_id ) );
 			data.AddRange( _data );
 		}
 

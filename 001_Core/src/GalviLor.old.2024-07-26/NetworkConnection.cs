@@ -899,7 +899,7 @@ namespace Norvinia.Protocol
                 TrnItem.OptErrorText = e.Exception.Message;
             }
             TrnItem.SetDone = true;
-            TransactionItem txr = new Response((Request)TrnItem);
+            Response txr = new Response((Request)TrnItem);
             txr.DoneOK = false;
             txr.Valid = false;
             txr.TriesLeft = 0;

@@ -13,7 +13,7 @@ namespace Messages
 
         public GetRequest(ref Protocol.Transaction transaction, Protocol.Address source, Protocol.Address dest, App.Logging.NmsId id)
         {
-            LinkTransaction(ref transaction);
+            CopyFrom(ref transaction);
             OperType = Protocol.Transaction.OperationType.GET;
             this.SetRoute(source, dest);
             this.InitCommand(id);
@@ -23,9 +23,9 @@ namespace Messages
         public GetRequest(ref Protocol.Transaction transaction, Protocol.Address source, Protocol.Address dest, App.Logging.NmsId id, bool primary)
         {
             if (primary)
-                LinkTransaction(ref transaction);
+                CopyFrom(ref transaction);
             else
-                LinkTransactionSecondary(ref transaction);
+                CopyFromWithoutContent(ref transaction);
 
             OperType = Protocol.Transaction.OperationType.GET;
             this.SetRoute(source, dest);
@@ -35,7 +35,7 @@ namespace Messages
 
         public GetRequest(ref Protocol.DataItemList items, Protocol.Address source, Protocol.Address dest, App.Logging.NmsId id)
         {
-            LinkTransaction(ref items);
+            AddDataItems(ref items);
             OperType = Protocol.Transaction.OperationType.GET;
             this.SetRoute(source, dest);
             this.InitCommand(id);

@@ -13,13 +13,13 @@ namespace Messages
 
         public RawRequest(ref Protocol.Transaction transaction, Byte[] frame)
         {
-            LinkTransaction(ref transaction);
+            CopyFrom(ref transaction);
             _trFrame = new Messages2.RawFrame(frame);
         }
 
         public RawRequest(ref Protocol.DataItemList items, Byte[] frame)
         {
-            LinkTransaction(ref items);
+            AddDataItems(ref items);
             _trFrame = new Messages2.RawFrame(frame);
         }
 

@@ -170,24 +170,24 @@ namespace Messages
             request._waiting_for = packet;
             request._route = packet.GetRouting();
             request._command = packet.GetCommand();
-            switch (request._command.GetCommandType())
+            switch (request._command.GetClientProtoTypeClass())
             {
-                case Protocol.Command.CommandType.SETVAL:
+                case Protocol.FrameKinds.FrameKind.SETVAL:
                     request.OperType = Protocol.Transaction.OperationType.SET;
                     break;
-                case Protocol.Command.CommandType.GETVAL:
+                case Protocol.FrameKinds.FrameKind.GETVAL:
                     request.OperType = Protocol.Transaction.OperationType.GET;
                     break;
-                case Protocol.Command.CommandType.SETVLD:
+                case Protocol.FrameKinds.FrameKind.SETVLD:
                     request.OperType = Protocol.Transaction.OperationType.SETVLD;
                     break;
-                case Protocol.Command.CommandType.GETVLD:
+                case Protocol.FrameKinds.FrameKind.GETVLD:
                     request.OperType = Protocol.Transaction.OperationType.GETVLD;
                     break;
-                case Protocol.Command.CommandType.ERROR:
+                case Protocol.FrameKinds.FrameKind.ERROR:
                     request.OperType = Protocol.Transaction.OperationType.ERROR;
                     break;
-                case Protocol.Command.CommandType.VALUE:
+                case Protocol.FrameKinds.FrameKind.VALUE:
                     request.OperType = Protocol.Transaction.OperationType.VALUE;
                     break;
             }
@@ -332,26 +332,26 @@ namespace Messages
 
         public App.Logging.NmsId OperName()
         {
-            switch (_command.GetCommandType())
+            switch (_command.GetClientProtoTypeClass())
             {
-                case Protocol.Command.CommandType.VALUE:
+                case Protocol.FrameKinds.FrameKind.VALUE:
                     {
-                        return ((Messages2.ValueMessage)_command).Id();
+                        return ((Messages2.ValueMessage)_command).Id;
                     }
-                case Protocol.Command.CommandType.SETVAL:
+                case Protocol.FrameKinds.FrameKind.SETVAL:
                     {
-                        return ((Messages2.SetValueRequest)_command).Id();
+                        return ((Messages2.SetValueRequest)_command).Id;
                     }
-                case Protocol.Command.CommandType.GETVAL:
+                case Protocol.FrameKinds.FrameKind.GETVAL:
                     {
-                        return ((Messages2.GetValueRequest)_command).Id();
+                        return ((Messages2.GetValueRequest)_command).Id;
                     }
-                case Protocol.Command.CommandType.SETVLD:
+                case Protocol.FrameKinds.FrameKind.SETVLD:
                     {
                         App.Logging.Logger.LogErrorMessage(App.Text.StringTable.LookupString2248());
                         return (App.Logging.NmsId)0;
                     }
-                case Protocol.Command.CommandType.GETVLD:
+                case Protocol.FrameKinds.FrameKind.GETVLD:
                     {
                         App.Logging.Logger.LogErrorMessage(App.Text.StringTable.LookupString2249());
                         return (App.Logging.NmsId)0;

@@ -85,9 +85,9 @@ namespace Messages
 
         public App.Logging.NmsId RelatedTextItem()
         {
-            if (_responses[0].GetCommand().GetCommandType() == Protocol.Command.CommandType.VALUE)
+            if (_responses[0].GetCommand().GetClientProtoTypeClass() == Protocol.FrameKinds.FrameKind.VALUE)
             {
-                return ((Messages2.ValueMessage)_responses[0].GetCommand()).Id();
+                return ((Messages2.ValueMessage)_responses[0].GetCommand()).Id;
             }
             else
                 return (App.Logging.NmsId)0;

@@ -15,7 +15,7 @@ namespace Messages
 
         public SetRequest(ref Protocol.Transaction transaction, Protocol.Address source, Protocol.Address dest, App.Logging.NmsId id, byte[] data)
         {
-            LinkTransaction(ref transaction);
+            CopyFrom(ref transaction);
             OperType = Protocol.Transaction.OperationType.SET;
             this.SetRoute(source, dest);
             this.InitSetCommand(id, data);
@@ -24,7 +24,7 @@ namespace Messages
 
         public SetRequest(ref Protocol.DataItemList items, Protocol.Address source, Protocol.Address dest, App.Logging.NmsId id, byte[] data)
         {
-            LinkTransaction(ref items);
+            AddDataItems(ref items);
             OperType = Protocol.Transaction.OperationType.SET;
             this.SetRoute(source, dest);
             this.InitSetCommand(id, data);
@@ -34,7 +34,7 @@ namespace Messages
 
         public SetRequest(ref Protocol.DataItemList items, Protocol.Address source, Protocol.Address dest, App.Logging.NmsId id, Protocol.ProtocolHelper.ArrayCommand operation, byte[] data)
         {
-            LinkTransaction(ref items);
+            AddDataItems(ref items);
             OperType = Protocol.Transaction.OperationType.SET;
             this.SetRoute(source, dest);
             this.InitCommandOp(id, operation ,data);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Messages2
 {
-    public class Packet: Protocol.PacketBase
+    public class Packet: Norvinia.Protocol.IProtocolFrame
     {
         int _arrIdx = -1;
         int _protoOpt = 0;

@@ -208,7 +208,7 @@ namespace Messages2
       FireEvent(ConnectionEvent.CONNECTED);
       do 
       { bDataAvailable=false;
-        if (HasEventHandler())
+        if (HasEventHandler)
         { if (!ConnectionOutBound)
           { if (cidEndReceived && !bEndSent) //bEndSent informs this if when event is raised
             { bEndSent=true;
@@ -277,7 +277,7 @@ namespace Messages2
       bPortOpen=false;//tells tcp_tx rx connection is no longer operating
       bConnectionLost=true;
       Logger.LogErrorWithSource(GetTraceName(),StringTable.uu()+dbgNote+StringTable.GetString8()+base.GetUniqueId()+StringTable.uV());
-      if (rs!=ConnectionEvent.NOTHING){ base.RecordException(rs,dbgNote);}
+      if (rs!=ConnectionEvent.NONE){ base.RecordException(rs,dbgNote);}
       
     }
     ///<summary>

@@ -1,3 +1,5 @@
+using System;
+
 namespace Norvinia.Queue;
 
 public class ThreadSafeMsgQueueEventArgs<T> : EventArgs

@@ -1,3 +1,4 @@
+using System;
 using Norvinia.Diagnostics;
 
 namespace Norvinia.Queue;

@@ -118,7 +118,7 @@ namespace Protocol
         {
             this.Nuclei = new Routing(aa.Nuclei);
             this.ID = aa.DataId();
-            this.Value = aa.GetValue(this.Encoding);
+            this.Value = aa.ToEncodedString(this.Encoding);
             this.CommonOp = aa.CommonOp;
             this.OvrdFrom = aa.OvrdFrom;
             this.OvrdTo = aa.OvrdTo;
@@ -133,7 +133,7 @@ namespace Protocol
             this.Status = aa.Status;
             this.OptMsg = aa.OptMsg;
             this.ArrIdx = aa.ArrayIndex();
-            this.ItemOp = aa.ItemOperation();
+            this.ItemOp = aa.ItemOp();
             this.Retries = aa.Retries;
             this.Repeats = aa.Repeats;
         }
@@ -158,7 +158,7 @@ namespace Protocol
             aa.OptMsg = this.OptMsg;
             aa.Status = this.Status;
             aa.SetArrayIndex(this.ArrIdx);
-            aa.SetItemOperation(this.ItemOp);
+            aa.SetItemOp(this.ItemOp);
             aa.Retries = this.Retries;
             aa.Repeats = this.Repeats;
         }

@@ -12,9 +12,9 @@ namespace Messages
         private UInt16 _remote;
         private byte _quality;
 
-        public override int Length()
+        public override int Length
         {
-            return DataSize;
+            get { return DataSize; }
         }
         public NeighborRecord(UInt16 _neighbor, UInt16 _remote, byte _quality) //constructor
         {
@@ -25,23 +25,26 @@ namespace Messages
 
         public NeighborRecord(byte[] _data, int dataOffset) //constructor for deserialization
         {
-            _neighbor = ByteOrder.ToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset)));
-            _remote = ByteOrder.ToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset + 2)));
+            _neighbor = ByteOrder.BytesToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset)));
+            _remote = ByteOrder.BytesToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset + 2)));
             _quality = _data[dataOffset + 4];
         }
 
-        public override String ToDisplayText()
+        public override String ToDisplayText
         {
-            return "nei=" + _neighbor.ToString() + " rem=" + _remote.ToString() + " qua=" + _quality.ToString();
+            get { return "nei=" + _neighbor.ToString() + " rem=" + _remote.ToString() + " qua=" + _quality.ToString(); }
         }
 
-        public override byte[] Serialize()
+        public override byte[] Serialize
         {
-            byte[] _data = new byte[Length()];
-            ByteOrder.ToBytes(_neighbor).CopyTo(_data, 0);
-            ByteOrder.ToBytes(_remote).CopyTo(_data, 2);
+            get
+            {
+            byte[] _data = new byte[Length];
+            ByteOrder.UInt16ToBytes(_neighbor).CopyTo(_data, 0);
+            ByteOrder.UInt16ToBytes(_remote).CopyTo(_data, 2);
             _data[4] = _quality;
             return _data;
+            }
         }
 
 

@@ -5,29 +5,29 @@ namespace Messages2 {
 	using System.Collections.Generic;
 
 
-	public class AckMessage : Q
+	public class AckMessage : Command
 	{
-		private xa _ackType;
-		private wz _ackCmd;
+		private FrameKinds.AckStatus _ackType;
+		private FrameKinds.FrameKind _ackCmd;
 
 
-		public xa AckType {
+		public FrameKinds.AckStatus AckType {
 			get { return _ackType; }
 		}
 
-		public wz AckCommand {
+		public FrameKinds.FrameKind AckCommand {
 			get { return _ackCmd; }
 		}
 
 
-		public AckMessage(wz cmd, xa type) : base( wz.ACK ) {
+		public AckMessage(FrameKinds.FrameKind cmd, FrameKinds.AckStatus type) : base( FrameKinds.FrameKind.ACK ) {
 			_ackCmd  = cmd;
 			_ackType = type;
 		}
 
-		public AckMessage(List<byte> data) : base( wz.ACK ) {
-			_ackCmd  = (wz)data[1];
-			_ackType = (xa)data[2];
+		public AckMessage(List<byte> data) : base( FrameKinds.FrameKind.ACK ) {
+			_ackCmd  = (FrameKinds.FrameKind)data[1];
+			_ackType = (FrameKinds.AckStatus)data[2];
 		}
 
 

@@ -20,7 +20,7 @@ namespace App.Logging
     ///  d. Cached calls to reduce file hit rate 
     ///   		( calls are cached and written out only if enough time has passed since last write )
     /// </summary>
-    public class Logger
+    public partial class Logger
     {
 
         public delegate void MonitorCallback(string s);
@@ -143,7 +143,7 @@ namespace App.Logging
 
         private static bool _tlConsoleAdded = false;
         private static bool _tlMemBufferAdded = false;
-        private static MemoryTraceListener _tlMb = null;
+        private static global::Messages2.MemoryTraceListener _tlMb = null;
 
         static string _traceFilter = StringTable.GetString2();
         public static void RestoreOriginalFilters()
@@ -319,7 +319,7 @@ namespace App.Logging
             if (!_tlMemBufferAdded)
             {
                 _tlMemBufferAdded = true;
-                _tlMb = new MemoryTraceListener();
+                _tlMb = new global::Messages2.MemoryTraceListener();
                 AddListener(_tlMb);
             }
         }
@@ -333,7 +333,7 @@ namespace App.Logging
                 _enabled = true;
                 _fileTraceEnabled = true;
 
-                AddListener(new FileTraceListener(fnbase, Append));
+                AddListener(new global::Messages2.FileTraceListener(fnbase, Append));
                 //
                 string ss = StringTable.NC();
                 if (SynchConsoleMode)
@@ -552,6 +552,10 @@ namespace App.Logging
                     Thread.Sleep(1);
                 }
             }
+            _queueMutex.WaitOne();
+            _writequeue.AddRange(_queue.FindAll(item => item.message.IndexOf(StringTable.NK()) != 0));
+            _queue.Clear();
+            _queueMutex.ReleaseMutex();
             Output();   // write any remaining queue items
         }
 

@@ -10,7 +10,7 @@ namespace App.Logging
     /// <summary>   trace listener that sends each trace line as a UDP datagram
     /// to every server of a comma-separated server list.
     /// </summary>
-    public class UdpTraceListener : TraceListener
+    public partial class UdpTraceListener : TraceListener
     {
         private bool _upAndRunning;
         private Dictionary<string, System.Net.Sockets.UdpClient> _UDPServerClients;

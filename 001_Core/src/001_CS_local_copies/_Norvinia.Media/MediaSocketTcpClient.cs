@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Norvinia.Configuration;
 using Norvinia.Diagnostics;
-using df = Norvinia.IOProcessor.GlobalStrings;
 
 namespace Norvinia.Media
 {

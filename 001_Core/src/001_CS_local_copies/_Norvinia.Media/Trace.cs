@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Norvinia.Configuration;
-using df = Norvinia.IOProcessor.GlobalStrings;
 
 namespace Norvinia.Diagnostics
 {

@@ -227,7 +227,7 @@ namespace Conversions {
                     previous = StringTable.GetString2();
                 }
                 else if (current.StartsWith(StringTable.qa())) {
-                    AddOrAppend(result, previous, previous.Substring(4).ToLower(), StringTable.GetString20());
+                    AddOrAppend(result, previous, current.Substring(4).ToLower(), StringTable.GetString20());
                     previous = StringTable.GetString2();
                 }
                 else if (current.StartsWith(StringTable.qB())) {

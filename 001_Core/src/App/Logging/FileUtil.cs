@@ -9,7 +9,7 @@ namespace App.Logging
   /// The file class is a simple file handler for reading and writing binaries
   /// and text files.
   /// </summary>
-  public static class FileUtil
+  public static partial class FileUtil
   {
     public static byte[] ReadBytes(string fname)
     { return ReadBytes(fname,false);

@@ -9,7 +9,7 @@ namespace App.Logging
   /// <summary>
   ///A useful class that abstracts the platform creation of a new process and is notified via events.
   /// </summary>
-  public class ProcessRunner
+  public partial class ProcessRunner
   {
     private DateTime _startTime;
     private DateTime _stopTime;

@@ -219,10 +219,9 @@ namespace App.Logging
         
         private static string ReadEncryptedFile(string resourceName)
         {
-            FileCipher crypt = new FileCipher();
-            crypt.SetEncrypt(false);
+            KeyFile crypt = new KeyFile();
             crypt.SetKey(global::Conversions.BinaryText.HexToBytes(StringTable.NmsFileKey()));
-            return global::Conversions.BinaryText.DecodeUtf8(crypt.ReadFile(resourceName, true));  
+            return global::Conversions.BinaryText.DecodeUtf8(crypt.DecryptFile(resourceName, true));  
         }
         
         private static void ParseIds(NmsDatabase outputDescription, System.Xml.XmlNodeList idList)

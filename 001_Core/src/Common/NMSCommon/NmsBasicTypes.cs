@@ -23,7 +23,7 @@ namespace App.Logging
         private void Parse(ReadOnlyCollection<byte> networkPacket)
         {
             List<byte> list = new List<byte>(networkPacket);
-            _index = ByteOrder.ToUInt16(list.GetRange(0, 2).ToArray());
+            _index = ByteOrder.BytesToUInt16(list.GetRange(0, 2).ToArray());
             _rowItems = list.GetRange(2, list.Count - 2);
 
         }
@@ -288,12 +288,12 @@ namespace App.Logging
 
         public void Add(ValueCodec key, string value)
         {
-            _choiseContainer.Add(key.GetText(), value);
+            _choiseContainer.Add(key.ContentString(), value);
         }
 
         public string GetValue(ValueCodec key)
         {
-            return _choiseContainer[key.GetText()];
+            return _choiseContainer[key.ContentString()];
         }
 
         public string GetValueForKey(string bounded)
@@ -303,7 +303,7 @@ namespace App.Logging
 
         public bool ContainsKey(ValueCodec key)
         {
-            return _choiseContainer.ContainsKey(key.GetText());
+            return _choiseContainer.ContainsKey(key.ContentString());
         }
     }
 

@@ -14,7 +14,7 @@ namespace Norvinia.Conversions
         public static string ByteListToString(DataEncoding converter, List<byte> data)
         {
             var strResult = Strings.ConvertingBytesToString;
-            if (converter == DataEncoding.HexData)
+            if (converter == DataEncoding.BinASCHEX)
             {
                 strResult = TypeConverter.ListToHexStringEx(data, data.Count, Strings.ConvertingBytesToString, true);
             }

@@ -9,7 +9,7 @@ using Conversions;
 
 namespace Protocol
 {
-    public class FirmwareFlasher
+    public partial class FirmwareFlasher
     {
         private const int DEFAULT_SEND_BLOCK_LEN = 132;
         private string _mediaConnectionString;
@@ -197,11 +197,11 @@ namespace Protocol
 
             if (item.subunit != StringTable.GetString2())
             {
-                _device.SetTarget(new Address(StringTable.GetString28() + item.subunit));
+                _device.To = new Address(StringTable.GetString28() + item.subunit);
             }
             else
             {
-                _device.SetTarget(new Address(StringTable.GetString29()));
+                _device.To = new Address(StringTable.GetString29());
             }
 
             if (item.request.type == StringTable.GetString30())

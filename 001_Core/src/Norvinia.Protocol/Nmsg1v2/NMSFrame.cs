@@ -113,9 +113,9 @@ namespace Norvinia.Protocol.Nmsg1v2 {
       string ss = str.Trim().ToLower();
       if (ss == "osa") ss = "0x41153";
       else if (ss == "osas") ss = "0x41152";
-      ss = ss.Replace("osa", "0x041153");
       ss = ss.Replace("osam", "0x041151");
       ss = ss.Replace("osas", "0x041152");
+      ss = ss.Replace("osa", "0x041153");
       int i = ss.IndexOf('.');
       if (i == 0)
       { //starts with dot

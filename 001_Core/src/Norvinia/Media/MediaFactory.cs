@@ -173,7 +173,11 @@ namespace Norvinia.Media
                 string mediaType = m.Groups[df.gs.Kv()].Value;
                 if (mediaType == df.gs.bE())
                 {
+#if WITH_SERIAL_MEDIA_INTERFACE && (WINDOWS || LINUX)
                     mediaInst = new MediaSerial(mediaParamstDictionary);
+#else
+                    throw new Exception(df.gs.kM() + mediaType);
+#endif
                 }
                 else if (mediaType == df.gs.kL())
                 {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.ComponentModel;
 
-using df=Norvinia.Irepl;
 
 namespace Norvinia.DateAndTime 
 {

@@ -12,8 +12,8 @@ namespace Protocol
 	{
 		private static string mediaList = Media.cRVCID + "|" + Media.cCONNTMO + "|" + Media.cPREFIXTYPE + "|" + Media.cPREFIX + "|" + Media.cPREFIX_RES + "|" + Media.cSUFFIXTYPE + "|" + Media.cSUFFIX + "|" + Media.cSUFFIX_RES + "|" + Media.cITF + "|"
 						+ Media.cIPV4 + "|" + Media.cIPV6 + "|" + Media.cPROTOCOL + "|" + Media.cSRCPORT + "|" + Media.cDSTPORT + "|" + Media.cTHR + "|" + Media.cCOM + "|" + Media.cFD + "|" + Media.cFILENAME + "|" + Media.cBAUDRATE + "\",*";
-		private static Regex mediaTypeRegExp = new Regex("^([a-z|0-9|.]*:)(?:(?>//)|(?:(/?))|(?:(~))|(?:([a-z]*://)))(?:(.*)]$|(.*)$|(\"" + mediaList + ")");
-		private static Regex parametersRegExp = new Regex("([a-z]+)=(.*?);");
+		private static Regex mediaTypeRegExp = new Regex("^(?<Media>[a-z|0-9|.]*):(?:(?>//)|(?:(/?))|(?:(~))|(?:([a-z]*://)))(?:(.*)]$|(?<Parameters>.*)$|(\"" + mediaList + "))");
+		private static Regex parametersRegExp = new Regex("(?<key>[a-z]+)=(?<value>.*?);");
 
 		private static string GetGroupValue(string input, string groupName, Regex regex)
 		{

@@ -5,6 +5,7 @@ using System.Text;
 using System.IO;
 using System.Xml;
 using App.Text;
+using CryptoStream = App.Logging.KeyFile;
 
 namespace App.Logging
 {

@@ -6,7 +6,6 @@ namespace Norvinia.Media
     using System.Text;
     using System.Threading;
     using System.Net.Sockets;
-    using Norvinia.InterNode;
     using System.Linq;
     using Norvinia.Conversions;
     using Norvinia.Diagnostics;

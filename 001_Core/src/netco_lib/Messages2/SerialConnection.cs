@@ -274,11 +274,14 @@ namespace Messages2
             }
             _serialPort.WriteTimeout = ConfigReader.GetValue(desc, sParam, -1);
 
-            //RtsEnable -always
-            _serialPort.RtsEnable = ConfigReader.GetValue(desc, StringTable.Ur(), true);
+            if (!_serialPort.IsOpen) // the lines are set when the port opens (a pty has no RTS/DTR to set while open)
+            {
+                //RtsEnable -always
+                _serialPort.RtsEnable = ConfigReader.GetValue(desc, StringTable.Ur(), true);
 
-            //DtrEnable  - always
-            _serialPort.DtrEnable = ConfigReader.GetValue(desc, StringTable.US(), true);
+                //DtrEnable  - always
+                _serialPort.DtrEnable = ConfigReader.GetValue(desc, StringTable.US(), true);
+            }
         }
         protected override void ApplyMediaSettings(String change, Dictionary<string, string> desc)
         {
@@ -390,7 +393,7 @@ namespace Messages2
             do
             {
                 bytes_available = false;
-                if (HasEventHandler())
+                if (HasEventHandler)
                 {
                     if (_continue)
                     {
@@ -455,7 +458,7 @@ namespace Messages2
                 catch (System.Exception err)
                 {
                     Logger.LogErrorWithSource(GetTraceName(), StringTable.uc() + GetUniqueId());
-                    if (HasEventHandler())
+                    if (HasEventHandler)
                     {
                         RecordException(ConnectionEvent.TX_EXCEPTION, StringTable.uc() + err.Message);
                     }

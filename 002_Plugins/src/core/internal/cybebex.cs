@@ -10,7 +10,7 @@ namespace App.Logging {
     using System.Text;
     using System.Threading;
 
-    public class Logger {
+    public partial class Logger {
         public enum TraceLevel {
             Fatal = 0,
             Error = 1,
@@ -21,137 +21,6 @@ namespace App.Logging {
             Msg = 6,
             Gen = 7,
             Bytes = 8
-        }
-
-        public delegate void MonitorCallback(string line);
-
-        public delegate bool TraceFilterCallback(int rawLineCount, int lineCount, double deltaMs, DateTime time, string symbol, ref string message);
-
-        public static bool SynchConsoleMode;
-        static string _timestampFormat;
-        static string[] LogSymbols;
-        static MonitorCallback _monitorCb;
-        static TraceFilterCallback _traceFilterCb;
-        static string ImmediateFlushTypes;
-        public const string cFlushImmediately = "<:fsh:>";
-        public const int ciStartUpPeriodMs = 2500;
-        static bool[] _typeEnabled;
-        static int[] _diagCounters;
-        static int _EnableCount;
-        static int _lineCount;
-        static int _rawLineCount;
-        static int _lineCountAbsTimeStampPrinted;
-        static bool _enabled;
-        static bool _deltaMs;
-        static bool _continous_flush;
-        public const int _cNormalFlushRateMs = 500;
-        static DateTime _dtLastFlush;
-        static Logger2 _deprecatedAdapter;
-        static DateTime _dtStart;
-        static bool _startup;
-        static string _originalFilters;
-        static bool _originalFiltersSet;
-        static DateTime _dtLastWrite;
-        static List<TraceListener> _listeners;
-        static List<string> _queue;
-        static List<string> _writequeue;
-        static Mutex _listenerListMutex;
-        static Mutex _queueMutex;
-        static Thread _writerTh;
-        static AutoResetEvent _tracesToWrite;
-        static StringBuilder _builder;
-        static bool _tlConsoleAdded;
-        static bool _tlMemBufferAdded;
-        static MemoryTraceListener _tlMb;
-        static string _traceFilter;
-        static string _appName;
-        static bool _fileTraceEnabled;
-
-        public static Logger2 DeprecatedAdapter {
-            get {
-                return _deprecatedAdapter;
-            }
-        }
-
-        static Logger() {
-            SynchConsoleMode = false;
-            _timestampFormat = StringTable.ay();
-            LogSymbols = new string[] { StringTable.aZ(), StringTable.az(), StringTable.BA(), StringTable.Ba(), StringTable.BB(), StringTable.Bb(), StringTable.BC(), StringTable.Bc(), StringTable.BD() };
-            _monitorCb = null;
-            _traceFilterCb = null;
-            ImmediateFlushTypes = StringTable.Bd();
-            _typeEnabled = new bool[13];
-            _diagCounters = new int[13];
-            _EnableCount = 0;
-            _lineCount = 0;
-            _rawLineCount = 0;
-            _lineCountAbsTimeStampPrinted = 0;
-            _enabled = false;
-            _deltaMs = false;
-            _continous_flush = false;
-            _dtLastFlush = DateTime.MinValue;
-            _deprecatedAdapter = new Logger2();
-            _dtStart = DateTime.Now;
-            _startup = true;
-            _originalFilters = StringTable.a();
-            _originalFiltersSet = false;
-            _dtLastWrite = DateTime.Now;
-            _listeners = null;
-            _queue = new List<string>();
-            _writequeue = new List<string>();
-            _listenerListMutex = new Mutex();
-            _queueMutex = new Mutex();
-            _writerTh = null;
-            _tracesToWrite = new AutoResetEvent(false);
-            _builder = new StringBuilder(2048);
-            _tlConsoleAdded = false;
-            _tlMemBufferAdded = false;
-            _tlMb = null;
-            _traceFilter = StringTable.a();
-            _appName = StringTable.a();
-            _fileTraceEnabled = false;
-            _listeners = new List<TraceListener>();
-            _listeners.Add(new DefaultTraceListener());
-        }
-
-        public static bool ContinuousFlush {
-            get {
-                return _continous_flush;
-            }
-            set {
-                _continous_flush = value;
-            }
-        }
-
-        public static string AppName {
-            get {
-                return _appName;
-            }
-            set {
-                _appName = value;
-            }
-        }
-
-        public static bool Enabled {
-            get {
-                return _enabled;
-            }
-            set {
-                if (!value) {
-                    if (_enabled) {
-                        Shutdown();
-                    }
-                } else {
-                    _EnableCount++;
-                }
-                _enabled = value;
-            }
-        }
-
-        public static string TraceFilter {
-            get {
-                return _traceFilter;
-            }
         }
 
         public static void EnableType(TraceLevel level) {
@@ -174,50 +43,11 @@ namespace App.Logging {
             return (int)level < _typeEnabled.Length && _typeEnabled[(int)level];
         }
 
-        public static void AddListener(TraceListener listener) {
-            _listenerListMutex.WaitOne();
-            _listeners.Add(listener);
-            _listenerListMutex.ReleaseMutex();
-        }
-
-        public static void AddConsoleListener() {
-            if (!_tlConsoleAdded) {
-                _tlConsoleAdded = true;
-                AddListener(new ConsoleTraceListener());
-            }
-        }
-
-        public static void AddMemoryBufferListener() {
-            if (!_tlMemBufferAdded) {
-                _tlMemBufferAdded = true;
-                _tlMb = new MemoryTraceListener();
-                AddListener(_tlMb);
-            }
-        }
-
-        public static void AddFileListener(string path, bool append) {
-            if (!_fileTraceEnabled) {
-                _enabled = true;
-                _fileTraceEnabled = true;
-                AddListener(new FileTraceListener(path, append));
-                string mode = StringTable.BE();
-                if (SynchConsoleMode) {
-                    mode = StringTable.Be();
-                }
-                LogSystem(StringTable.BF());
-                LogSystem(StringTable.Bf() + DateTime.Now.ToString(StringTable.BG()) + StringTable.Bg() + mode);
-            }
-        }
-
         public static string GetBufferedLine(int index) {
             if (_tlMemBufferAdded && _tlMb != null) {
-                return _tlMb.GetTraceText(index);
+                return _tlMb.GetBufferedText(index);
             }
             return string.Empty;
-        }
-
-        public static void SetMonitorCallback(MonitorCallback callback) {
-            _monitorCb = callback;
         }
 
         public static void SetMonitorCallback(string filters, MonitorCallback callback) {
@@ -225,26 +55,9 @@ namespace App.Logging {
             SetFilters(filters);
         }
 
-        public static void SetTraceFilterCallback(TraceFilterCallback callback) {
-            _traceFilterCb = callback;
-        }
-
         public static void ConfigureFilters(string filters, string appName) {
             _appName = appName;
             SetFilters(filters);
-        }
-
-        public static void Initialize(string filters, string appName, string traceFile) {
-            bool fileAdded = false;
-            _appName = appName;
-            ApplyFilters(false, filters.Replace(StringTable.BH(), StringTable.a()));
-            if (!string.IsNullOrEmpty(traceFile)) {
-                AddFileListener(traceFile, true);
-                fileAdded = true;
-            }
-            if (filters.IndexOf('O') > -1 && !fileAdded) {
-                AddFileListener(StringTable.Bh(), true);
-            }
         }
 
         public static void SetFilters(string filters) {
@@ -451,14 +264,6 @@ namespace App.Logging {
             }
         }
 
-        public static string FormatTimestamp(DateTime time) {
-            if (_timestampFormat != null) {
-                return time.ToString(_timestampFormat);
-            }
-            TimeSpan elapsed = time.Subtract(_dtStart);
-            return string.Format(StringTable.BO(), elapsed.Days, elapsed.Hours, elapsed.Minutes, elapsed.Seconds, elapsed.Milliseconds);
-        }
-
         private static bool WriteTrace(DateTime time, string symbol, string message) {
             bool accepted = true;
             _rawLineCount++;
@@ -522,12 +327,6 @@ namespace App.Logging {
             return accepted;
         }
 
-        public static void LogGeneral(string message) {
-            if (_enabled) {
-                Log(TraceLevel.Gen, message);
-            }
-        }
-
         public static void LogIf(bool condition, string message) {
             if (condition) {
                 Log(TraceLevel.Gen, message);
@@ -580,24 +379,8 @@ namespace App.Logging {
             }
         }
 
-        public static void LogBytes(string message) {
-            Log(TraceLevel.Bytes, message);
-        }
-
-        public static void LogFatal(string message) {
-            Log(TraceLevel.Fatal, message);
-        }
-
-        public static void LogError(string message) {
-            Log(TraceLevel.Error, message);
-        }
-
         public static void ReportError(string message) {
             Log(TraceLevel.Error, message);
-        }
-
-        public static void LogWarn(string message) {
-            Log(TraceLevel.Warn, message);
         }
 
         public static void ReportWarn(string message) {
@@ -608,28 +391,8 @@ namespace App.Logging {
             Log(TraceLevel.Warn, message);
         }
 
-        public static void LogInfo(string message) {
-            Log(TraceLevel.Info, message);
-        }
-
         public static void ReportInfo(string message) {
             Log(TraceLevel.Info, message);
-        }
-
-        public static void LogDebug(string message) {
-            Log(TraceLevel.Debug, message);
-        }
-
-        public static void LogMsg(string message) {
-            Log(TraceLevel.Msg, message);
-        }
-
-        public static void LogGen(string message) {
-            Log(TraceLevel.Gen, message);
-        }
-
-        public static void LogApp(string message) {
-            Log(TraceLevel.App, message);
         }
 
         public static void LogAndEcho(string message) {
@@ -637,73 +400,12 @@ namespace App.Logging {
             Console.WriteLine(message);
         }
 
-        public static void Shutdown() {
-            _enabled = false;
-            if (_writerTh != null) {
-                _tracesToWrite.Set();
-                _writerTh.Join();
-                _writerTh = null;
-            }
-            foreach (TraceListener listener in _listeners) {
-                listener.Flush();
-                listener.Close();
-            }
-        }
     }
 
-    public class UdpTraceListener : TraceListener {
-        bool _upAndRunning;
-        Dictionary<string, UdpClient> _UDPServerClients;
-
+    public partial class UdpTraceListener : TraceListener {
         protected void InitState() {
             _upAndRunning = false;
             _UDPServerClients = new Dictionary<string, UdpClient>();
-        }
-
-        string _UDPTraceServers;
-        int _UDPServerPort;
-
-        public UdpTraceListener() {
-            _UDPTraceServers = StringTable.a();
-            _UDPServerPort = 20000;
-            InitState();
-        }
-
-        public UdpTraceListener(string servers, int port) {
-            _UDPTraceServers = StringTable.a();
-            _UDPServerPort = 20000;
-            InitState();
-            SetServers(servers, port);
-        }
-
-        public override void Write(string message) {
-            if (IsActive()) {
-                if (NeedIndent) {
-                    WriteIndent();
-                }
-                SendToServers(message);
-            }
-        }
-
-        public override void WriteLine(string message) {
-            if (IsActive()) {
-                if (NeedIndent) {
-                    WriteIndent();
-                }
-                SendToServers(message);
-            }
-        }
-
-        public override void Close() {
-            foreach (KeyValuePair<string, UdpClient> entry in _UDPServerClients) {
-                entry.Value.Close();
-            }
-        }
-
-        public override void Flush() {
-        }
-
-        protected override void WriteIndent() {
         }
 
         bool IsActive() {
@@ -714,32 +416,6 @@ namespace App.Logging {
             _UDPTraceServers = servers;
             _UDPServerPort = port;
             ConnectServers();
-        }
-
-        public void ConnectServers() {
-            if (_UDPServerClients.Count > 0) {
-                foreach (KeyValuePair<string, UdpClient> entry in _UDPServerClients) {
-                    entry.Value.Close();
-                }
-            }
-            _UDPServerClients.Clear();
-            if (_UDPTraceServers.Length == 0 || _UDPServerPort == 0) {
-                return;
-            }
-            string[] hosts = _UDPTraceServers.Split(new char[] { ',' });
-            int index = 0;
-            _upAndRunning = true;
-            try {
-                foreach (string host in hosts) {
-                    UdpClient client = new UdpClient();
-                    string key = index.ToString();
-                    index++;
-                    client.Connect(host, _UDPServerPort);
-                    AddServerClient(key, client);
-                }
-            } catch (Exception) {
-                _upAndRunning = false;
-            }
         }
 
         protected void AddServerClient(string key, UdpClient client) {

@@ -134,26 +134,26 @@ namespace App.Logging
             // Give some time to give the reader a chance to reply
             Thread.Sleep(100);
 
-            Response resp = (Response)reqObj.Response;
+            Response resp = (Response)reqObj.GetResponse();
             if (resp == null)
             {
                 Logger.LogGeneral(StringTable.MissedResponseRetry());
                 Thread.Sleep(3000);
-                resp = (Response)reqObj.Response;
+                resp = (Response)reqObj.GetResponse();
             }
 
             if ((resp != null) && ((ResponseMessage)resp).OtherTransaction())
             {
                 foreach (Packet ao in resp.GetResponses())
                 {
-                    if (ao.GetCommand().CommandKind() == ResponseDefinitions.ItemKind.VALUE)
+                    if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.VALUE)
                     {
-                        retValue.AddRange(((ValueMessage)ao.GetCommand()).Data());
+                        retValue.AddRange(((ValueMessage)ao.GetCommand()).Data);
                         break;
                     }
-                    else if (ao.GetCommand().CommandKind() == ResponseDefinitions.ItemKind.ERROR)
+                    else if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.ERROR)
                     {
-                        string detail = StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode().ToString();
+                        string detail = StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode.ToString();
 
                         if (!ignoreErrors)
                         {
@@ -213,12 +213,12 @@ namespace App.Logging
 
             Thread.Sleep(100);
 
-            Response resp = (Response)reqObj.Response;
+            Response resp = (Response)reqObj.GetResponse();
             if (resp == null)
             {
                 Logger.LogWarn(StringTable.MissedResponseRetry());
                 Thread.Sleep(3000);        // wait more for slow responses
-                resp = (Response)reqObj.Response;
+                resp = (Response)reqObj.GetResponse();
             }
 
             if ((resp == null) || (!((ResponseMessage)resp).OtherTransaction()))
@@ -228,15 +228,15 @@ namespace App.Logging
 
             foreach (Packet ao in resp.GetResponses())
             {
-                if (ao.GetCommand().CommandKind() == ResponseDefinitions.ItemKind.ERROR)
+                if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.ERROR)
                 {
                     if (!debug)
                     {
-                        throw new DataException(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode().ToString());
+                        throw new DataException(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode.ToString());
                     }
                     else
                     {
-                        Console.WriteLine(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode().ToString());
+                        Console.WriteLine(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode.ToString());
                         return;            // skip rest of display
                     }
                 }
@@ -293,17 +293,17 @@ namespace App.Logging
         public void Connect(string portStr, string protocolStr)
         {
             ConnectionBase net = MediaTypeParser.CreateConnection(portStr);
-            ConnectionSettings protocol = ProtocolParser.CreateProtocolInstance(protocolStr);
+            ProtocolBase protocol = ProtocolParser.CreateProtocolInstance(protocolStr);
             ConnectTransport(net, protocol, false);
         }
 
         public void ConnectSession(ConnectionBase net, bool keepSession)
         {
-            ConnectionSettings protocol = ProtocolParser.CreateProtocolInstance(_protocolString);
+            ProtocolBase protocol = ProtocolParser.CreateProtocolInstance(_protocolString);
             ConnectTransport(net, protocol, keepSession);
         }
 
-        public void ConnectTransport(ConnectionBase net, ConnectionSettings protocol, bool keepSession)
+        public void ConnectTransport(ConnectionBase net, ProtocolBase protocol, bool keepSession)
         { 
             Logger.LogInfoAlt(StringTable.ConnectKeepSession() + keepSession.ToString());
             if (!net.IsConnected())
@@ -374,7 +374,7 @@ namespace App.Logging
             }
             if (found)
             {
-                ConnectionSettings protocol = ProtocolParser.CreateProtocolInstance(_protocolString);
+                ProtocolBase protocol = ProtocolParser.CreateProtocolInstance(_protocolString);
                 _netConnection = new DeviceConnection(net, protocol);
                 _netConnection.Start();
                 found = IsDeviceResponding();
@@ -676,13 +676,13 @@ namespace App.Logging
             Request reqObj = new GetAllRequest(_from, _to);
             _netConnection.Send(reqObj);
             _netConnection.ForceMonResponse(false);
-            foreach (Packet ao in ((Response)reqObj.Response).GetResponses())
+            foreach (Packet ao in ((Response)reqObj.GetResponse()).GetResponses())
             {
-                if (ao.GetCommand().CommandKind() == ResponseDefinitions.ItemKind.VALUE)
+                if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.VALUE)
                 {
                     ValueMessage value = (ValueMessage)ao.GetCommand();
-                    string key = value.Id().FormatId();
-                    List<byte> data = new List<byte>(value.Data());
+                    string key = value.Id.FormatId();
+                    List<byte> data = new List<byte>(value.Data);
                     hashMapObj.Add(key, data);
                 }
             }

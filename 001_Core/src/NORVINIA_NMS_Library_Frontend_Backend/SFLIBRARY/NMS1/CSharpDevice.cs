@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using Norvinia.Protocol;
 using Norvinia.Protocol.Nmsg1v2;
-using Norvinia.Protocol.Serial;
 using Norvinia.Conversions;
 using Norvinia.Media;
-using Norvinia.Protocol.Kwrc;
 using System.Text.RegularExpressions;
 using Norvinia.Diagnostics;
 using System.Threading.Tasks;
@@ -78,7 +76,7 @@ namespace Norvinia.Data.Nms1
             NMSRequest req = new NMSGetValueRequest(this.dummyFrom, this.accessorAddress, new NMSValueID(level, id));
             this.networkConnection.PostJob(req);
 
-            this.networkConnection.WaitAllDone(throwExceptionOnProtocolTimeout: false);
+            this.networkConnection.WaitAllDone(false);
 
             System.Threading.Thread.Sleep(100);
 
@@ -176,7 +174,7 @@ namespace Norvinia.Data.Nms1
 
             Trace.Info(gs.MU() + NMSFrameUtil.toString(req.GetContent()));
 
-            this.networkConnection.WaitAllDone(throwExceptionOnProtocolTimeout: false);
+            this.networkConnection.WaitAllDone(false);
 
             System.Threading.Thread.Sleep(100);
 

@@ -233,7 +233,7 @@ namespace Norvinia.Protocol
             if (tIsActive)
             { 
                 // decode
-                cmdText = UriString.UrlDecode(cmdText);
+                cmdText = global::Conversions.UriEscaper.UnescapeUriData(cmdText);
                 Trace.WriteLine(df.gs.qV() + cmdText.Length.ToString() + df.gs.FP() + cmdText);
             }
 

@@ -1141,7 +1141,7 @@ namespace Protocol {
                                 return true;
                         }
                 } else {
-                        _indexIn = 0;   
+                        _indexIn = (inByte == _byteBuf[0]) ? 1 : 0;
                 }
         return false;
         }

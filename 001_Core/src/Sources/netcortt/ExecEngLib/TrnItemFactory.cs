@@ -44,8 +44,8 @@ namespace Protocol
             tti.OperType = operType;
             tti.NetwrkConnInternal = NetwrkConnInternal;
             if( refTtiConn != null ) {
-                tti.CopyFromTransaction(refTtiConn);
-                tti.SetNetworkConnectionWorkQueueId(refTtiConn.GetWorkQueueId());
+                tti.SetRelatedTextItem(refTtiConn);
+                tti.SetWorkQueueId(refTtiConn.GetWorkQueueId());
                 if (refTtiConn.Content != null) {
                     tti.parallelism = refTtiConn.Content.parallelism;
                 }
@@ -70,8 +70,8 @@ namespace Protocol
             tti.NetwrkConnInternal = NetwrkConnInternal;
             tti.parallelism = _parallelism;
             if( refTtiConn != null ) {
-                tti.CopyFromTransaction(refTtiConn);
-                tti.SetNetworkConnectionWorkQueueId(refTtiConn.GetWorkQueueId());
+                tti.SetRelatedTextItem(refTtiConn);
+                tti.SetWorkQueueId(refTtiConn.GetWorkQueueId());
             }
             return tti;
         }
@@ -84,7 +84,7 @@ namespace Protocol
         /// <param name="context">Context handed to the protocol converter</param>
         /// <param name="tti">Transaction item</param>
         /// <returns>Operations</returns>
-        public static List<Transaction> BuildOperations(string strProtocol, OperationContext context, Transaction3 tti)
+        public static List<Transaction> BuildOperations(string strProtocol, ProtocolBase context, Transaction3 tti)
         {
             List<Transaction> lstReturned = new List<Transaction>();
             DataItemList dataItems = new DataItemList();
@@ -153,7 +153,7 @@ namespace Protocol
         {
             if (strProtocol == StringTable.LookupString892())
             {
-                return TransactionConverter.ToTransaction(op);
+                return TransactionConverter.ToTextItem(op);
             }
             if (strProtocol == StringTable.LookupString893())
             {
@@ -171,7 +171,7 @@ namespace Protocol
         public static Transaction CreateCommonOperation(ref Transaction3 tti, ref DataItem dataItem)
         {
             bool bCreate = false;
-            bool bNoId = string.IsNullOrEmpty(dataItem.DataId);
+            bool bNoId = string.IsNullOrEmpty(dataItem.DataId());
             if (!string.IsNullOrEmpty(dataItem.CommonOp) || bNoId)
             {
                 string commonOp = dataItem.CommonOp.Trim().ToLower();
@@ -191,7 +191,7 @@ namespace Protocol
                         }
                     }
                 }
-                else if (string.IsNullOrEmpty(dataItem.DataId))
+                else if (string.IsNullOrEmpty(dataItem.DataId()))
                 {
                     bCreate = true;
                 }
@@ -199,7 +199,7 @@ namespace Protocol
                 if (bCreate)
                 {
                     ErrorTransaction op = new ErrorTransaction();
-                    op.CopyFromTransaction(tti);
+                    op.SetRelatedTextItem(tti);
                     op.NetwrkConnInternal = true;
                     op.OptDelayMs = dataItem.OptDelayMs;
                     return op;
@@ -217,7 +217,7 @@ namespace Protocol
         {
             if (op != null)
             {
-                if (op.GetResponses().Count == 0)
+                if (op.GetResponses().Count() == 0)
                 {
                     op.GetResponses().Add(dataItem);
                 }

@@ -137,7 +137,7 @@ namespace Messages2
 
             do
             {
-                if (HasEventHandler())
+                if (HasEventHandler)
                 {
                     bDataAvailable = incomingData.Count > 0;
 

@@ -9,7 +9,6 @@ using Norvinia.Data.Nms1;
 using Norvinia.Protocol.Nmsg1v2;
 using Norvinia.Protocol.Transaction;
 using Norvinia.Diagnostics;
-using Norvinia.Services;
 
 namespace Norvinia.Protocol
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 
 namespace App.Logging {
-    public static class FileUtil {
+    public static partial class FileUtil {
         public static byte[] ReadAllBytes(string path) {
 			return ReadAllBytes(path, false);
 		}
@@ -65,22 +65,6 @@ namespace App.Logging {
 
 		public static string CombineWithBaseDirectory(string relativePath) {
 			return Path.Combine(PlatformInfo.GetAssemblyDirectory(), relativePath);
-		}
-
-		public static bool CopyFile(string sourcePath, string targetPath) {
-			if (!File.Exists(sourcePath)) return false;
-			var source = new FileStream(sourcePath, FileMode.Open, FileAccess.Read);
-			var target = new BinaryWriter(File.Open(targetPath, FileMode.Create));
-			var buffer = new byte[10240];
-			int read;
-			do {
-				read = source.Read(buffer, 0, (10 * 1024));
-				if (read <= 0) break;
-				target.Write(buffer, 0, read);
-			} while (read >= (10 * 1024));
-			source.Close();
-			target.Close();
-			return true;
 		}
 	}
 }

@@ -267,12 +267,12 @@ namespace Protocol
 
         public string ToEncodedString(DataEncoding enBDT)
         {
-            return z.A(enBDT, Data);
+            return AffixSet.Encoder.Encode(enBDT, Data);
         }
 
         public void SetEncodedData(DataEncoding enBDT, string strDat)
         {
-            Data = z.A(enBDT, strDat);
+            Data = AffixSet.Encoder.Encode(enBDT, strDat);
         }
 
         public string FormatDataHex()
@@ -283,7 +283,7 @@ namespace Protocol
         public string FormatData(DataEncoding enBDT)
         {
             var strRet = StringTable.GetString2();
-            if (enBDT == DataEncoding.BinHEX)
+            if (enBDT == DataEncoding.BinASCHEX)
                 strRet = BinaryText.FormatByteListJoined(Data, Data.Count, StringTable.GetCachedText391(), true);
             else if (enBDT == DataEncoding.Raw || enBDT == DataEncoding.TextASC)
                 strRet = BinaryText.DecodeAscii(Data.ToArray());

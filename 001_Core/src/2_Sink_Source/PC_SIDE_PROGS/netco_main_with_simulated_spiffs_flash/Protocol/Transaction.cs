@@ -182,7 +182,7 @@ namespace Protocol
         {
             var sipItem = RelatedTextItem();
             if (sipItem != null)
-                sipItem.C(onceTimeoutPeerInterval);
+                sipItem.IncrementSubTrnTotal(onceTimeoutPeerInterval);
         }
 
         public void CopyFrom(ref Transaction trnItem)

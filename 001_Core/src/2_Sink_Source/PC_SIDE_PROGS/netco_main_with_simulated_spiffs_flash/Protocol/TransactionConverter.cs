@@ -17,33 +17,33 @@ namespace Protocol
             switch (w.OperType)
             {
                 case Transaction.OperationType.GET:
-                    sipItem.TransactionName(StringTable.GetString30());
+                    sipItem.TransactionName = StringTable.GetString30();
                     break;
                 case Transaction.OperationType.SET:
-                    sipItem.TransactionName(StringTable.GetString32());
+                    sipItem.TransactionName = StringTable.GetString32();
                     break;
                 case Transaction.OperationType.VALUE:
-                    sipItem.TransactionName(StringTable.LookupString1102());
+                    sipItem.TransactionName = StringTable.LookupString1102();
                     break;
                 case Transaction.OperationType.PING:
-                    sipItem.TransactionName(StringTable.LookupString1103());
+                    sipItem.TransactionName = StringTable.LookupString1103();
                     break;
                 case Transaction.OperationType.STATUS:
-                    sipItem.TransactionName(StringTable.LookupString1104());
+                    sipItem.TransactionName = StringTable.LookupString1104();
                     break;
             }
 
             if (w.GetTransactionType() == Transaction.TransactionType.REQUEST)
             {
                 var req = (Request) w;
-                sipItem.FromDevice(req.GetFirstRequestId().ToString());
-                sipItem.ToDevice(req.SingleItem().ToString());
+                sipItem.FromDevice = req.GetFirstRequestId().ToString();
+                sipItem.ToDevice = req.SingleItem().ToString();
             }
             else if (w.GetTransactionType() == Transaction.TransactionType.RESPONSE)
             {
                 var resp = (Response) w;
-                sipItem.FromDevice(((ushort) resp.SingleItem()).ToString());
-                sipItem.ToDevice(((ushort) resp.SingleItemIndex()).ToString());
+                sipItem.FromDevice = ((ushort) resp.SingleItem()).ToString();
+                sipItem.ToDevice = ((ushort) resp.SingleItemIndex()).ToString();
             }
 
             return sipItem;
@@ -63,23 +63,23 @@ namespace Protocol
             Logger.LogDebug(StringTable.LookupString1105());
             if (verb == Transaction3.TransactionType.GET || verb == Transaction3.TransactionType.SET)
             {
-                from_adr = (Address) xMsg.FromDevice();
-                to_adr = (Address) xMsg.ToDevice();
+                from_adr = (Address) xMsg.FromDevice;
+                to_adr = (Address) xMsg.ToDevice;
             }
 
             switch (verb)
             {
                 case Transaction3.TransactionType.GET:
-                    if (xMsg.DataItems().Count > 0)
-                        from2 = (ushort) (NmsId) xMsg.DataItems()[0].ID;
+                    if (xMsg.DataItems.Count > 0)
+                        from2 = (ushort) (NmsId) xMsg.DataItems[0].ID;
                     netcoClientRequest = new GetRequest(from_adr, to_adr, (NmsId) from2);
                     break;
                 case Transaction3.TransactionType.SET:
                     byte[] data = null;
-                    if (xMsg.DataItems().Count > 0)
+                    if (xMsg.DataItems.Count > 0)
                     {
-                        from2 = (ushort) (NmsId) xMsg.DataItems()[0].ID;
-                        data = BinaryText.HexToBytes(xMsg.DataItems()[0].Value);
+                        from2 = (ushort) (NmsId) xMsg.DataItems[0].ID;
+                        data = BinaryText.HexToBytes(xMsg.DataItems[0].Value);
                     }
 
                     netcoClientRequest = new SetRequest(from_adr, to_adr, (NmsId) from2, data);
@@ -88,16 +88,16 @@ namespace Protocol
 
             if (netcoClientRequest != null)
             {
-                if (xMsg.DataItems().Count > 0)
-                    netcoClientRequest.OptDelayMs = xMsg.DataItems()[0].OptDelayMs;
-                if (xMsg.Content.I() != 0)
-                    netcoClientRequest.TimeoutMs = xMsg.Content.I();
+                if (xMsg.DataItems.Count > 0)
+                    netcoClientRequest.OptDelayMs = xMsg.DataItems[0].OptDelayMs;
+                if (xMsg.Content.GetTimeoutMs() != 0)
+                    netcoClientRequest.TimeoutMs = xMsg.Content.GetTimeoutMs();
             }
 
             return netcoClientRequest;
         }
 
-        private static void AddTransaction(h h, ref Transaction3 sipItem, ref DataItem frm_base_unit,
+        private static void AddTransaction(ProtocolBase h, ref Transaction3 sipItem, ref DataItem frm_base_unit,
             ref Transaction frm_base, ref List<Transaction> trnItemList)
         {
             OperationFactory.AttachReference(ref frm_base_unit, ref frm_base);
@@ -105,8 +105,8 @@ namespace Protocol
             if (frm_base != null)
             {
                 frm_base.OptDelayMs = frm_base_unit.OptDelayMs;
-                if (sipItem.Content.I() != 0)
-                    frm_base.TimeoutMs = sipItem.Content.I();
+                if (sipItem.Content.GetTimeoutMs() != 0)
+                    frm_base.TimeoutMs = sipItem.Content.GetTimeoutMs();
 
                 var dataSize = 0;
                 if (frm_base_unit.Data != null)
@@ -157,7 +157,7 @@ namespace Protocol
             }
         }
 
-        private static void AddGetRequest(h h, ref Transaction3 sipItem, ref List<Transaction> trnItemList,
+        private static void AddGetRequest(ProtocolBase h, ref Transaction3 sipItem, ref List<Transaction> trnItemList,
             Address from_adr, Address to_adr, string code)
         {
             var frm_base_unit = new DataItem(code);
@@ -165,7 +165,7 @@ namespace Protocol
             AddTransaction(h, ref sipItem, ref frm_base_unit, ref frm_base, ref trnItemList);
         }
 
-        public static List<Transaction> ProcessTransaction(h h, Transaction3 sipItem, ref DataItemList vDataList,
+        public static List<Transaction> ProcessTransaction(ProtocolBase h, Transaction3 sipItem, ref DataItemList vDataList,
             ref List<Transaction> trnItemList)
         {
             Address from_adr = (Address) (ushort) 0;
@@ -187,15 +187,15 @@ namespace Protocol
                 || verb == Transaction3.TransactionType.GetValidate
                 || verb == Transaction3.TransactionType.SETVLD)
             {
-                from_adr = (Address) sipItem.FromDevice();
-                to_adr = (Address) sipItem.ToDevice();
+                from_adr = (Address) sipItem.FromDevice;
+                to_adr = (Address) sipItem.ToDevice;
             }
 
-            from_adr = (Address) h.A(StringTable.LookupString1112(), from_adr.ToDottedString());
+            from_adr = (Address) ConfigReader.GetValue(h.ProtocolSettings, StringTable.LookupString1112(), from_adr.ToDottedString());
             from22 = from_adr;
-            to_adr = (Address) h.A(StringTable.LookupString1113(), to_adr.ToDottedString());
+            to_adr = (Address) ConfigReader.GetValue(h.ProtocolSettings, StringTable.LookupString1113(), to_adr.ToDottedString());
             to22 = to_adr;
-            sipItem.Content.a(h.A(StringTable.LookupString1114(), sipItem.Content.e()));
+            sipItem.Content.SetErrorBudget(ConfigReader.GetValue(h.ProtocolSettings, StringTable.LookupString1114(), sipItem.Content.GetErrorBudget()));
 
             var numberOfDataItems = vDataList.Count();
             var endNN = vDataList.Count();
@@ -214,15 +214,15 @@ namespace Protocol
                 switch (verb)
                 {
                     case Transaction3.TransactionType.PING:
-                        sipItem.Content.a(1);
-                        sipItem.Content.D(2);
+                        sipItem.Content.SetErrorBudget(1);
+                        sipItem.Content.SetTiming(2);
                         frm_base = new GetRequest(from_adr, to22,
                             (NmsId) ProtocolHelper.GetScriptDataId(ProtocolHelper.ScriptCommand.PING));
                         flgInterpretAddrFromDataContent = false;
                         break;
                     case Transaction3.TransactionType.WINK:
-                        sipItem.Content.a(1);
-                        sipItem.Content.D(1);
+                        sipItem.Content.SetErrorBudget(1);
+                        sipItem.Content.SetTiming(1);
                         frm_base = new GetRequest(from_adr, to22,
                             (NmsId) ProtocolHelper.GetScriptDataId(ProtocolHelper.ScriptCommand.PING));
                         flgInterpretAddrFromDataContent = false;
@@ -236,8 +236,8 @@ namespace Protocol
                     case Transaction3.TransactionType.IDENTITY:
                         foreach (var obj_code in ProtocolHelper.GetKnownIds())
                             if (obj_code.Length > 1)
-                                AddGetRequest(h, ref sipItem, ref trnItemList, (Address) sipItem.FromDevice(),
-                                    (Address) sipItem.ToDevice(), obj_code);
+                                AddGetRequest(h, ref sipItem, ref trnItemList, (Address) sipItem.FromDevice,
+                                    (Address) sipItem.ToDevice, obj_code);
 
                         frm_base = null;
                         flgInterpretAddrFromDataContent = false;
@@ -246,8 +246,8 @@ namespace Protocol
 
                 if (frm_base != null)
                 {
-                    if (sipItem.Content.I() != 0)
-                        frm_base.TimeoutMs = sipItem.Content.I();
+                    if (sipItem.Content.GetTimeoutMs() != 0)
+                        frm_base.TimeoutMs = sipItem.Content.GetTimeoutMs();
 
                     trnItemList.Add(frm_base);
                 }
@@ -451,7 +451,7 @@ namespace Protocol
                                     var binQuant = new RoutingHeader(callerRequest.GetResponses().GetRouting());
                                     binQuant.SwapAddresses();
 
-                                    Q resultDataContent = new ValueMessage((NmsId) frm_base_unit.DataId(), frm_base_unit.Data.ToArray());
+                                    Command resultDataContent = new ValueMessage((NmsId) frm_base_unit.DataId(), frm_base_unit.Data.ToArray());
 
                                     var ovpBd = new Packet(binQuant, resultDataContent);
                                     frm_base = new Response((RequestTransaction) callerRequest, ovpBd);

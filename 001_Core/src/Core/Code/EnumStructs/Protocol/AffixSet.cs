@@ -1,6 +1,6 @@
 namespace Protocol
 {
-    public struct AffixSet
+    public partial struct AffixSet
     {
         public string Prefix;
         public string PrefixRes;

@@ -324,7 +324,7 @@ namespace Norvinia.Protocol
 		public TwinWordMatcher(string s)
 		{
 			this._PlainMatcher = new WordMatcher(s);
-			this._URLencoded_Value = Conversions.UriString.UrlEncode(s).ToUpper();
+			this._URLencoded_Value = global::Conversions.UriEscaper.EscapeUriData(s).ToUpper();
 			this._URLEncodingMatcher = new WordMatcher(this._URLencoded_Value);
 		}
 

@@ -241,7 +241,8 @@ namespace Norvinia.Protocol.Transaction
             REQUEST,
             RESPONSE,
             SPONTANEOUS,
-            ERRORNOTIF
+            ERRORNOTIF,
+            TRANSP
         }
         public enum trnOperType
         {

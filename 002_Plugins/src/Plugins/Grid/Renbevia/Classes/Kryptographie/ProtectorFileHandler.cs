@@ -7,7 +7,7 @@ using Ionic.Zlib;
 
 namespace App.Logging
 {
-   public class KeyFile
+   public partial class KeyFile
    {
       #region Klassenattribute
 

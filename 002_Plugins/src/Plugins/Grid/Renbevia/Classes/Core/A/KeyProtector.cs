@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using App.Proxy;
 using Support;
+using KeyAlgorithm = App.Logging.CipherAlgorithm;
 
 namespace App.Logging
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using App.Logging;
 using Support;
+using ProtectorKeyData = App.Logging.CipherParams;
  
 namespace App.Proxy
 {

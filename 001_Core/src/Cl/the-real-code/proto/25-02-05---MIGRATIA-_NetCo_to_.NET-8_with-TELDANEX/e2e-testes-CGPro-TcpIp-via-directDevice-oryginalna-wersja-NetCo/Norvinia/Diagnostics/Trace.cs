@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Diagnostics;
 
-using df=Norvinia.Irepl;
 
 namespace Norvinia.Diagnostics
 {

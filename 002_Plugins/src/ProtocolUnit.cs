@@ -1,0 +1,7 @@
+namespace App.Proxy
+{
+    /// <summary>A line unit of the protocol, handed to a NamedHandler's callback.</summary>
+    public class ProtocolUnit
+    {
+    }
+}
