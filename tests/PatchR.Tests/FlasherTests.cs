@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using App.Logging;
@@ -56,25 +55,12 @@ namespace PatchR.Tests
         // The program as a user starts it: its own process, "--name value" switches; the exit code as the shell sees it.
         private int Run(out string output, params string[] switches)
         {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = _dir, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(typeof(Installer).Assembly.Location);
-            for (int i = 0; i < switches.Length; i++)
-            {
-                start.ArgumentList.Add(i % 2 == 0 ? StringTable.GetString236() + switches[i] : switches[i]);
-            }
-            start.ArgumentList.Add(StringTable.GetString236() + StringTable.GetString218());
-            start.ArgumentList.Add(StringTable.GetString20());
-            using (Process process = Process.Start(start))
-            {
-                output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return process.ExitCode;
-            }
+            return InstallerProcess.RunSwitches(_dir, out output, switches);
         }
 
         private static int Exit(ErrorCode code)
         {
-            return (int)code & 0xFF;
+            return InstallerProcess.ExitCode(code);
         }
 
         private string Firmware(byte[] image, string module = Module)

@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.IO;
-using System.Reflection;
 using App.Text;
 using Conversions;
 using Protocol;
@@ -13,29 +11,9 @@ namespace PatchR.Tests
     {
         private const int EC_HELP = 9;
 
-        // Runs the program's Main as a start from the shell does and returns its exit code and what it printed.
-        // The switches registered by an earlier Run are taken back first (CommandLine keeps them in static lists).
         private static int RunMain(out string output, params string[] args)
         {
-            foreach (string name in new[] { "switchCollection", "shortNames" })
-            {
-                IList list = (IList)typeof(CommandLine).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                while (list.Count > 2)
-                    list.RemoveAt(2);
-            }
-
-            TextWriter saved = Console.Out;
-            StringWriter captured = new StringWriter();
-            Console.SetOut(captured);
-            try
-            {
-                return (int)typeof(Installer).Assembly.EntryPoint.Invoke(null, new object[] { args });
-            }
-            finally
-            {
-                Console.SetOut(saved);
-                output = captured.ToString();
-            }
+            return InstallerProcess.Run(Path.GetTempPath(), out output, args);
         }
 
         private static string MissingFile()

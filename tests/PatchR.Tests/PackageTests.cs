@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using App.Logging;
@@ -108,24 +107,9 @@ namespace PatchR.Tests
             return WritePackage(_dir, out bootFile, out appFile);
         }
 
-        // The program as it is started: its own process, since the switches are registered once a process.
         private int RunProgram(out string output, params string[] switches)
         {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = _dir, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(typeof(Installer).Assembly.Location);
-            for (int i = 0; i < switches.Length; i += 2)
-            {
-                start.ArgumentList.Add(StringTable.GetString236() + switches[i]);
-                start.ArgumentList.Add(switches[i + 1]);
-            }
-            start.ArgumentList.Add(StringTable.GetString236() + StringTable.GetString218());
-            start.ArgumentList.Add(StringTable.GetString20());
-            using (Process process = Process.Start(start))
-            {
-                output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return process.ExitCode;
-            }
+            return InstallerProcess.RunSwitches(_dir, out output, switches);
         }
 
         [Fact]
@@ -167,7 +151,7 @@ namespace PatchR.Tests
 
             int result = RunProgram(out output, StringTable.GetString203(), package, StringTable.GetString220(), StringTable.GetString231());
 
-            Assert.Equal((int)ErrorCode.EC_FILE_READ, result);
+            Assert.Equal(InstallerProcess.ExitCode(ErrorCode.EC_FILE_READ), result);
             Assert.Contains(StringTable.GetString230(), output);
         }
 

@@ -34,7 +34,7 @@ namespace App.Text
 
         public static string GetString235()
         {
-            return ", ";
+            return ",";
         }
 
         public static string GetString304()
