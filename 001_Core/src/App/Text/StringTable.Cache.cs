@@ -40,7 +40,7 @@ namespace App.Text
                 case 647: text = "reconnect"; break;
                 case 651: text = "1"; break;
                 case 669: text = "VIRT_CLOSE"; break;
-                case 682: text = " rcB="; break;
+                case 682: text = ", B: "; break;
                 case 712: text = ", "; break;
                 case 741: text = ": "; break;
                 default: throw new ArgumentOutOfRangeException(nameof(index), index, null);

@@ -29,7 +29,7 @@ namespace App.Text
 
         public static string GetString202()
         {
-            return ": ";
+            return " = ";
         }
 
         public static string GetString235()
@@ -444,7 +444,7 @@ namespace App.Text
 
         public static string LookupString1094()
         {
-            return "no-response";
+            return "flags:nr";
         }
 
         public static string LookupString1095()
@@ -454,7 +454,7 @@ namespace App.Text
 
         public static string LookupString1096()
         {
-            return "multi-cast";
+            return "flags:mc";
         }
 
         public static string LookupString1097()
@@ -474,7 +474,7 @@ namespace App.Text
 
         public static string LookupString1100()
         {
-            return "send-mode";
+            return "flags:sm";
         }
 
         public static string LookupString1101()
@@ -579,22 +579,22 @@ namespace App.Text
 
         public static string GetString1171()
         {
-            return "norvinia_nmsg1p2";
+            return "norvinia_nmsg1p2:";
         }
 
         public static string GetString1172()
         {
-            return "Error in ";
+            return "Error occurred in ";
         }
 
         public static string GetString1173()
         {
-            return " at ";
+            return " (";
         }
 
         public static string GetString1174()
         {
-            return ", count ";
+            return "), count ";
         }
 
         public static string GetString1175()
@@ -604,7 +604,7 @@ namespace App.Text
 
         public static string GetString1176()
         {
-            return " at ";
+            return " (";
         }
 
         public static string LookupString1177()
@@ -1039,7 +1039,7 @@ namespace App.Text
 
         public static string GetRouteCostALabel()
         {
-            return "Route cost: ";
+            return "Route cost A: ";
         }
 
         public static string GetRssiRecordId()
@@ -1099,7 +1099,7 @@ namespace App.Text
 
         public static string IdListEnd()
         {
-            return "]\r\n";
+            return "]\r\n}\r\n";
         }
 
         public static string IdListStart()
