@@ -478,19 +478,19 @@ namespace Conversions
                         case FrameKinds.FrameKind.ERROR:
                             {
                                 ErrorMessage errframe = (ErrorMessage)frame.GetCommand();
-                                ushort errcode = (ushort)errframe.ErrorCode;
+                                ushort errcode = (ushort)errframe.ErrorCode();
                                 pval = trnctx._req.OperName().FormatId();
                                 perrq = StringTable.LookupString1950() + errcode.ToString() + StringTable.GetString8() + errframe.ErrorText();
                             }
                             break;
                         case FrameKinds.FrameKind.SETVAL:
-                            pval = ((SetValueRequest)frame.GetCommand()).Id.FormatId();
+                            pval = ((SetValueRequest)frame.GetCommand()).Id().FormatId();
                             break;
                         case FrameKinds.FrameKind.GETVAL:
-                            pval = ((GetValueRequest)frame.GetCommand()).Id.FormatId();
+                            pval = ((GetValueRequest)frame.GetCommand()).Id().FormatId();
                             break;
                         case FrameKinds.FrameKind.VALUE:
-                            pval = ((ValueMessage)frame.GetCommand()).Id.FormatId();
+                            pval = ((ValueMessage)frame.GetCommand()).Id().FormatId();
                             break;
                         case FrameKinds.FrameKind.ACK:
                             // k tomu nemuzu nic rict...
@@ -586,7 +586,7 @@ namespace Conversions
             if (rplAck)
             {
                 AckMessage ackrpl = (AckMessage)olo.GetCommand();
-                if (ProtocolHelper.IsSyncDetectionId(reqPayload.GetDestAddress().ToDottedString()) == false || ackrpl.AckType == FrameKinds.AckStatus.ACK_OK)
+                if (ProtocolHelper.IsSyncDetectionId(reqPayload.GetDestAddress().ToDottedString()) == false || ackrpl.AckType() == FrameKinds.AckStatus.ACK_OK)
                 {
                     if (!(olo.GetDestAddress().Matches(reqPayload.GetDestAddress()) && olo.GetSourceAddress().Matches(reqPayload.GetSourceAddress())))
                     {

@@ -46,7 +46,7 @@ namespace Protocol {
                         GetValueRequest getreq = (GetValueRequest)req.GetCommand();
                         break;
                     case FrameKinds.FrameKind.SETVAL:
-                        if (((SetValueRequest)req.GetCommand()).Id.FormatId() == StringTable.LookupString857())
+                        if (((SetValueRequest)req.GetCommand()).Id().FormatId() == StringTable.LookupString857())
                         {
                             ret = HandleGetAllResponse;
                         }
@@ -79,8 +79,8 @@ namespace Protocol {
                 if (thisJob.got_values == 1)
                 {
                     ushort lenct = 0;
-                    Logger.LogDebug(procprefix + ctx.GetName() + StringTable.LookupString859() + valuexx.Data.Count.ToString());
-                    if (valuexx.Data.Count >= 2)
+                    Logger.LogDebug(procprefix + ctx.GetName() + StringTable.LookupString859() + valuexx.Data().Count.ToString());
+                    if (valuexx.Data().Count >= 2)
                     {
                         // prvni odpoved je vzdy pocet zaznamu
                         byte[] tt = valuexx.ToBytes().ToArray();
@@ -160,7 +160,7 @@ namespace Protocol {
                 try
                 {
                     ErrorMessage errorReq = (ErrorMessage)inputReq.GetCommand();
-                    emsg = ((int)errorReq.ErrorCode).ToString() + StringTable.LookupString869() + errorReq.ErrorText();
+                    emsg = ((int)errorReq.ErrorCode()).ToString() + StringTable.LookupString869() + errorReq.ErrorText();
                 }
                 catch(Exception)
                 {
@@ -195,7 +195,7 @@ namespace Protocol {
             if (iszdone)
             {
                 valuexx = (ValueMessage)inputReq.GetCommand();
-                if (thisJob.got_values == 0 && valuexx.Id == NmsClient.cGetAll_id)
+                if (thisJob.got_values == 0 && valuexx.Id() == NmsClient.cGetAll_id)
                 {
                     // ignore localized GETALL responses
                     Logger.LogDebug(StringTable.LookupString872());
@@ -210,14 +210,14 @@ namespace Protocol {
                     Logger.LogDebug(StringTable.LookupString873()  + thisJob.got_values.ToString());
                 }
                 ctx.IO_Done();
-                if (valuexx.Id == (NmsId)NmsClient.cCount_id)
+                if (valuexx.Id() == (NmsId)NmsClient.cCount_id)
                 {
                     byte[] cntraw = new byte[2];
-                    valuexx.Data.CopyTo(cntraw, 0);
+                    valuexx.Data().CopyTo(cntraw, 0);
                     thisJob.expected_count = ByteOrder.BytesToUInt16(cntraw);
                     Logger.LogInfoAlt(StringTable.LookupString874() + thisJob.expected_count.ToString());
                 }
-                if (valuexx.Id == (NmsId)NmsClient.cEnd_id)
+                if (valuexx.Id() == (NmsId)NmsClient.cEnd_id)
                 {
                     Logger.LogDebug(StringTable.LookupString875() + thisJob.expected_count.ToString() + StringTable.LookupString876() + thisJob.got_values.ToString());
                 }
@@ -225,7 +225,7 @@ namespace Protocol {
                 {
                     Logger.LogDebug(StringTable.LookupString877());
                 }
-                gotok = valuexx.Id == (NmsId)NmsClient.cEnd_id || (thisJob.expected_count > 0 && thisJob.expected_count == thisJob.got_values);
+                gotok = valuexx.Id() == (NmsId)NmsClient.cEnd_id || (thisJob.expected_count > 0 && thisJob.expected_count == thisJob.got_values);
             }
             if (gotok | iszerror)
             {
@@ -271,7 +271,7 @@ namespace Protocol {
             if (inputReq.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.ERROR)
             {
                 ErrorMessage errorReq = (ErrorMessage)inputReq.GetCommand();
-                int code = (int)errorReq.ErrorCode;
+                int code = (int)errorReq.ErrorCode();
                 string desc = errorReq.ErrorText();
                 if (code == 0)
                 {

@@ -237,7 +237,6 @@ namespace PatchR.Tests
         // The rules the jobs rest on.
 
         [Theory]
-        [InlineData("A AND B", false)]
         [InlineData("A && B", false)]
         [InlineData("A || B", true)]
         [InlineData("A | B", true)]

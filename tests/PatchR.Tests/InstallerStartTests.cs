@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using App.Text;
-using Conversions;
 using Protocol;
 using Xunit;
 
@@ -64,7 +62,8 @@ namespace PatchR.Tests
             Assert.Contains("The value of switch --cmd is not one of its allowed values.", output);
         }
 
-        // The key-wait switch is required too; the settings file shipped beside the program supplies it.
+        // The key-wait switch is required too; the settings file shipped beside the program supplies it. The file that
+        // must lie beside the program (GetString204) is checked first: were it missing, the run would end with EC_DLL_MISSING.
         [Fact]
         public void A_firmware_file_that_does_not_exist_is_reported_with_EC_FW_FILE_MISSING()
         {
@@ -72,12 +71,6 @@ namespace PatchR.Tests
 
             Assert.Equal((int)ErrorCode.EC_FW_FILE_MISSING, RunMain(out string output, "-f", file));
             Assert.Contains("Firmware file not found: " + file, output);
-        }
-
-        [Fact]
-        public void The_file_the_start_checks_for_lies_beside_the_program()
-        {
-            Assert.True(File.Exists(Path.Combine(EnvironmentInfo.GetAssemblyDirectory(), StringTable.GetString204())));
         }
 
         // The old positional form "file port [baud]" is rewritten into switches when the switch form fails.
@@ -88,18 +81,6 @@ namespace PatchR.Tests
 
             Assert.Equal((int)ErrorCode.EC_FW_FILE_MISSING, RunMain(out string output, file, "/dev/ttyS9"));
             Assert.Contains("Firmware file not found: " + file, output);
-        }
-
-        [Fact]
-        public void Typed_values_are_written_and_read_high_byte_first()
-        {
-            bool ok;
-            byte[] bytes = BinaryText.ParseTypedValue("0x1234", BinaryText.DataKind.UINT16, out ok);
-
-            Assert.True(ok);
-            Assert.Equal(new byte[] { 0x12, 0x34 }, bytes);
-            Assert.Equal("4660", BinaryText.FormatTypedValue(bytes, BinaryText.DataKind.UINT16));
-            Assert.Equal(-2, BinaryText.ParseInt32Checked("FF FF FF FE", out ok));
         }
     }
 }

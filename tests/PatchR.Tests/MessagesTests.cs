@@ -60,8 +60,8 @@ namespace PatchR.Tests
             Assert.Equal(0x1235, packet.GetRouting().GetRequestId());
             Assert.Equal("291.2", packet.GetSourceAddress().ToDottedString());
             ValueMessage value = Assert.IsType<ValueMessage>(packet.GetCommand());
-            Assert.Equal("1.772", value.Id.FormatId());
-            Assert.Equal(new byte[] { 0x4E, 0x58 }, value.Data.ToArray());
+            Assert.Equal("1.772", value.Id().FormatId());
+            Assert.Equal(new byte[] { 0x4E, 0x58 }, value.Data().ToArray());
         }
 
         [Theory]

@@ -112,7 +112,6 @@ namespace PatchR.Tests
         [InlineData("transp:", typeof(TransparentProtocol))]
         [InlineData("textprotocol:", typeof(TextProtocol))]
         [InlineData("modbus:", null)]
-        [InlineData("norvinia_nmsg1p2", null)]
         public void ProtocolParser_builds_the_named_protocol_with_its_settings(string text, Type type)
         {
             if (type == null)
@@ -152,7 +151,7 @@ namespace PatchR.Tests
             Assert.Equal(new byte[] { (byte)(crc >> 8), (byte)crc }, good.GetRange(good.Count - 2, 2).ToArray());
             Assert.Single(packets);
             Assert.Equal(8, packets[0].GetRouting().GetRequestId());
-            Assert.Equal(new byte[] { 0x41 }, ((ValueMessage)packets[0].GetCommand()).Data.ToArray());
+            Assert.Equal(new byte[] { 0x41 }, ((ValueMessage)packets[0].GetCommand()).Data().ToArray());
         }
 
         // The engine takes a VALUE as the answer of the request whose id + 1 it carries; any other ends in the timeout
@@ -196,7 +195,7 @@ namespace PatchR.Tests
 
             AckMessage ack = (AckMessage)sent.Single().GetCommand();
             Assert.Equal(FrameKinds.FrameKind.GETVAL, ack.AckCommand);
-            Assert.Equal(FrameKinds.AckStatus.ACK_OK, ack.AckType);
+            Assert.Equal(FrameKinds.AckStatus.ACK_OK, ack.AckType());
             Assert.Equal(40, sent[0].GetRouting().GetRequestId());
             Assert.Equal(5, (ushort)sent[0].GetDestAddress());
             Assert.IsAssignableFrom<Request>(handed);

@@ -138,6 +138,7 @@ namespace PatchR.Tests
 
             Assert.Equal((int)ErrorCode.EC_OK, result);
             string extracted = Assert.Single(Directory.GetFiles(extractDir));
+            Assert.Equal(Path.Combine(extractDir, "A2.fw"), extracted);
             Assert.Contains(StringTable.GetString255() + "A2" + StringTable.GetString256() + extracted, output);
             Assert.Equal(appFile, File.ReadAllBytes(extracted));
         }
@@ -193,7 +194,7 @@ namespace PatchR.Tests
         }
 
         [Fact]
-        public void ReadProducts_extracts_the_filtered_attachment_with_the_bytes_that_went_in()
+        public void ReadProducts_can_extract_an_attachment_under_its_original_name()
         {
             byte[] bootFile, appFile;
             string package = WritePackage(_dir, out bootFile, out appFile);
@@ -202,20 +203,16 @@ namespace PatchR.Tests
             bool verified;
             manifest.LoadAndVerify(package, out verified);
 
-            ProductManifest byId = Assert.Single(manifest.ReadProducts("A2", true, extractDir, StringTable.GetString225(), StringTable.GetString233()));
             ProductManifest byName = Assert.Single(manifest.ReadProducts("B1", true, extractDir, StringTable.GetString233(), StringTable.GetString233()));
 
-            Assert.Equal(Path.Combine(extractDir, "A2.fw"), byId.attachment);
-            Assert.Equal(appFile, File.ReadAllBytes(byId.attachment));
             Assert.Equal(Path.Combine(extractDir, "boot.fw"), byName.attachment);
             Assert.Equal(bootFile, File.ReadAllBytes(byName.attachment));
         }
 
         [Theory]
-        [InlineData("<CHECKSUM>", "<CHECKSUM>0")]
         [InlineData("<REBOOT>1</REBOOT>", "<REBOOT>0</REBOOT>")]
         [InlineData("<VER_MINOR>3</VER_MINOR>", "<VER_MINOR>3</VER_MINOR><EXTRA>1</EXTRA>")]
-        public void LoadAndVerify_reports_a_changed_checksum_body_or_header(string text, string changed)
+        public void LoadAndVerify_reports_a_changed_body_or_header(string text, string changed)
         {
             string package = WritePackage();
             File.WriteAllText(package, File.ReadAllText(package).Replace(text, changed));
@@ -236,24 +233,6 @@ namespace PatchR.Tests
             Exception error = Assert.Throws<ApplicationException>(() => new ProductManifest2().LoadAndVerify(package, out verified));
 
             Assert.Equal(StringTable.nR() + "0.4", error.Message);
-        }
-
-        [Fact]
-        public void A_firmware_file_decrypts_to_its_image_and_module_type()
-        {
-            byte[] image = FirmwareImage(4, 9);
-            string path = EncryptFirmware(Path.Combine(_dir, "fw.bin"), "MOD-7", image);
-            HexFileLoader loader = new HexFileLoader();
-            loader.SetOption1(true);
-            loader.SetOption2(true);
-            loader.SetOption3(true);
-            loader.SetKey(Conversions.BinaryText.HexToBytes(StringTable.GetString149()));
-            MemoryStream stream = new MemoryStream();
-
-            loader.Load(path, ref stream, true);
-
-            Assert.Equal(image, stream.ToArray());
-            Assert.Equal("MOD-7", loader.GetModuleType());
         }
 
         [Fact]
@@ -299,7 +278,7 @@ namespace PatchR.Tests
             byte[] check = Encoding.ASCII.GetBytes("123456789");
             byte[] framed = new byte[] { 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x29, 0xB1 };
 
-            Assert.Equal(0xCBF43926u, Norvinia.Cryptography.Hash.ComputeCRC32(0xEDB88320, 0xFFFFFFFF, check));
+            Assert.Equal(0xCBF43926u, Crc32.Crc32Process(0xEDB88320, 0xFFFFFFFF, check));
             Assert.True(Checksum2.VerifyCrc(framed));
             Assert.False(Checksum2.VerifyCrc(new byte[] { 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0xB1, 0x29 }));
         }

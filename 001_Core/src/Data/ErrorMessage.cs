@@ -16,8 +16,8 @@ namespace Messages2 {
 			get { return _errorCmd; }
 		}
 
-		public ProtocolHelper.ErrorCode ErrorCode {
-			get { return _errorCode; }
+		public ProtocolHelper.ErrorCode ErrorCode() {
+			return _errorCode;
 		}
 
 

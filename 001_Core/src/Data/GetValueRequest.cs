@@ -11,8 +11,8 @@ namespace Messages2 {
 		private NmsId				_id;
 
 
-		public NmsId Id {
-			get { return _id; }
+		public NmsId Id() {
+			return _id;
 		}
 
 

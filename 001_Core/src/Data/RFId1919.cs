@@ -15,15 +15,13 @@ namespace Messages2 {
 		private List<byte> 		_data	= new List<byte>();
 
 
-		public NmsId Id {
-			get { return _id; }
+		public NmsId Id() {
+			return _id;
 		}
 
-		public ReadOnlyCollection<byte> Data {
-			get {
-				if( _roData == null ) _roData = new ReadOnlyCollection<byte>( _data );
-				return _roData;
-			}
+		public ReadOnlyCollection<byte> Data() {
+			if( _roData == null ) _roData = new ReadOnlyCollection<byte>( _data );
+			return _roData;
 		}
 
 

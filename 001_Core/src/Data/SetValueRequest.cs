@@ -14,12 +14,12 @@ namespace Messages2 {
 		private List<byte> 		_data	= new List<byte>();
 
 
-		public NmsId Id {
-			get { return _id; }
+		public NmsId Id() {
+			return _id;
 		}
 
-		public ReadOnlyCollection<byte> Data {
-			get { return new ReadOnlyCollection<byte>( _data ); }
+		public ReadOnlyCollection<byte> Data() {
+			return new ReadOnlyCollection<byte>( _data );
 		}
 
 

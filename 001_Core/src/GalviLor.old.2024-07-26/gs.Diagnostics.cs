@@ -47,6 +47,16 @@ namespace df
             return "0";
         }
 
+        public static string Ch()
+        {
+            return "id";
+        }
+
+        public static string CI()
+        {
+            return "all";
+        }
+
         public static string Dm()
         {
             return "[";

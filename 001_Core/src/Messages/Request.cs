@@ -336,15 +336,15 @@ namespace Messages
             {
                 case Protocol.FrameKinds.FrameKind.VALUE:
                     {
-                        return ((Messages2.ValueMessage)_command).Id;
+                        return ((Messages2.ValueMessage)_command).Id();
                     }
                 case Protocol.FrameKinds.FrameKind.SETVAL:
                     {
-                        return ((Messages2.SetValueRequest)_command).Id;
+                        return ((Messages2.SetValueRequest)_command).Id();
                     }
                 case Protocol.FrameKinds.FrameKind.GETVAL:
                     {
-                        return ((Messages2.GetValueRequest)_command).Id;
+                        return ((Messages2.GetValueRequest)_command).Id();
                     }
                 case Protocol.FrameKinds.FrameKind.SETVLD:
                     {

@@ -87,7 +87,7 @@ namespace Messages
         {
             if (_responses[0].GetCommand().GetClientProtoTypeClass() == Protocol.FrameKinds.FrameKind.VALUE)
             {
-                return ((Messages2.ValueMessage)_responses[0].GetCommand()).Id;
+                return ((Messages2.ValueMessage)_responses[0].GetCommand()).Id();
             }
             else
                 return (App.Logging.NmsId)0;

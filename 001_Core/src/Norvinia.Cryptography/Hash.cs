@@ -1,10 +1,7 @@
-using System.IO;
-
 namespace Norvinia.Cryptography
 {
     /// <summary>
-    /// The checksums of protected files, firmware files and NMS frames: CRC-16 through Protocol.Crc16, CRC-32 through
-    /// App.Logging.Crc32.
+    /// The checksums of protected files and NMS frames: CRC-16 through Protocol.Crc16.
     /// </summary>
     public static class Hash
     {
@@ -13,30 +10,13 @@ namespace Norvinia.Cryptography
         /// </summary>
         public static bool CheckCRC(byte[] data)
         {
-            if (data.Length < 2)
-                return false;
             ushort stored = (ushort)(data[data.Length - 2] << 8 | data[data.Length - 1]);
             return stored == global::Protocol.Crc16.Compute(data, 0, data.Length - 2);
-        }
-
-        public static ushort CountProtectorCRC(Stream data, long start, long count)
-        {
-            return global::Protocol.Crc16.Compute(data, start, count);
-        }
-
-        public static ushort CountCRCWithTable(ref MemoryStream data, long start, long count)
-        {
-            return global::Protocol.Crc16.Compute(ref data, start, count);
         }
 
         public static ushort CountNMSCRC(byte[] data)
         {
             return global::Protocol.Crc16.Compute(data);
-        }
-
-        public static uint ComputeCRC32(uint polynomial, uint seed, byte[] data)
-        {
-            return global::App.Logging.Crc32.Crc32Process(polynomial, seed, data);
         }
     }
 }

@@ -10,6 +10,22 @@ namespace App.Logging {
 			return ByteConverter.B( value );
 		}
 
+		public static ushort Convert(byte[] data) {
+			return ByteConverter.B( data );
+		}
+
+		public static byte[] Convert(ushort value) {
+			return ByteConverter.B( value );
+		}
+
+		public static ushort ToUInt16(byte[] data) {
+			return ByteConverter.B( data );
+		}
+
+		public static byte[] ToBytes(ushort value) {
+			return ByteConverter.B( value );
+		}
+
 		public static uint BytesToUInt32(byte[] data) {
 			return ByteConverter.d( data );
 		}

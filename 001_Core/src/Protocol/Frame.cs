@@ -35,10 +35,10 @@ namespace Protocol
 
             ushort length = (ushort)(data.Count);
 
-            data.AddRange(App.Logging.ByteOrder.UInt16ToBytes(App.Logging.Checksum.Compute(data.ToArray())));
+            data.AddRange(App.Logging.ByteOrder.Convert(App.Logging.Checksum.Compute(data.ToArray())));
 
             data.Insert(0, StartOfText);
-            data.InsertRange(1, App.Logging.ByteOrder.UInt16ToBytes(length));
+            data.InsertRange(1, App.Logging.ByteOrder.Convert(length));
 
         }
     }

@@ -97,9 +97,9 @@ namespace Protocol
         public RoutingHeader (List<Byte> data)
         {
             _flags = data[0];
-            _reqId = App.Logging.ByteOrder.BytesToUInt16(data.GetRange(1, 2).ToArray());
-            _daddr = (Address)App.Logging.ByteOrder.BytesToUInt16(data.GetRange(3, 2).ToArray());
-            _saddr = (Address)App.Logging.ByteOrder.BytesToUInt16(data.GetRange(5, 2).ToArray());
+            _reqId = App.Logging.ByteOrder.Convert(data.GetRange(1, 2).ToArray());
+            _daddr = (Address)App.Logging.ByteOrder.Convert(data.GetRange(3, 2).ToArray());
+            _saddr = (Address)App.Logging.ByteOrder.Convert(data.GetRange(5, 2).ToArray());
 
             _ttl = data[7];
         }
@@ -107,9 +107,9 @@ namespace Protocol
         public void AppendTo(List<Byte> data)
         {
             data.Add(_flags);
-            data.AddRange(App.Logging.ByteOrder.UInt16ToBytes(_reqId));
-            data.AddRange(App.Logging.ByteOrder.UInt16ToBytes((ushort)_daddr));
-            data.AddRange(App.Logging.ByteOrder.UInt16ToBytes((ushort)_saddr));
+            data.AddRange(App.Logging.ByteOrder.Convert(_reqId));
+            data.AddRange(App.Logging.ByteOrder.Convert((ushort)_daddr));
+            data.AddRange(App.Logging.ByteOrder.Convert((ushort)_saddr));
             data.Add(_ttl);
         }
 

@@ -25,8 +25,8 @@ namespace Messages
 
         public NeighborRecord(byte[] _data, int dataOffset) //constructor for deserialization
         {
-            _neighbor = ByteOrder.BytesToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset)));
-            _remote = ByteOrder.BytesToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset + 2)));
+            _neighbor = ByteOrder.ToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset)));
+            _remote = ByteOrder.ToUInt16(BitConverter.GetBytes(BitConverter.ToUInt16(_data, dataOffset + 2)));
             _quality = _data[dataOffset + 4];
         }
 
@@ -40,8 +40,8 @@ namespace Messages
             get
             {
             byte[] _data = new byte[Length];
-            ByteOrder.UInt16ToBytes(_neighbor).CopyTo(_data, 0);
-            ByteOrder.UInt16ToBytes(_remote).CopyTo(_data, 2);
+            ByteOrder.ToBytes(_neighbor).CopyTo(_data, 0);
+            ByteOrder.ToBytes(_remote).CopyTo(_data, 2);
             _data[4] = _quality;
             return _data;
             }

@@ -11,8 +11,8 @@ namespace Messages2 {
 		private FrameKinds.FrameKind _ackCmd;
 
 
-		public FrameKinds.AckStatus AckType {
-			get { return _ackType; }
+		public FrameKinds.AckStatus AckType() {
+			return _ackType;
 		}
 
 		public FrameKinds.FrameKind AckCommand {

@@ -23,7 +23,7 @@ namespace App.Logging
         private void Parse(ReadOnlyCollection<byte> networkPacket)
         {
             List<byte> list = new List<byte>(networkPacket);
-            _index = ByteOrder.BytesToUInt16(list.GetRange(0, 2).ToArray());
+            _index = ByteOrder.ToUInt16(list.GetRange(0, 2).ToArray());
             _rowItems = list.GetRange(2, list.Count - 2);
 
         }

@@ -36,7 +36,7 @@ namespace App.Logging
                 if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.VALUE)
                 {
                     ValueMessage aui = (ValueMessage)ao.GetCommand();
-                    if (aui.Data.Count == 0)
+                    if (aui.Data().Count == 0)
                     {                   // returned empty "value" list
                         Logger.LogGeneral(StringTable.NoValueInGivenIdType());
                         continue;
@@ -150,7 +150,7 @@ namespace App.Logging
             Send(new IndexedMessage(3, i), conn, from, to, tr);
             if (_valList.Count > 0)
             {
-                return new TableRow(_valList[0].Data);
+                return new TableRow(_valList[0].Data());
             }
             return new TableRow(i);                                   // A "null" object is returned if the config is empty
         }
@@ -160,7 +160,7 @@ namespace App.Logging
             Send(new SingleByteMessage(11), conn, from, to, tr);
             foreach (ValueMessage awRecord in _valList)
             {
-                rowList.Add(new TableRow(awRecord.Data));
+                rowList.Add(new TableRow(awRecord.Data()));
             }
             return rowList;
         }
@@ -180,9 +180,9 @@ namespace App.Logging
         private static ushort GetMaxCount(Response res)
         {
             ushort count = 0;
-            if ((_valList.Count > 0) && (_valList[0].Data.Count >= 2))
+            if ((_valList.Count > 0) && (_valList[0].Data().Count >= 2))
             {
-                count = ByteOrder.BytesToUInt16(new byte[] { _valList[0].Data[0], _valList[0].Data[1] });
+                count = ByteOrder.BytesToUInt16(new byte[] { _valList[0].Data()[0], _valList[0].Data()[1] });
             }
             return count;
         }

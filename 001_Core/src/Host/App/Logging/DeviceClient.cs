@@ -148,12 +148,12 @@ namespace App.Logging
                 {
                     if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.VALUE)
                     {
-                        retValue.AddRange(((ValueMessage)ao.GetCommand()).Data);
+                        retValue.AddRange(((ValueMessage)ao.GetCommand()).Data());
                         break;
                     }
                     else if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.ERROR)
                     {
-                        string detail = StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode.ToString();
+                        string detail = StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode().ToString();
 
                         if (!ignoreErrors)
                         {
@@ -232,11 +232,11 @@ namespace App.Logging
                 {
                     if (!debug)
                     {
-                        throw new DataException(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode.ToString());
+                        throw new DataException(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode().ToString());
                     }
                     else
                     {
-                        Console.WriteLine(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode.ToString());
+                        Console.WriteLine(StringTable.ObjectErrorPrefix() + cid.ToString() + StringTable.GetCachedText540() + type.ToString() + StringTable.ResponseError() + ((ErrorMessage)ao.GetCommand()).ErrorCode().ToString());
                         return;            // skip rest of display
                     }
                 }
@@ -681,8 +681,8 @@ namespace App.Logging
                 if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.VALUE)
                 {
                     ValueMessage value = (ValueMessage)ao.GetCommand();
-                    string key = value.Id.FormatId();
-                    List<byte> data = new List<byte>(value.Data);
+                    string key = value.Id().FormatId();
+                    List<byte> data = new List<byte>(value.Data());
                     hashMapObj.Add(key, data);
                 }
             }

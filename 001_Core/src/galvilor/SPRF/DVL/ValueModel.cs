@@ -34,7 +34,7 @@ namespace App.Logging {
             if (vp.GetCommand() is ValueMessage)
             {
                 ValueMessage cid = (ValueMessage)vp.GetCommand();
-                _vm.SetValue(cid.Id, ValueFactory.GetProperty(_model, cid));
+                _vm.SetValue(cid.Id(), ValueFactory.GetProperty(_model, cid));
                 _counter++;
             }
         }
@@ -49,7 +49,7 @@ namespace App.Logging {
             else if (vp.GetCommand() is ErrorMessage)
             {
                 ErrorMessage rid  = (ErrorMessage)vp.GetCommand();
-                _vm.SetError(_reqVID, rid.ErrorCode);
+                _vm.SetError(_reqVID, rid.ErrorCode());
             }
         }
         /// <summary>

@@ -166,8 +166,8 @@ namespace App.Logging {
         /// <returns>Доменный объект</returns>
         public static ValueBase GetProperty(NmsDatabase dom, ValueMessage message)
         {
-            byte[] buf = Swap(message.Data);
-            return GetProperty(dom, message.Id, buf);
+            byte[] buf = Swap(message.Data());
+            return GetProperty(dom, message.Id(), buf);
         }
 
         /// <summary>
