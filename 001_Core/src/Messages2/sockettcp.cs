@@ -267,7 +267,7 @@ namespace Messages2
       if (bConnectionLost)
       {  Logger.LogWarnWithSource(GetTraceName(),StringTable.up()+GetEndpoint()+StringTable.uU());
       }
-      thConnThread=null;
+      Interlocked.CompareExchange(ref thConnThread,null,Thread.CurrentThread);
     }
 
     protected void RecordException(ConnectionEvent rs,string dbgNote)
@@ -297,7 +297,10 @@ namespace Messages2
     protected override void WriteImpl(Byte[] buf,Int32 offset,Int32 len)
     {  if (!IsConnected()) return;
        try
-       {  if (!ConnectionAlive(TcpConnection.Client)) return;
+       {  if (!ConnectionAlive(TcpConnection.Client))
+          {  RecordException(ConnectionEvent.TX_EXCEPTION,StringTable.uv()+StringTable.um());
+             return;
+          }
           NetworkStream ns=TcpConnection.GetStream();
           SimulateExceptions(StringTable.lT(),buf,offset,len);
           ns.Write(buf,offset,len);                
@@ -319,7 +322,9 @@ namespace Messages2
         if (!IsConnected()) return 0;//can occur if we lose a connection at a low level
         try
         {  if (!ConnectionAlive(TcpConnection.Client))
-             return 0;
+           {  RecordException(ConnectionEvent.RX_EXCEPTION,StringTable.uX());
+              return 0;
+           }
            int tcpc=TcpConnection.Client.Available;
            if (tcpc>1)
            {  bytesIn=tcpc;if (bytesIn>len)bytesIn=len;

@@ -115,6 +115,7 @@ namespace Norvinia.Media
           {
             bPortOpen = false;
             thConnThread = null;
+            tcpclnt.Close();
             Norvinia.Diagnostics.Trace.Warn(df.gs.Sz() + connectionHostData + df.gs.sA() + e.Message);
             throw new System.Exception(df.gs.sa() + connectionHostData + df.gs.sA() + e.Message);
           }
@@ -234,7 +235,7 @@ namespace Norvinia.Media
         Trace.Warn(GetCID(), df.gs.sC() + GetUniqueConnectionId() + df.gs.sg());
       }
 
-      thConnThread = null;
+      Interlocked.CompareExchange(ref thConnThread, null, Thread.CurrentThread);
     }
 
     /// <summary>
@@ -283,6 +284,7 @@ namespace Norvinia.Media
         {
           if (!_IsSocketAlive(tcpclnt.Client))
           {
+            _issueConnectionLostError(IMediaInterface.eventCode.TX_EXCEPTION, df.gs.sj());
             return;
           }
           NetworkStream wStream = tcpclnt.GetStream();
@@ -316,6 +318,7 @@ namespace Norvinia.Media
       {
         if (!_IsSocketAlive(tcpclnt.Client))
         {
+          _issueConnectionLostError(IMediaInterface.eventCode.RX_EXCEPTION, df.gs.sj());
           return 0;
         }
 
