@@ -94,7 +94,7 @@ namespace Norvinia.Diagnostics
       filename = filename.Replace(df.gs.sZ(), dt.ToString(df.gs.sz()));
       filename = filename.Replace(df.gs.TA(), dt.ToString(df.gs.sz()));
 
-      if (filename.IndexOf(df.gs.Ta()) > 0)
+      if (filename.IndexOf(df.gs.Ta()) >= 0)
       {
         filename = filename.Replace(df.gs.Ta(), sequenceNumer.ToString());
       }
@@ -279,7 +279,7 @@ namespace Norvinia.Diagnostics
         }
         catch (IOException)
         {
-          this._var_intern_bufferfilepathname = this.buildLogFileCurrentTimeAndSequencenrToFilepath(currentTime, this.iSequencNr);
+          this._var_intern_bufferfilepathname = this.buildLogFileCurrentTimeAndSequencenrToFilepath(currentTime, ++this.iSequencNr);
           continue;
         }
         catch (UnauthorizedAccessException) { }
