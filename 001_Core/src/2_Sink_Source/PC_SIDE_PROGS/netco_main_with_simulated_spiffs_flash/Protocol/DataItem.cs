@@ -141,7 +141,7 @@ namespace Protocol
             DataEncodingInfo = src.DataEncodingInfo;
             _refobject = src._refobject;
             _dataId = src._dataId;
-            if (_dataId.Length < 1)
+            if (string.IsNullOrEmpty(_dataId))
                 if (Nuclei.origin_id.Length > 0)
                     _dataId = Nuclei.origin_id;
 
