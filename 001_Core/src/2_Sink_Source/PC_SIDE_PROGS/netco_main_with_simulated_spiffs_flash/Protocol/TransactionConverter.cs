@@ -486,7 +486,7 @@ namespace Protocol
         {
             RequestTransaction objRet = null;
 
-            var gg = nvc[StringTable.LA()].ToLower();
+            var gg = nvc[StringTable.LA()]?.ToLower();
 
             if (gg == StringTable.La())
             {
