@@ -400,10 +400,10 @@ namespace Conversions {
                     more = false;
                     ok = false;
                 }
-                if (more) {
+                if (more && digit < radix) {
                     result *= radix;
                 }
-                if (digit > radix) {
+                if (digit >= radix) {
                     more = false;
                     if (strict) {
                         ok = false;
@@ -688,7 +688,10 @@ namespace Conversions {
                 case DataKind.BYTE:
                 case DataKind.INT8:
                     int number = ParseIntOneByteChecked(text, out ok);
-                    result[0] = Convert.ToByte(number);
+                    if (number < -128 || number > 255) {
+                        ok = false;
+                    }
+                    result[0] = unchecked((byte)number);
                     break;
                 case DataKind.UINT16:
                 case DataKind.WORD:
