@@ -79,8 +79,9 @@ namespace App.Logging
   
     public static bool CopyFile(string infname, string outfname)
     { if (!File.Exists(infname)) return false;
-      FileStream fs=new FileStream(infname, FileMode.Open, FileAccess.Read);
-      BinaryWriter bw=new BinaryWriter(File.Open(outfname, FileMode.Create));
+      using (FileStream fs=new FileStream(infname, FileMode.Open, FileAccess.Read))
+      using (BinaryWriter bw=new BinaryWriter(File.Open(outfname, FileMode.Create)))
+      {
       int bufsize=10*1024;
       byte[] buf=new byte[bufsize];int cbytes=0; 
       do
@@ -89,6 +90,7 @@ namespace App.Logging
         bw.Write(buf,0,cbytes);
       }while (cbytes>=bufsize);
       fs.Close();bw.Close();
+      }
       return true;
     }  
   }
