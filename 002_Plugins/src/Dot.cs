@@ -273,7 +273,14 @@ namespace App.Logging
 			if (started)
 			{
 				prc.BeginOutputReadLine();
-				prc.WaitForExit(10000);
+				if (prc.WaitForExit(10000))
+				{
+					prc.WaitForExit();
+				}
+				else
+				{
+					prc.CancelOutputRead();
+				}
 				_processId = -1;
 			}
 			_stopTime = System.DateTime.Now;
@@ -346,11 +353,11 @@ namespace App.Logging
 			_userProcess = new System.Diagnostics.Process();
 			_userProcess.StartInfo.RedirectStandardOutput = true;
 			_userProcess.StartInfo.RedirectStandardError = true;
+			_userProcess.StartInfo.RedirectStandardInput = true;
 			_userProcess.StartInfo.FileName = command;
 			_userProcess.StartInfo.UseShellExecute = false;
 			_userProcess.StartInfo.Arguments = args;
 			_userProcess.StartInfo.CreateNoWindow = shellUse;
-			_userProcess.EnableRaisingEvents = true;
 			_userProcess.StartInfo.WorkingDirectory = workdir;
 			Logger.ReportInfo(Resource.extStartWithArg + command + Resource.argIsEq + args);
 			bool startupFlag = false;
@@ -366,6 +373,7 @@ namespace App.Logging
 				_userProcess.BeginErrorReadLine();
 
 				_userProcess.Exited += new System.EventHandler(OnUserProcessExited);
+				_userProcess.EnableRaisingEvents = true;
 				startupFlag = true;
 			}
 			catch (System.Exception ex)
@@ -384,7 +392,6 @@ namespace App.Logging
 			{
 				_stopTime = System.DateTime.Now;
 				_startTime = _stopTime;
-				_extProcessRunning = true;
 				Logger.ReportInfo(Resource.ExtCallOK_);
 
 			}

@@ -49,11 +49,13 @@ namespace App.Logging
        {WorkingDirectory=workingDir,CreateNoWindow=true,UseShellExecute=false,RedirectStandardError=true,RedirectStandardOutput=true};
        Process p=Process.Start(procInfo);
        _processId=p.Id;
+       var errRead=p.StandardError.ReadToEndAsync();
        string output=p.StandardOutput.ReadToEnd();
-       string err=p.StandardError.ReadToEnd();
+       string err=errRead.Result;
        if(!String.IsNullOrEmpty(err))
        {Logger.LogErrorMessage(err);            
        }
+       p.WaitForExit();
        int exit=p.ExitCode; 
        _processId=-1;
        p.Close();
@@ -173,7 +175,8 @@ namespace App.Logging
        }
        if (outIt)
        { userProcess.BeginOutputReadLine();
-         userProcess.WaitForExit(10000);
+         if (userProcess.WaitForExit(10000)) { userProcess.WaitForExit(); }
+         else { userProcess.CancelOutputRead(); }
          _processId=-1;
        }
        _stopTime=System.DateTime.Now;
@@ -228,11 +231,11 @@ namespace App.Logging
        _userProcess=new Process();
        _userProcess.StartInfo.RedirectStandardOutput=true;
        _userProcess.StartInfo.RedirectStandardError=true;
+       _userProcess.StartInfo.RedirectStandardInput=true;
        _userProcess.StartInfo.FileName =command;
        _userProcess.StartInfo.UseShellExecute = false;
        _userProcess.StartInfo.Arguments = cmdargs;
        _userProcess.StartInfo.CreateNoWindow = isQuiet; //true == silence dos window
-       _userProcess.EnableRaisingEvents = true;
        _userProcess.StartInfo.WorkingDirectory=workingDir;        
        Logger.LogInfoAlt(StringTable.mq()+command+StringTable.mR()+cmdargs);  
        bool outIt=false; 
@@ -244,6 +247,7 @@ namespace App.Logging
              _userProcess.ErrorDataReceived+=new System.Diagnostics.DataReceivedEventHandler(OnUserErrorData);
              _userProcess.BeginErrorReadLine();
              _userProcess.Exited+= new EventHandler(OnUserProcessExited); 
+             _userProcess.EnableRaisingEvents = true;
              outIt=true;
             }
        catch(Exception exp)
@@ -256,7 +260,6 @@ namespace App.Logging
        if (outIt)
        { _stopTime=System.DateTime.Now;
          _startTime=_stopTime;// for a new start
-         _extProcessRunning=true;
          Logger.LogInfoAlt(StringTable.ms());
        }
     return outIt;
