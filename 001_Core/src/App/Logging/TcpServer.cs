@@ -42,10 +42,11 @@ namespace App.Logging
       _portnumber=port;
       _protocol=newprotocol;
       _isTextProtocol=isTxtProtocol;      
-      System.Net.IPAddress addr=System.Net.IPAddress.Parse(_hostname);
+      System.Net.IPAddress addr;
       
       try 
-      {_myList=new System.Net.Sockets.TcpListener(addr,_portnumber);
+      {addr=System.Net.IPAddress.Parse(_hostname);
+       _myList=new System.Net.Sockets.TcpListener(addr,_portnumber);
        _myList.Start();
      }
      catch(Exception exp)
