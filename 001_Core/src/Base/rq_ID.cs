@@ -35,7 +35,8 @@ namespace Protocol {
 		}
 
 		private ushort generateNewId() {
-			ushort rand = (ushort)(_rand.Next() % _randomMax);
+			ushort rand;
+			lock( _rand ) rand = (ushort)(_rand.Next() % _randomMax);
 			return (ushort)(rand - (rand % 2));    // Only even req IDs
 		}
 
