@@ -612,10 +612,7 @@ namespace App.Logging
                 }
             }
 
-            if (!SynchConsoleMode)
-            {
-                _queueMutex.WaitOne();
-            }
+            _queueMutex.WaitOne();
 
             if (wtrace.deltaMs > 1.1 * 1000)
             {
@@ -658,9 +655,9 @@ namespace App.Logging
             }
             _builder.Length = 0;
             _dtLastWrite = d;
+            _queueMutex.ReleaseMutex();
             if (!SynchConsoleMode)
             {
-                _queueMutex.ReleaseMutex();
                 _tracesToWrite.Set();
             }
 

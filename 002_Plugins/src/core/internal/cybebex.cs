@@ -254,6 +254,14 @@ namespace App.Logging {
                     Thread.Sleep(1);
                 }
             }
+            _queueMutex.WaitOne();
+            foreach (string line in _queue) {
+                if (line.IndexOf(StringTable.Bn()) != 0) {
+                    _writequeue.Add(line);
+                }
+            }
+            _queue.Clear();
+            _queueMutex.ReleaseMutex();
             FlushWriteQueue();
         }
 
@@ -267,16 +275,14 @@ namespace App.Logging {
         private static bool WriteTrace(DateTime time, string symbol, string message) {
             bool accepted = true;
             _rawLineCount++;
-            double deltaMs = time.Subtract(_dtLastWrite).TotalMilliseconds;
+            double deltaMs = time.Subtract(_dtLastWrite.ToUniversalTime()).TotalMilliseconds;
             if (_traceFilterCb != null) {
                 accepted = _traceFilterCb(_rawLineCount, _lineCount, deltaMs, time, symbol, ref message);
                 if (!accepted) {
                     return false;
                 }
             }
-            if (!SynchConsoleMode) {
-                _queueMutex.WaitOne();
-            }
+            _queueMutex.WaitOne();
             if (deltaMs > 1100) {
                 if (deltaMs > 5000) {
                     if (deltaMs > 15000) {
@@ -320,8 +326,8 @@ namespace App.Logging {
             }
             _builder.Length = 0;
             _dtLastWrite = time;
+            _queueMutex.ReleaseMutex();
             if (!SynchConsoleMode) {
-                _queueMutex.ReleaseMutex();
                 _tracesToWrite.Set();
             }
             return accepted;

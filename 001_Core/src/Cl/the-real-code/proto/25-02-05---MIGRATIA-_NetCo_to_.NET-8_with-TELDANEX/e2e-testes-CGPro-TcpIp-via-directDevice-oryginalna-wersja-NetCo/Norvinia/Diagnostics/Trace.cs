@@ -66,7 +66,7 @@ namespace Norvinia.Diagnostics
 		static bool LogWarningActive                                    = true;    // during the first PerThreadClassFilterLen ms all classes but Debug are traced
 		static string traceFilterMaskRestore                            = df.gs.B();
 		static bool traceFilterMaskSpecialOpen                          = false;
-		static DateTime pmLastTimestampOfTr                             = DateTime.Now;
+		static DateTime pmLastTimestampOfTr                             = DateTime.Now.ToUniversalTime();
 
 		static List<System.Diagnostics.TraceListener> tm                = new List<System.Diagnostics.TraceListener> { new System.Diagnostics.DefaultTraceListener() };		// a list of trace targets
 		static List<LogEntry> wb                                        = new List<LogEntry>();	// written by main thread / read by BL thread
@@ -341,6 +341,14 @@ namespace Norvinia.Diagnostics
 					System.Threading.Thread.Sleep (1);
 				}
 			}
+			BL_DataAccessA.WaitOne ();
+			foreach (LogEntry l in wb) {
+				if (l.message.IndexOf (df.gs.LH()) != 0) {
+					toTr.Add (l);
+				}
+			}
+			wb.Clear();
+			BL_DataAccessA.ReleaseMutex ();
 			Flush();
 		}
 
@@ -364,7 +372,7 @@ namespace Norvinia.Diagnostics
 				return date.ToString(debugTimestampFormat);
 			}
 			else {
-				TimeSpan ts = date.Subtract(tzero);
+				TimeSpan ts = date.ToUniversalTime().Subtract(tzero.ToUniversalTime());
 				return string.Format(df.gs.Lh(), ts.Days, ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds);
 			}
 		}
@@ -400,9 +408,7 @@ namespace Norvinia.Diagnostics
 				SemCb (logSource, (int)traceType, msg);
 			}
 
-			if (SynchConsoleMode == false) {
-				BL_DataAccessA.WaitOne ();		// accesses wb
-			}
+			BL_DataAccessA.WaitOne ();		// accesses wb
 
 			if (msSinceLastTrace > 1100)
 			{   // long pause since the previous trace: mark it in the trace
@@ -453,8 +459,8 @@ namespace Norvinia.Diagnostics
 			// remember it for future offset-time measurements
 			pmLastTimestampOfTr = timestampO;
 
+			BL_DataAccessA.ReleaseMutex ();
 			if (SynchConsoleMode == false) {
-				BL_DataAccessA.ReleaseMutex ();
 				BL_SomethingToTrace.Set ();		// Notify the write thread
 			}
 
