@@ -156,7 +156,7 @@ namespace Norvinia.Protocol
                     }
                 }
             }
-            if (mediaConn == null) {
+            if (mediaConn != this._mediaConn) {
                 if (this._mediaConn != null) {
                     Trace.Debug(df.gs.dB());
                     this._mediaConn.SetEventHandler(null);
@@ -784,7 +784,7 @@ namespace Norvinia.Protocol
 
                     item.TriesLeft = 1 + item.Retries;
                     item.DoneOK = false;
-                    while ((item.TriesLeft-- > 0) && !item.DoneOK) {
+                    while ((item.TriesLeft-- > 0) && !item.DoneOK && this._protocol != null) {
                         item.dtTrnStart = DateTime.Now;
 
                         int no_subtotal_texttrns = 1;
@@ -1080,11 +1080,13 @@ namespace Norvinia.Protocol
             
             int incomingJobsCount = 0;
             if (_xConnectionFailureIndication) {
+                this.ev_JobsPendingToQueue.Set();
                 return;
             }
             if (_getIncomingJobsCount != null) {
                 if (this._xConnectionFailed || this._JobItems == null || !this._JobItems.IsActive() || _mediaConn == null) {
                     Trace.Debug(GetCID(), df.gs.Ff() + this.AppConnectionId + df.gs.DX() + UUID + df.gs.FG() + whom);
+                    this.ev_JobsPendingToQueue.Set();
                     return;
                 }
                 Trace.SetCtx(GetUniqueConnectionId());
