@@ -189,7 +189,7 @@ namespace App.Logging
                 }
 
                 errMsg = errStr;
-                if (errStr.IndexOf(StringTable.MasterId()) > 0) throw new IOException((errStr));
+                if (errStr.IndexOf(StringTable.MasterId()) >= 0) throw new IOException((errStr));
                 if (errStr.ToLower().IndexOf(StringTable.GetString37()) >= 0) throw new TimeoutException((errStr));
                 throw new Exception(errStr);
             }
@@ -412,6 +412,7 @@ namespace App.Logging
                 if (!TrySendHandshake(net))
                 {
                     emsg = StringTable.NoHandshakeResponse();
+                    if (keep_port_open == false) net.Disconnect();
                     return false;
                 }
             }
@@ -453,6 +454,7 @@ namespace App.Logging
                         else if (s.StartsWith(StringTable.ReaderErrorPrefix()))
                         {
                             emsg = StringTable.GetString73();
+                            if (keep_port_open == false) net.Disconnect();
                             return false;
                         }
                     }
@@ -676,7 +678,19 @@ namespace App.Logging
             Request reqObj = new GetAllRequest(_from, _to);
             _netConnection.Send(reqObj);
             _netConnection.ForceMonResponse(false);
-            foreach (Packet ao in ((Response)reqObj.GetResponse()).GetResponses())
+            Thread.Sleep(100);
+            Response resp = (Response)reqObj.GetResponse();
+            if (resp == null)
+            {
+                Logger.LogWarn(StringTable.MissedResponseRetry());
+                Thread.Sleep(3000);        // wait more for slow responses
+                resp = (Response)reqObj.GetResponse();
+            }
+            if (resp == null)
+            {
+                throw new TimeoutException(StringTable.MissedResponse());
+            }
+            foreach (Packet ao in resp.GetResponses())
             {
                 if (ao.GetCommand().GetClientProtoTypeClass() == FrameKinds.FrameKind.VALUE)
                 {
