@@ -8,7 +8,7 @@ namespace Norvinia.Cryptography
     {
         private KeyProtectorData _keyProtectorData;
 
-        private static int _currentIndex = 0;
+        private int _currentIndex = 0;
         private MemoryStream _ms;
         private CryptoStream _cs;
 
