@@ -96,7 +96,7 @@ namespace Norvinia.Cryptography
 
             headerSafeTransfer.StructSetter(Header);
 
-            if (((long)(headerSafeTransfer.packetSize * 2) + Header.Length + 2) != CryptedFile.Length)
+            if (((long)headerSafeTransfer.packetSize * 2 + Header.Length + 2) != CryptedFile.Length)
                 throw new DataException(Strings.Cryptography_CryptedDataHeaderBroken);
 
             if (!Norvinia.Cryptography.Hash.CheckCRC(CryptedFile))
@@ -262,7 +262,7 @@ namespace Norvinia.Cryptography
 
             headerSafeTransfer = StructGetter(Header);
 
-            if (((long)(headerSafeTransfer.packetSize * 2) + Header.Length + 2) != CryptedFile.Length)
+            if (((long)headerSafeTransfer.packetSize * 2 + Header.Length + 2) != CryptedFile.Length)
                 throw new DataException(Strings.Cryptography_CryptedDataHeaderBroken);
 
             int j = 0;

@@ -367,7 +367,7 @@ namespace App.Logging
          fileHeader.FromBytes(headerraw);
 
          // Gesamtlänge prüfen: Fileheader plus doppelte Datengröße sowie crc16
-         if ((long)(fileHeader.dataSize * 2 + headerraw.Length + 2) != source.Length)
+         if (((long)fileHeader.dataSize * 2 + headerraw.Length + 2) != source.Length)
          {
             throw new KeyFileException(StringTable.GetInvalidFileText());
          }
@@ -575,7 +575,7 @@ namespace App.Logging
          fileHeader= toProtectorFileHeader(headerraw);
 
          // Gesamtlänge prüfen: Fileheader plus doppelte Datengröße sowie crc16
-         if ((long)(fileHeader.dataSize * 2 + headerraw.Length + 2) != source.Length)
+         if (((long)fileHeader.dataSize * 2 + headerraw.Length + 2) != source.Length)
          {
             throw new KeyFileException(StringTable.GetInvalidFileText());
          }
