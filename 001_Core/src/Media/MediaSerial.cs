@@ -138,7 +138,8 @@ namespace Norvinia.Media
             }
             else
             {
-                serPort.BaudRate = FlexSettings.GetIntWithDefaultValue(settings, SerialPortEnum.KeyBaudRate, 9600);
+                int parsedBaud;
+                serPort.BaudRate = int.TryParse(value, out parsedBaud) ? parsedBaud : 9600;
             }
 
             param = SerialPortEnum.KeyParity;
@@ -175,7 +176,7 @@ namespace Norvinia.Media
                 value = FlexSettings.GetWithDefaultValue(settings, param, StopBits.One.ToString()).ToLower();
                 if ((value == SerialPortEnum.DefaultValue) || (value == SerialPortEnum.StopBits_0_Num))
                 {
-                    serPort.StopBits = StopBits.None; bNumUsed = true;
+                    serPort.StopBits = StopBits.One; bNumUsed = true;
                 }
                 else if ((value == StopBits.One.ToString()) || (value == SerialPortEnum.StopBits_1_Num))
                 {
