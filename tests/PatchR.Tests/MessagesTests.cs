@@ -79,6 +79,7 @@ namespace PatchR.Tests
         [InlineData("flags=nr,mc", 0x30)]
         [InlineData("flags=sendmode, 4", 0x11)]
         [InlineData("flags:noresponse,unknown", 0x20)]
+        [InlineData("get flags=nr,mc", 0x30)]
         [InlineData("nothing", 0x00)]
         public void Routing_flags_are_parsed_from_their_names(string text, int flags)
         {

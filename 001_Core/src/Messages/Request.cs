@@ -60,7 +60,7 @@ namespace Messages
                 }
                 if (position >= 0)
                 {
-                    string[] parts = text.Substring(prefix.Length).Split(new char[]
+                    string[] parts = text.Substring(position + prefix.Length).Split(new char[]
                     {
                         ','
                     });
