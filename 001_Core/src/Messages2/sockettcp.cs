@@ -168,6 +168,7 @@ namespace Messages2
           catch(Exception exp)
           { bPortOpen=false;
             thConnThread=null;
+            try { TcpConnection.Close(); } catch(Exception){}
             Logger.LogWarn(StringTable.uN()+outcname+StringTable.un()+exp.Message);
             throw new Exception(StringTable.uO()+outcname+StringTable.un()+exp.Message);
           }
