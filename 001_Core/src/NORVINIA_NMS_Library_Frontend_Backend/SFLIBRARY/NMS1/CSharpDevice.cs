@@ -147,7 +147,7 @@ namespace Norvinia.Data.Nms1
                 exceptionText = status;
 
                 // it is necessary to restart socket
-                if (status.IndexOf(gs.jo()) > 0)
+                if (status.IndexOf(gs.jo()) >= 0)
                 {
                     throw new System.IO.IOException(status);
                 }
@@ -368,6 +368,10 @@ namespace Norvinia.Data.Nms1
                 if (!this.SetProgrammingMode(media))
                 {
                     status = gs.Mz();
+                    if (keepOpen == false)
+                    {
+                        media.Close();
+                    }
                     return false;
                 }
             }
@@ -412,6 +416,10 @@ namespace Norvinia.Data.Nms1
                         else if (res.StartsWith(gs.mB()))
                         {
                             status = gs.ak();
+                            if (keepOpen == false)
+                            {
+                                media.Close();
+                            }
                             return false;
                             // ill formed packet
                         }
