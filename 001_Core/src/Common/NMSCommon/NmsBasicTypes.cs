@@ -166,7 +166,7 @@ namespace App.Logging
         public override bool Equals(object obj)
         {
             if (obj == null) return false;
-            return (this._id == ((NmsId)obj)._id);
+            return obj is NmsId && (this._id == ((NmsId)obj)._id);
         }
 
         public static implicit operator UInt16(NmsId id)

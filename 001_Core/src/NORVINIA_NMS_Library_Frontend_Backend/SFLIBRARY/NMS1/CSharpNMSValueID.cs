@@ -151,7 +151,7 @@ namespace Norvinia.Data.Nms1
             }
 
             // Return true if the fields match:
-            return this.valId == ((NMSValueID)Obj).valId;
+            return Obj is NMSValueID && this.valId == ((NMSValueID)Obj).valId;
 
         }
 
