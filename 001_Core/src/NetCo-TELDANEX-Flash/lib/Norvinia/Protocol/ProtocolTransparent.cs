@@ -192,7 +192,7 @@ namespace Norvinia.Protocol
 						{
 							_responseIndicated = false;
 						}
-						if (bda.TranspFrameEndTmoMs > 0)
+						if (bda != null && bda.TranspFrameEndTmoMs > 0)
 						{
 							_recvMutex.WaitOne();
 							if (_totalRcvdDataBuf.Count > 0)
@@ -221,10 +221,13 @@ namespace Norvinia.Protocol
 				}
 				int trn_bytes = _totalRcvdDataBuf.Count;
 
-				BinaryDataAtom rsp_atom = new BinaryDataAtom(bda);
+				BinaryDataAtom rsp_atom = (bda != null) ? new BinaryDataAtom(bda) : new BinaryDataAtom(TraceSw.B(), _totalRcvdDataBuf);
 				rsp_atom.SetData(_totalRcvdDataBuf);
 				rsp_atom.TrnDurationMs = trn_duration_ms;
-				bda.TrnDurationMs = trn_duration_ms;
+				if (bda != null)
+				{
+					bda.TrnDurationMs = trn_duration_ms;
+				}
 
 				_recvMutex.ReleaseMutex();
 				Trace.Debug(TraceSw.qk() + GetMediaTraceName() + TraceSw.qj() + transactionId.ToString() +
@@ -301,10 +304,30 @@ namespace Norvinia.Protocol
 			}
 			else
 			{
-				_SearchIndex = 0;
+				_SearchIndex = FallbackIndex(b);
 			}
 
 			return false;
+		}
+
+		/// <summary>
+		/// Length of the longest search word prefix ending with the given byte after the current partial match
+		/// </summary>
+		private int FallbackIndex(byte b)
+		{
+			for (int k = _SearchIndex; k > 0; k--)
+			{
+				bool ok = _Search[k - 1] == b;
+				for (int i = 0; ok && i < k - 1; i++)
+				{
+					ok = _Search[i] == _Search[_SearchIndex - k + 1 + i];
+				}
+				if (ok)
+				{
+					return k;
+				}
+			}
+			return 0;
 		}
 	}
 
@@ -324,7 +347,7 @@ namespace Norvinia.Protocol
 		public TwinWordMatcher(string s)
 		{
 			this._PlainMatcher = new WordMatcher(s);
-			this._URLencoded_Value = global::Conversions.UriEscaper.EscapeUriData(s).ToUpper();
+			this._URLencoded_Value = global::Conversions.UriEscaper.EscapeUriData(s);
 			this._URLEncodingMatcher = new WordMatcher(this._URLencoded_Value);
 		}
 
