@@ -79,6 +79,21 @@ namespace Norvinia.Protocol
         /// </summary>
         private StringBuilder tCommandBuffer = new StringBuilder(1536);
 
+        /// <summary>
+        /// decoder keeping partial multi-byte characters between received fragments
+        /// </summary>
+        private System.Text.Decoder tCommandDecoder = Encoding.UTF8.GetDecoder();
+
+        /// <summary>
+        /// decodes command bytes, keeping an incomplete trailing character unless flushing
+        /// </summary>
+        private string _DecodeCommandBytes(byte[] bytes, int len, bool flush)
+        {
+            char[] chars = new char[this.tCommandDecoder.GetCharCount(bytes, 0, len, flush)];
+            int written = this.tCommandDecoder.GetChars(bytes, 0, len, chars, 0, flush);
+            return new string(chars, 0, written);
+        }
+
         public StringBuilder _DbgCommandBuffer = new StringBuilder(4096);
 
         /// <summary>
@@ -223,7 +238,7 @@ namespace Norvinia.Protocol
         {
             Trace.WriteLine(df.gs.qU());
 
-            this.tCommandBuffer.Append(Encoding.UTF8.GetString(destbuff, 0, len));
+            this.tCommandBuffer.Append(_DecodeCommandBytes(destbuff, len, true));
             this.tCommandBuffer.Length -= tw.GetLength();  // Strip post-end terminator tags
 
             Trace.WriteLine(df.gs.qu() + this.tCommandBuffer.Length.ToString() + df.gs.FP() + this.tCommandBuffer.ToString());
@@ -327,7 +342,7 @@ namespace Norvinia.Protocol
 
             if (copyLen > 0 && this._dbg_Status == DBG_Statuses.DBG_SIMPLE_TEXT_COMMAND)
             {
-                this.tCommandBuffer.Append(Encoding.UTF8.GetString(destination, 0, copyLen));
+                this.tCommandBuffer.Append(_DecodeCommandBytes(destination, copyLen, false));
             }
 
             this._receivedDataBuffer.Clear();
