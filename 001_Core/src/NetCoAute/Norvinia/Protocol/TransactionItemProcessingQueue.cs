@@ -34,6 +34,8 @@ namespace Norvinia.Protocol
 
         int prev_empty_count;
 
+        int _executingCount;
+
         public TransactionItemProcessingQueue(
             appJobHandlerNewDelegate defaultFunction,
             appJobExceptionHandlerDelegate pfnProcessException, string name, appAllWorkConsumedDelegate pfnAllWorkConsumedCutOff,
@@ -73,7 +75,7 @@ namespace Norvinia.Protocol
             {
                 if (_workers.Count > 0)
                 { // delete all stopped
-                    for (int idx = _workers.Count - 1; idx > 0; idx--)
+                    for (int idx = _workers.Count - 1; idx >= 0; idx--)
                     {
                         if (_workers[idx].IsStopped())
                         {
@@ -201,7 +203,7 @@ namespace Norvinia.Protocol
 
             lock (_queue)
             {
-                itemCount = _queue.GetQueueSize();
+                itemCount = _queue.GetQueueSize() + _executingCount;
             }
 
             if (itemCount == 0)
@@ -335,6 +337,10 @@ namespace Norvinia.Protocol
                         {            // some CC error by threads racing, nobody should change size of queue
                             Trace.Fatal(_name, df.gs.hF());
                         }
+                        else
+                        {
+                            _executingCount++;
+                        }
                     }
 
                     // the end of critical section
@@ -362,6 +368,15 @@ namespace Norvinia.Protocol
                     if (ChildTran != null)
                     {
                         ChildTran.OngoingTrnRemove(workItem.GetWorkQueueId());
+                    }
+
+                    lock (_queue)
+                    {
+                        _executingCount--;
+                        if (_executingCount == 0 && _queue.Count == 0)
+                        {
+                            _mrevIsAllDone.Set();
+                        }
                     }
                 }
                 else if (!idleLoopDesired)
@@ -454,7 +469,7 @@ namespace Norvinia.Protocol
 
                 int now_empty_count = _queue.GetQueueSize();
 
-                if (prev_empty_count > 0 && now_empty_count == 0)
+                if (now_empty_count == 0 && _executingCount == 1)
                 {
                     _mrevIsAllDone.Set();
                     Trace.Debug(_name, df.gs.hM() + _name + df.gs.hm() + args.GetThreadIndex() + df.gs.dr() + args.GetThreadsCount());
