@@ -70,7 +70,14 @@ namespace Norvinia.Protocol
                 _going_down = false;
                 _continue_running = true;
                 _isIdle = true;
-                _readyEvent = new AutoResetEvent(false);
+                if (_readyEvent == null)
+                {
+                    _readyEvent = new AutoResetEvent(false);
+                }
+                else
+                {
+                    _readyEvent.Reset();
+                }
                 _th.Start();
             }
         }
@@ -94,18 +101,19 @@ namespace Norvinia.Protocol
             // wait for requested action to complete or timeout reached
             WaitIdle(20);
 
-            if (_th != null)
+            Thread th = _th;
+            if (th != null)
             {
-                Trace.Debug(df.gs.Hc() + GetThreadIndex().ToString() + df.gs.Hd() + Thread.CurrentThread.ManagedThreadId.ToString() + df.gs.HE() + _th.ManagedThreadId.ToString() + df.gs.f());
+                Trace.Debug(df.gs.Hc() + GetThreadIndex().ToString() + df.gs.Hd() + Thread.CurrentThread.ManagedThreadId.ToString() + df.gs.HE() + th.ManagedThreadId.ToString() + df.gs.f());
 
                 // if me* is me then _th is not joinable
-                if (Thread.CurrentThread.ManagedThreadId != _th.ManagedThreadId)
+                if (Thread.CurrentThread.ManagedThreadId != th.ManagedThreadId)
                 {
-                    _th.Join();
+                    th.Join();
                 }
                 else
                 {
-                    Trace.Debug(df.gs.Hc() + GetThreadIndex().ToString() + df.gs.Hd() + Thread.CurrentThread.ManagedThreadId.ToString() + df.gs.HE() + _th.ManagedThreadId.ToString() + df.gs.He());
+                    Trace.Debug(df.gs.Hc() + GetThreadIndex().ToString() + df.gs.Hd() + Thread.CurrentThread.ManagedThreadId.ToString() + df.gs.HE() + th.ManagedThreadId.ToString() + df.gs.He());
                 }
             }
 
