@@ -93,7 +93,7 @@ namespace Protocol
         }
         public void ReleaseMedia(bool IsResetNeeded = false)
         {
-            _media.Disconnect();
+            if (_media != null) _media.Disconnect();
         }
 
         public ErrorCode Connect()
@@ -301,7 +301,7 @@ namespace Protocol
 
                 // Reboot into recovery mode
                 string restart_error;
-                ErrorCode restart = ReconnectWithRetries(maxFlashTimeS, maxRetryAfterS, out restart_error);
+                ErrorCode restart = ReconnectWithRetries(maxFlashTimeS, (maxRetryAfterS > 0) ? maxRetryAfterS : 5, out restart_error);
                 if (restart != ErrorCode.EC_OK)
                 {
                     Logger.LogErrorMessage(StringTable.GetString41() + restart_error);
