@@ -339,6 +339,7 @@ namespace Protocol
             this._errorsOccuredCount = aa._errorsOccuredCount;
             this.ignoreerrors = aa.ignoreerrors;
             this._retriesCount = aa._retriesCount;
+            this.retriesOccuredCount = aa.retriesOccuredCount;
             this.retrybudget = aa.retrybudget;
             this._timeoutMs = aa._timeoutMs;
             this._transpFrameEndTmoMs = aa._transpFrameEndTmoMs;

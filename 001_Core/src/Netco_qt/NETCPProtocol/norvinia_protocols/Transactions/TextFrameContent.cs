@@ -248,6 +248,7 @@ namespace Norvinia.Protocol.Transaction
             errsoccured = fc.errsoccured;
             ignoreerrors = fc.ignoreerrors;
             retriesOccured = fc.retriesOccured;
+            retriesOccuredCount = fc.retriesOccuredCount;
             retrybudget = fc.retrybudget;
             timeoutms = fc.timeoutms;
             transpFrameEndTmoMs = fc.transpFrameEndTmoMs;
