@@ -354,7 +354,7 @@ namespace Norvinia.Configuration
             {
                 if (appliedNVC != null)
                 {
-                    return appliedNVC[key];
+                    return appliedNVC[key] ?? defaultValue;
                 }
             }
 
@@ -475,6 +475,9 @@ namespace Norvinia.Configuration
         /// </summary>
         private void RefreshEnvironment()
         {
+            localFirstNVC.Clear();
+            localSettings.Clear();
+
             appliedNVC = ProcessNestedFiles(firstNVC, ref filteredNVC);
 
             if (appliedNVC != null)
@@ -553,7 +556,7 @@ namespace Norvinia.Configuration
                 int i = 3; // limited nested files
                 string orig = string.Empty;
 
-                while ((!String.IsNullOrEmpty(retVal[DefaultSettings.MAINCONFIGFILE_PARAMETER]))
+                while ((retVal != null) && (!String.IsNullOrEmpty(retVal[DefaultSettings.MAINCONFIGFILE_PARAMETER]))
                        && (i > 0))
                 {
                     i--;
@@ -1077,7 +1080,8 @@ namespace Norvinia.Configuration
                 {
                     foreach (System.Xml.XmlNode item in node.ChildNodes)
                     {
-                        if (item.Attributes != null)
+                        if ((item.Attributes != null) && (item.Attributes[sxs.keyName] != null)
+                            && (item.Attributes[sxs.valueName] != null))
                         {
                             rting.Add(item.Attributes[sxs.keyName].Value, item.Attributes[sxs.valueName].Value);
                         }
@@ -1171,7 +1175,10 @@ namespace Norvinia.Configuration
 
             if (settingsCollection.TryGetValue(parameterKey, out string rtingString))
             {
-                TypeConverter.TryParseInt(rtingString.Trim(), out rting);
+                if (!TypeConverter.TryParseInt(rtingString.Trim(), out rting))
+                {
+                    rting = defaultValue;
+                }
             }
 
             return rting;
