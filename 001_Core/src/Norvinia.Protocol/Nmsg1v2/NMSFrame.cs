@@ -189,7 +189,8 @@ namespace Norvinia.Protocol.Nmsg1v2 {
 
     private UInt16 getRandom()
     {
-      int num = rnd.Next() % 65533;
+      int num;
+      lock (rnd) { num = rnd.Next() % 65533; }
       num -= num % 2;
       return (UInt16)num;
     }
