@@ -34,7 +34,7 @@ namespace Norvinia.Protocol.Nmsg1v2 {
     public static bool IsAnycastAddress(string addr)
     {
       string a = addr.ToLower();
-      return a == "osas" || a == "osas.f" || a == "s.f" || a == "0x41152" || a == "274002";
+      return a == "osas" || a == "osas.f" || a == "s.f" || a == "0x41152" || a == "274002" || a == "0x00041152";
     }
 
     public static bool IsNonUnicastAddress(string addr)
