@@ -112,7 +112,7 @@ namespace Norvinia.Media
                     getOccurrenceCount(nameOnly, df.gs.E()) == 0 &&
                     getOccurrenceCount(nameOnly, df.gs.Cn()) == 0 &&
                     getOccurrenceCount(nameOnly, df.gs.ji()) == 0 &&
-                    port > 0 && port < 65535)
+                    port > 0 && port <= 65535)
                 {
                     healedConnString = df.gs.KY() + nameOnly;
                     if (portPos > 0)

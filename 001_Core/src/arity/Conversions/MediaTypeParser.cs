@@ -109,7 +109,7 @@ namespace Protocol
 					host = text.Substring(0, portSeparator);
 					int.TryParse(text.Substring(portSeparator + 1), out port);
 				}
-                if (MediaTypeParser.CountOccurrences(host, ".") < 3 && MediaTypeParser.CountOccurrences(host, "/") == 0 && MediaTypeParser.CountOccurrences(host, Media.cSPACE) == 0 && MediaTypeParser.CountOccurrences(host, "\t") == 0 && port > 0 && port < 65535)
+                if (MediaTypeParser.CountOccurrences(host, ".") < 3 && MediaTypeParser.CountOccurrences(host, "/") == 0 && MediaTypeParser.CountOccurrences(host, Media.cSPACE) == 0 && MediaTypeParser.CountOccurrences(host, "\t") == 0 && port > 0 && port <= 65535)
                 {
 					text = "tcp://" + host;
 					if (portSeparator > 0)
