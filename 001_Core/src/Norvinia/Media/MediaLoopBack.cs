@@ -120,9 +120,9 @@ public class MediaLoopBack : IMediaInterface
             {
                 return;
             }
-            Trace.Bytes(df.gs.Ri() + dataOut.Length.ToString() + df.gs.RJ() + outgoingData.Count.ToString() + df.gs.bN());
-            outgoingData.AddRange(dataOut);
-            Trace.Bytes(df.gs.Rj() + dataOut.Length.ToString() + df.gs.RK() + outgoingData.Count.ToString() + df.gs.bN());
+            Trace.Bytes(df.gs.Ri() + count.ToString() + df.gs.RJ() + outgoingData.Count.ToString() + df.gs.bN());
+            for (int i = offset; i < offset + count; i++) outgoingData.Add(dataOut[i]);
+            Trace.Bytes(df.gs.Rj() + count.ToString() + df.gs.RK() + outgoingData.Count.ToString() + df.gs.bN());
             outgoingDataMutex.ReleaseMutex();
         }
     }   // end of procedure WriteImpl
