@@ -751,7 +751,7 @@ namespace Norvinia.Protocol.Transaction
 
                                 if (field.IndexOf (NorviniaStrings.CONST3_COL) > 0)
                                 {
-                                    string[] colmdata = field.Split (NorviniaStrings.CONST3_COL.ToCharArray ());
+                                    string[] colmdata = field.Split (NorviniaStrings.CONST3_COL.ToCharArray (), 2);
 
                                     tmpSingleData = colmdata [0];
 
