@@ -265,12 +265,13 @@ namespace Protocol
                 }
             }
 
-            if (products.Count == 0)
+            if (products.Count == 0 && mode == StringTable.GetString221())
             {
                 string noProducts = StringTable.GetString237();
 
                 Logger.LogErrorMessage(noProducts);
-                throw new ApplicationException(noProducts);
+                WriteLine(noProducts);
+                return ErrorCode.EC_WRONG_ARGUMENTS;
             }
 
             if (mode == StringTable.GetString221())

@@ -144,6 +144,18 @@ namespace PatchR.Tests
         }
 
         [Fact]
+        public void Extract_mode_names_a_filter_that_matches_no_product()
+        {
+            string output;
+
+            int result = RunProgram(out output, StringTable.GetString203(), WritePackage(), StringTable.GetString220(), StringTable.GetString232(),
+                StringTable.GetString225(), "X9");
+
+            Assert.Equal((int)ErrorCode.EC_OK, result);
+            Assert.Contains(StringTable.GetString254() + "X9", output);
+        }
+
+        [Fact]
         public void A_package_with_a_changed_checksum_is_refused()
         {
             string package = WritePackage();
