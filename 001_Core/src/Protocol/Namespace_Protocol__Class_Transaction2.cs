@@ -322,6 +322,7 @@ namespace Protocol
             this.postconntmoms = aa.postconntmoms;
             this.fromdevice = aa.fromdevice;
             this.todevice = aa.todevice;
+            this._addr = aa._addr;
             this.datacount = 0;
             this.status = aa.status;
             if (string.IsNullOrEmpty(this.status))
