@@ -101,6 +101,12 @@ namespace Norvinia.DateAndTime
             }
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			SetEnabled(false);
+			base.Dispose(disposing);
+		}
+
 		DateTime lastTime = System.DateTime.Now;	// init
 
 		/// <summary>
@@ -118,7 +124,7 @@ namespace Norvinia.DateAndTime
 				// Compare the current time to the previous execution plus the interval,
 				// so that waking up early is ignored.
 				System.DateTime now = System.DateTime.Now;
-				if (now.Subtract(lastTime).TotalMilliseconds >= m_intervalMilliseconds && threadIsActive == true)
+				if (now.Subtract(lastTime).TotalMilliseconds >= m_intervalMilliseconds && threadIsActive == true && _timerThread == Thread.CurrentThread)
 				{
 					CommonTimerTrace(df.gs.LT());
 					lastTime = now;
@@ -126,7 +132,7 @@ namespace Norvinia.DateAndTime
 					OnTimerElapsed(eEArgs); // Do the job.
 				}
 			}
-			while (threadIsActive==true);
+			while (threadIsActive==true && _timerThread == Thread.CurrentThread);
 
 			CommonTimerTrace(df.gs.Lt() + System.DateTime.Now.Subtract(lastTime).TotalMilliseconds.ToString(df.gs.cC()));   // debug stuff.
 
@@ -158,6 +164,7 @@ namespace Norvinia.DateAndTime
 
 						// Create a TimerThread
 						_timerThread=new Thread(new ThreadStart(this.TimerThread));
+						_timerThread.IsBackground = true;
 						_timerThread.Start();
 					}
 					else //stopped
