@@ -158,27 +158,27 @@ namespace Messages2
 			rv=rv.Replace(StringTable.GetFilenameToken2(), dt.ToString(StringTable.GetFilenameFormat2()));
 
 			rv=rv.Replace(StringTable.GetFilenameToken3(),dt.ToString(StringTable.GetFilenameFormat3()));
-			rv=rv.Replace(StringTable.GetFilenameToken4(), dt.ToString(StringTable.GetFilenameFormat3()));
+			rv=rv.Replace(StringTable.GetFilenameToken4(), dt.ToLocalTime().ToString(StringTable.GetFilenameFormat3()));
 
 			rv=rv.Replace(StringTable.GetFilenameToken5(),dt.ToString(StringTable.GetFilenameFormat4()));
-			rv=rv.Replace(StringTable.GetFilenameToken6(), dt.ToString(StringTable.GetFilenameFormat4()));
+			rv=rv.Replace(StringTable.GetFilenameToken6(), dt.ToLocalTime().ToString(StringTable.GetFilenameFormat4()));
 
 			rv=rv.Replace(StringTable.GetFilenameToken7(),dt.ToString(StringTable.GetFilenameFormat5()));
-			rv=rv.Replace(StringTable.GetFilenameToken8(), dt.ToString(StringTable.GetFilenameFormat5()));
+			rv=rv.Replace(StringTable.GetFilenameToken8(), dt.ToLocalTime().ToString(StringTable.GetFilenameFormat5()));
 
 			rv=rv.Replace(StringTable.GetFilenameToken9(),dt.ToString(StringTable.GetFilenameFormat6()));
-			rv=rv.Replace(StringTable.GetFilenameToken10(), dt.ToString(StringTable.GetFilenameFormat7()));
+			rv=rv.Replace(StringTable.GetFilenameToken10(), dt.ToLocalTime().ToString(StringTable.GetFilenameFormat7()));
 
 			rv=rv.Replace(StringTable.GetFilenameToken11(),dt.ToString(StringTable.GetFilenameFormat8()));
-			rv=rv.Replace(StringTable.GetFilenameToken12(), dt.ToString(StringTable.GetFilenameFormat8()));
+			rv=rv.Replace(StringTable.GetFilenameToken12(), dt.ToLocalTime().ToString(StringTable.GetFilenameFormat8()));
 
 			rv=rv.Replace(StringTable.GetFilenameToken13(),dt.ToString(StringTable.GetFilenameFormat9()));
-			rv=rv.Replace(StringTable.GetFilenameToken14(), dt.ToString(StringTable.GetFilenameFormat9()));
+			rv=rv.Replace(StringTable.GetFilenameToken14(), dt.ToLocalTime().ToString(StringTable.GetFilenameFormat9()));
 
-			rv=rv.Replace(StringTable.GetFilenameToken15(),dt.ToString(StringTable.GetFilenameFormat10()));
+			rv=rv.Replace(StringTable.GetFilenameToken15(),dt.ToLocalTime().ToString(StringTable.GetFilenameFormat10()));
 
 
-			if(rv.IndexOf(StringTable.GetFileIndexToken())>0){
+			if(rv.IndexOf(StringTable.GetFileIndexToken())>=0){
 				rv=rv.Replace(StringTable.GetFileIndexToken(),fileIndex.ToString());
 			}else{
 				if(rv.IndexOf(StringTable.GetIndexInsertMarker())>0 && fileIndex > 0){
@@ -356,7 +356,7 @@ namespace Messages2
 					}while(needIncIndex && _tracefileIndex< cMaxTraceIndex);
 				}
 
-				if (newFilename != _FileName)
+				if (newFilename != _FileName && !string.IsNullOrEmpty(_Filename_in))
 				{
 					if (writer != null)
 					{
@@ -388,7 +388,7 @@ namespace Messages2
 				}
 				catch (System.IO.IOException)
 				{
-					_FileName = BuildFilePath(dtUtcNow, _tracefileIndex);
+					_FileName = BuildFilePath(dtUtcNow, ++_tracefileIndex);
 					continue;
 				}
 				catch(System.UnauthorizedAccessException)
@@ -496,8 +496,11 @@ namespace Messages2
 		}
 		public override void Close()
 		{
-			if(_traceBufList!=null)
+			if(_traceBufList!=null && _memTraceMutex.WaitOne(2000, false))
+			{
 				_traceBufList.Clear();
+				_memTraceMutex.ReleaseMutex();
+			}
 		}
 		public override void Flush()
 		{
@@ -523,8 +526,11 @@ namespace Messages2
 			StringBuilder sb= new StringBuilder(_traceBufLineCount * 140);
 			if (_memTraceMutex.WaitOne(2000, false))
 			{
+				int skip = (lines > 0 && lines < _traceBufList.Count) ? _traceBufList.Count - lines : 0;
 				foreach (LogMessage msg in _traceBufList)
 				{
+					if (skip-- > 0)
+						continue;
 					sb.Append(msg.message);
 					sb.Append(StringTable.GetCachedText484());
 				}
