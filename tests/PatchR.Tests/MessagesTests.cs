@@ -75,6 +75,14 @@ namespace PatchR.Tests
             Assert.Equal(matches, stream.Count(c => matcher.MatchNextByte((byte)c)));
         }
 
+        [Fact]
+        public void The_response_matcher_keeps_the_part_of_a_broken_match_that_starts_it_again()
+        {
+            ByteSequenceMatcher matcher = new ByteSequenceMatcher(new byte[] { (byte)'A', (byte)'A', (byte)'B' });
+
+            Assert.Equal(1, "AAAB".Count(c => matcher.MatchNextByte((byte)c)));
+        }
+
         [Theory]
         [InlineData("flags=nr,mc", 0x30)]
         [InlineData("flags=sendmode, 4", 0x11)]

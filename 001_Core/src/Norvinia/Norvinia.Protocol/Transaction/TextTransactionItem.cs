@@ -609,9 +609,10 @@ namespace Norvinia.Protocol.Transaction
 
         public void SetContent (TextFrameContent cn)
         {
+            string verb = cn.verb;
             this.Content = cn;
             this.SetTextTransactionItemType (GetTextTransactionItemTypeFromText (this.Content.verb));
-            this.operation = cn.verb;
+            this.operation = verb;
         }
 
         public override string ToString ()

@@ -628,7 +628,7 @@ namespace Protocol {
                 string id = StripArrayIndex(atom, ref arrIdx);
 
                 if (atom.IndexOf(StringTable.LookupString1196()) > 0) {
-                    string[] pair = atom.Split(StringTable.LookupString1196().ToCharArray());
+                    string[] pair = atom.Split(StringTable.LookupString1196().ToCharArray(), 2);
                     id = StripArrayIndex(pair[0], ref arrIdx);
                     da.ID = id;
                     da.ArrIdx = arrIdx;
@@ -982,9 +982,10 @@ namespace Protocol {
         /// <param name="lstFields">List of attributes of the TTI</param>
         public void SetContentDirect(Transaction2 lstFields)
         {
+            string strOperation = lstFields.GetOperation();
             this.Content = lstFields;
             this.SetTransactionType(this.ParseTransactionType(this.Content.GetOperation()));
-            this.TransactionName = lstFields.GetOperation();
+            this.TransactionName = strOperation;
         }
 
 
@@ -1141,9 +1142,28 @@ namespace Protocol {
                                 return true;
                         }
                 } else {
-                        _indexIn = (inByte == _byteBuf[0]) ? 1 : 0;
+                        _indexIn = FallbackIndex(inByte);
                 }
         return false;
+        }
+
+        /// <summary>
+        /// Length of the longest pattern prefix ending with the given byte after the current partial match
+        /// </summary>
+        /// <param name="inByte">Byte that broke the current match</param>
+        /// <returns>New match position</returns>
+        private int FallbackIndex(byte inByte)
+        {
+                for (int k = _indexIn; k > 0; k--) {
+                        bool ok = _byteBuf[k - 1] == inByte;
+                        for (int i = 0; ok && i < k - 1; i++) {
+                                ok = _byteBuf[i] == _byteBuf[_indexIn - k + 1 + i];
+                        }
+                        if (ok) {
+                                return k;
+                        }
+                }
+                return 0;
         }
     }
 }
