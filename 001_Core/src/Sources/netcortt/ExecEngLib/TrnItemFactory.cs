@@ -174,7 +174,7 @@ namespace Protocol
             bool bNoId = string.IsNullOrEmpty(dataItem.DataId());
             if (!string.IsNullOrEmpty(dataItem.CommonOp) || bNoId)
             {
-                string commonOp = dataItem.CommonOp.Trim().ToLower();
+                string commonOp = (dataItem.CommonOp ?? string.Empty).Trim().ToLower();
                 if (commonOp.Length > 0)
                 {
                     if (commonOp == StringTable.GetCachedText644())
