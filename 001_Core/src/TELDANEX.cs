@@ -544,20 +544,26 @@ namespace Conversions
         public void SendFrame(object p, Transaction.SendDataHandler acf, Frame packet)
         {
             _sendmutex.WaitOne();
-            List<byte> content = new List<byte>();
-            packet.Serialize(content);
-            if (acf != null)
+            try
             {
-                acf(p, content);
-            }
-            else
-            {
-                if (_defaultSendFunc != null)
+                List<byte> content = new List<byte>();
+                packet.Serialize(content);
+                if (acf != null)
                 {
-                    _defaultSendFunc(p, content);
+                    acf(p, content);
+                }
+                else
+                {
+                    if (_defaultSendFunc != null)
+                    {
+                        _defaultSendFunc(p, content);
+                    }
                 }
             }
-            _sendmutex.ReleaseMutex();
+            finally
+            {
+                _sendmutex.ReleaseMutex();
+            }
         }
 
         public void ValidateResponseAddresses(TransactionJob _thisjob, Packet olo)

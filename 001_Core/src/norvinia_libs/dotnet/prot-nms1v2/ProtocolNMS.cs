@@ -470,17 +470,23 @@ namespace Norvinia.Protocol
         public void SendFrame(object sender, TransactionItem.sendData sendFunc, NMSFrame frame)
         {
             _sendmutex.WaitOne();
-            List<byte> data = new List<byte>();
-            frame.GetData(data);
-            if (sendFunc != null)
+            try
             {
-                sendFunc.Invoke(sender, data);
+                List<byte> data = new List<byte>();
+                frame.GetData(data);
+                if (sendFunc != null)
+                {
+                    sendFunc.Invoke(sender, data);
+                }
+                else if (_defaultSendFunc != null)
+                {
+                    _defaultSendFunc.Invoke(sender, data);
+                }
             }
-            else if (_defaultSendFunc != null)
+            finally
             {
-                _defaultSendFunc.Invoke(sender, data);
+                _sendmutex.ReleaseMutex();
             }
-            _sendmutex.ReleaseMutex();
         }
 
         public void Fix4273(NorviniaNmsContext ctx, NMSContent reply)
