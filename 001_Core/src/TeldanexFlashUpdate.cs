@@ -308,11 +308,12 @@ public class TeldanexFlashUpdate
             }
         }
 
-        if (itemsToDecode.Count == 0)
+        if (itemsToDecode.Count == 0 && mode == MODE_FW_UPDATE)
         {
             string s = df.gs.Co();
             Trace.Error(s);
-            throw new ApplicationException(s);
+            clilist(s);
+            return ErrReason.EC_WRONG_ARGUMENTS;
         }
 
         if (mode == MODE_FW_UPDATE)
