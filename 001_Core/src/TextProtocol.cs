@@ -10,6 +10,7 @@ namespace Protocol
     public class TextProtocol : ProtocolBase
     {
         private StringBuilder _commandBuffer = new StringBuilder();
+        private Decoder _utf8Decoder = Encoding.UTF8.GetDecoder();
 
         public TextProtocol(Dictionary<string, string> settings)
         {
@@ -27,7 +28,10 @@ namespace Protocol
 
         public override void ProcessReceivedBuffer()
         {
-            _commandBuffer.Append(Encoding.UTF8.GetString(_receivedDataBuffer.ToArray()));
+            byte[] received = _receivedDataBuffer.ToArray();
+            char[] decoded = new char[_utf8Decoder.GetCharCount(received, 0, received.Length)];
+            _utf8Decoder.GetChars(received, 0, received.Length, decoded, 0);
+            _commandBuffer.Append(decoded);
             _receivedDataBuffer.Clear();
             string text = _commandBuffer.ToString();
             int end;
