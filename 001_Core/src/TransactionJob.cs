@@ -52,9 +52,12 @@ namespace Protocol
 
         public void AddOrReplaceValue(Packet reply)
         {
-            if (_waitingResp)
+            lock (_finishLock)
             {
-                _gotReplies.Add(reply);
+                if (_waitingResp)
+                {
+                    _gotReplies.Add(reply);
+                }
             }
         }
 
