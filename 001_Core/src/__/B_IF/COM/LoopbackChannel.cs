@@ -196,7 +196,7 @@ namespace Messages2
                 if (outgoingDataMutex.WaitOne(3000, false))
                 {
                     Logger.LogBytes(StringTable.TZ() + bytes.Length.ToString() + StringTable.Tz() + outgoingData.Count.ToString() + StringTable.GetString182());
-                    outgoingData.AddRange(bytes);
+                    for (int i = offset; i < offset + length; i++) { outgoingData.Add(bytes[i]); }
                     Logger.LogBytes(StringTable.tA() + bytes.Length.ToString() + StringTable.ta() + outgoingData.Count.ToString() + StringTable.GetString182());
                     outgoingDataMutex.ReleaseMutex();
                 }
