@@ -133,6 +133,10 @@ namespace Conversions
 			for (int i = 0; i < length; i++)
 			{
 				position = version.IndexOf('.', position + 1);
+				if (position < 0)
+				{
+					break;
+				}
 			}
 
 			if (position > 0)
@@ -226,7 +230,13 @@ namespace Conversions
 				}
 			}
 
-			return VersionDifference.ERROR;
+			if (splittedVersion1.Length != splittedVersion2.Length)
+			{
+				isGreater = (splittedVersion1.Length > splittedVersion2.Length);
+				return VersionDifference.EXT_DIFFER;
+			}
+
+			return VersionDifference.IDENTICAL;
 		}
 
 		/// <summary>
