@@ -38,11 +38,16 @@ namespace Conversions
 			// Prepare the web page we will be asking for
 			string url2 = url + StringTable.SC() + appid + StringTable.Sc() + appVersion;
 			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url2);
-			Stream responseStream = ((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream();
-			StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding(StringTable.SD()));
+			string responseText;
+			using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+			using (Stream responseStream = httpWebResponse.GetResponseStream())
+			using (StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding(StringTable.SD())))
+			{
+				responseText = streamReader.ReadToEnd();
+			}
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.XmlResolver = null;
-			xmlDocument.LoadXml(streamReader.ReadToEnd());
+			xmlDocument.LoadXml(responseText);
 			XmlNodeList elementsByTagName = xmlDocument.GetElementsByTagName(StringTable.Sd());
 			message = elementsByTagName[0].InnerText;
 			XmlNodeList elementsByTagName2 = xmlDocument.GetElementsByTagName(StringTable.SE());
