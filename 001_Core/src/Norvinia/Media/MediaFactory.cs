@@ -56,7 +56,7 @@ namespace Norvinia.Media
             if (healedConnString == null) healedConnString = df.gs.B();
             if (healedConnString.ToLower().IndexOf(df.gs.Kw()) == 0)
             {
-                healedConnString = healedConnString.Replace(healedConnString.Substring(0, 9), df.gs.KX());
+                healedConnString = healedConnString.Replace(healedConnString.Substring(0, 7), df.gs.KX());
             }
             int cfgPortPosition = -1;
             if (healedConnString.IndexOf(df.gs.Kx()) == 0)

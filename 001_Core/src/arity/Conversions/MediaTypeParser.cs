@@ -69,7 +69,7 @@ namespace Protocol
 			}
 			if (text.ToLower().IndexOf("hsvs://") == 0)
 			{
-				text = text.Replace(text.Substring(0, 9), "h://c:");
+				text = text.Replace(text.Substring(0, 7), "h://c:");
 			}
 			if (text.IndexOf(".") == 1 || text.IndexOf(".") == 2 || text.IndexOf(".") == 3)
 			{
