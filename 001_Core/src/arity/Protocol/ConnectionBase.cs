@@ -303,7 +303,7 @@ namespace Protocol
                     }
                     else
                     {
-                        for (int i = offset; i <= count - sequence.Length; i++)
+                        for (int i = offset; i <= offset + count - sequence.Length; i++)
                         {
                             flag = true;
                             for (int j = 0; j < sequence.Length; j++)
@@ -345,7 +345,7 @@ namespace Protocol
                     {
                         if (DateTime.Now.Subtract(this.DtLastActivity).TotalMilliseconds > this.cfgSimIdleExceptionInactMs)
                         {
-                            if (DateTime.Now.Subtract(this.DtLastSimInactExc).TotalMilliseconds > this.cfgSimIdleExceptionFreqS)
+                            if (DateTime.Now.Subtract(this.DtLastSimInactExc).TotalSeconds > this.cfgSimIdleExceptionFreqS)
                             {
                                 this.DtLastSimInactExc = DateTime.Now;
 
@@ -376,7 +376,7 @@ namespace Protocol
                       return;
                 }
 
-                else if ((direction == Media.cTXBYTES) && (this.cfgSimExceptionMode.IndexOf(Media.cTXBYTES) > -1))
+                if ((direction == Media.cTXBYTES) && (this.cfgSimExceptionMode.IndexOf(Media.cTXBYTES) > -1))
                 {
                     if (this.cfgSimWriteExceptionCallCount > 0 && this._WriteImplCallCounter == this.cfgSimWriteExceptionCallCount)
                     {
@@ -419,6 +419,8 @@ namespace Protocol
                 this._restingEventH = this.eventH;
                 this.eventH = null;
             }
+            try
+            {
             System.Threading.Thread.Sleep(10);
 
             if (text.Length > 0) //Some prefix is avaiable
@@ -499,11 +501,15 @@ namespace Protocol
 
                 } while (msElapsed < this.CONNPfxSfxTimeoutMs && flag == false);
             }
-            // Restore the events
-            lock (this._callBackLock)
+            }
+            finally
             {
-                this.eventH = this._restingEventH;
-                this._restingEventH = null;
+                // Restore the events
+                lock (this._callBackLock)
+                {
+                    this.eventH = this._restingEventH;
+                    this._restingEventH = null;
+                }
             }
             return flag;
         }
