@@ -440,6 +440,15 @@ namespace App.Logging {
         }
 
         /// <summary>
+        /// Часть строки после последнего двоеточия
+        /// </summary>
+        private static string lastColonPart(string part)
+        {
+            string[] pieces = part.Trim().Split(new char[]{':'});
+            return pieces[pieces.Length - 1].Trim();
+        }
+
+        /// <summary>
         /// Получить буфер байт из строкового представления
         /// </summary>
         /// <param name="value">Входная строка</param>
@@ -493,11 +502,13 @@ namespace App.Logging {
             case DataType.BYTE:
                 // Попытка преобразования в знаковое целое с проверкой на диапазон сразу
                 vi = BinaryText.ParseIntOneByteChecked(value, out valuesAreEqual);
+                if (vi < -128 || vi > 255)
+                    valuesAreEqual = false;
                 // Если необходимо работать именно с байтом
                 if (gvType != DataType.Int8)
-                   buf[0] = Convert.ToByte(vi);
+                   buf[0] = unchecked((byte)vi);
                 else
-                    buf = WirelessConverter.GetBytes((short)vi);
+                    buf[0] = WirelessConverter.GetBytes((short)vi)[0];
                 break;
             case DataType.UINT16:
             case DataType.WORD:
@@ -586,15 +597,15 @@ namespace App.Logging {
 
                 if (valueBytes.Length > 0)
                 {
-                    costA = BinaryText.ParseUInt16(valueBytes[0].Trim().Split(new char[]{':'})[1].Trim());
+                    costA = BinaryText.ParseUInt16(lastColonPart(valueBytes[0]));
                 }
                 if (valueBytes.Length > 1)
                 {
-                    costI = BinaryText.ParseUInt16(valueBytes[1].Trim().Split(new char[]{':'})[1].Trim());
+                    costI = BinaryText.ParseUInt16(lastColonPart(valueBytes[1]));
                 }
                 if (valueBytes.Length > 2)
                 {
-                    hopcount = BinaryText.ParseByte(valueBytes[2].Trim().Split(new char[]{':'})[1].Trim());
+                    hopcount = BinaryText.ParseByte(lastColonPart(valueBytes[2]));
                 } 
                 
                 buf[0] = (byte)((costA & 0xFF00) >> 8);
@@ -609,6 +620,8 @@ namespace App.Logging {
                     int bufIndex = 0;
                     foreach(string s in strParts)
                     {
+                        if (s.Trim().Length == 0 || bufIndex >= buf.Length)
+                            continue;
                         byte[] numbuf = WirelessConverter.GetBytes(BinaryText.ParseUInt32(s.Trim()));
                         System.Buffer.BlockCopy(numbuf, 0, buf, bufIndex, numbuf.Length);
                         bufIndex += numbuf.Length;
