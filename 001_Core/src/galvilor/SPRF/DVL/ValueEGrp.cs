@@ -26,7 +26,7 @@ namespace App.Logging {
         /// Получить значение в выбранном формате
         /// </summary>
         /// <returns>Строковое представление результата</returns>
-        public string ToString()
+        public override string ToString()
         {
             string outputString = ValueBase.FormatValue(DataBytes, _containedType, _containedDesc, _containedDoId);
 
