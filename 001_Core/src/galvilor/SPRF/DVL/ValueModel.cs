@@ -14,7 +14,7 @@ namespace App.Logging {
         private ValueRouter _handlers;
         private ValueBaseWorker _vm;
         private Response _lastResponse;
-        private static NmsDatabase _model;
+        private NmsDatabase _model;
         /// <summary>
         /// Сколько свойств получено
         /// </summary>
