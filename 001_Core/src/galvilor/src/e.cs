@@ -178,7 +178,7 @@ namespace App.Logging
                     end = this.GetHalfMonthBoundary(baseDate, periodIndex, true);
                     break;
                 case PeriodKind.Quarter:
-                    start = this.GetHalfMonthBoundary(baseDate, periodIndex * 3, false);
+                    start = this.GetHalfMonthBoundary(baseDate, periodIndex * 3 - 2, false);
                     end = this.GetHalfMonthBoundary(baseDate, periodIndex * 3, true);
                     break;
                 default:
@@ -259,7 +259,7 @@ namespace App.Logging
             {
                 dtWorkDay = startDate.AddDays(i);
 
-                if (!IsWorkingDay(dtWorkDay))
+                if (IsWorkingDay(dtWorkDay))
                 {
                     if (IsSameDay(startDate, endDate))
                     {
