@@ -130,14 +130,14 @@ namespace App.Logging
             {
                 threadShouldExit.WaitOne(_interval, false);
                 DateTime tickTime = System.DateTime.Now;
-                if (tickTime.Subtract(_comparisonTime).TotalMilliseconds >= _interval && _enabled)
+                if (tickTime.Subtract(_comparisonTime).TotalMilliseconds >= _interval && _enabled && _timerThread == Thread.CurrentThread)
                 {
                     WriteTrace(StringTable.Nw());
                     _comparisonTime = tickTime;
                     TimerElapsedEventArgs timerArgs = new TimerElapsedEventArgs();
                     OnElapsed(timerArgs);
                 }
-            } while (_enabled);
+            } while (_enabled && _timerThread == Thread.CurrentThread);
             WriteTrace(StringTable.NX() + System.DateTime.Now.Subtract(_comparisonTime).TotalMilliseconds.ToString(StringTable.GetString264()));
             threadIsDead.Set();
         }
@@ -156,6 +156,7 @@ namespace App.Logging
                         threadShouldExit.Reset();
                         ReportElapsed();
                         _timerThread = new Thread(new ThreadStart(RunTimerLoop));
+                        _timerThread.IsBackground = true;
                         _timerThread.Start();
                     }
                     else
