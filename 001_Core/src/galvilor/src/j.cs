@@ -30,6 +30,8 @@ namespace App.Logging
 		public void WriteManifest(string path, NameValueCollection headerParams, List<ProductManifest> processes)
         {
             FileStream filestream = new FileStream(path, FileMode.Create);
+            try
+            {
 
             XmlTextWriter writer = new System.Xml.XmlTextWriter(filestream, Encoding.UTF8);
             writer.Formatting = Formatting.Indented;
@@ -115,7 +117,7 @@ namespace App.Logging
                     if (loadedID != p.attachmentid)
                     {
                         WriteAttachment(ref writer, p);
-                        loadedFiles.Add(p.attachment, p.attachmentid);
+                        loadedFiles[p.attachment] = p.attachmentid;
                     }
                 }
             }
@@ -131,6 +133,11 @@ namespace App.Logging
             filestream.Flush();
             writer.Close();
             filestream.Close();
+            }
+            finally
+            {
+                filestream.Close();
+            }
 
             /*
              * load and update the CRC forattachments
@@ -381,7 +388,7 @@ namespace App.Logging
                 XmlNode rootNode = CreateRootNode();
                 XmlNode newAttachmentNode = _xmlDoc.CreateNode(XmlNodeType.Element, StringTable.nX(), StringTable.GetString2());
                 string lastWrite = fileInfo.LastWriteTimeUtc.ToString(StringTable.nc());
-                newAttachmentNode.InnerXml = StringTable.nx() + id + StringTable.nY() + fileInfo.Name + StringTable.ny() + fileInfo.Length.ToString()
+                newAttachmentNode.InnerXml = StringTable.nx() + System.Security.SecurityElement.Escape(id) + StringTable.nY() + System.Security.SecurityElement.Escape(fileInfo.Name) + StringTable.ny() + fileInfo.Length.ToString()
                             + StringTable.nZ() + lastWrite + StringTable.nz() + FileData + StringTable.OA() + calculatedCRC + StringTable.Oa();
                 rootNode.AppendChild(newAttachmentNode);
             }
