@@ -440,6 +440,8 @@ namespace Norvinia.Media
                 eventH = null;
             }
 
+            try
+            {
             Thread.Sleep(10);
             if (value.Length > 0)
             {
@@ -512,10 +514,14 @@ namespace Norvinia.Media
                     }
                 } while (respLen < CONNPfxSfxTimeoutMs && !rVal);
             }
+            }
+            finally
+            {
             lock (_callBackLock)
             {
                 eventH = _restingEventH;
                 _restingEventH = null;
+            }
             }
             return rVal;
         }
