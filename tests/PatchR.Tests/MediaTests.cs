@@ -34,6 +34,15 @@ namespace PatchR.Tests
             Assert.False(connection.IsConnected());
         }
 
+        [Fact]
+        public void SerialConnection_takes_a_speed_under_an_alternate_key_and_stop_bits_given_as_zero()
+        {
+            System.IO.Ports.SerialPort port = ((SerialConnection)MediaTypeParser.CreateConnection("serial:port=/dev/ttyUSB0;speed=250000;stopbits=0;")).UniqueMci();
+
+            Assert.Equal(250000, port.BaudRate);
+            Assert.Equal(System.IO.Ports.StopBits.One, port.StopBits);
+        }
+
         [Theory]
         [InlineData("modem://port=1;", "Unrecognized protocol")]
         [InlineData("/dev/ttyUSB0", "is not supported")]

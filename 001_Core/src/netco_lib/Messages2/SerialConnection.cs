@@ -173,7 +173,8 @@ namespace Messages2
             }
             else
             {
-                _serialPort.BaudRate = ConfigReader.GetValue(desc, StringTable.tF(), 9600);
+                int baud;
+                _serialPort.BaudRate = BinaryText.TryParseInt(sValue.Trim(), out baud) ? baud : 9600;
             }
 
             //Parity - always
@@ -227,7 +228,7 @@ namespace Messages2
                 sValue = ConfigReader.GetValue(desc, sParam, StringTable.GetCachedText651()).ToLower();
                 if (sValue == StringTable.GetCachedText392() || sValue == StringTable.lU())
                 {
-                    _serialPort.StopBits = System.IO.Ports.StopBits.None;
+                    _serialPort.StopBits = System.IO.Ports.StopBits.One;
                     bDone = true;
                 }
                 else if (sValue == StringTable.GetCachedText651() || sValue == StringTable.UM())
