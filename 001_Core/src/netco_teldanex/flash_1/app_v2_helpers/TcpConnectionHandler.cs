@@ -137,9 +137,9 @@ namespace Norvinia.Protocol
                     items.Add("ConnectorModeTable", 25);
                     items.Add("DelAssign", 100);
                     items.Add("ValueSpec", 50);
+                    items.Add("ValueAccessAuth", 1);
                     items.Add("ValueAccess", 10);
                     items.Add("ValuFormat32", 5);
-                    items.Add("ValueAccessAuth", 1);
                     foreach (KeyValuePair<string, int> kvp in items)
                     {
                         if (origBinData.ItemOp != null) if (origBinData.ItemOp.IndexOf(kvp.Key) >= 0)
@@ -410,6 +410,7 @@ namespace Norvinia.Protocol
 
         public void FinishCurrent(bool doneOK, string rxText, string rxMsg, string rxTrnAbortMsg = "")
         {
+            bool doDispose = false;
             lock (_decrDataMutex)
             {
                 bool xprotectedNetwork = _req.IsProtocolInternal;
@@ -502,11 +503,12 @@ namespace Norvinia.Protocol
 
                 _proto.MarkUpStreamEventSeen();
                 Trace.Warn(what + "  ***  TERMINATED  ***");
-                // Dismiss us from parent NMS object
-                if (_dlgContextDispose != null)
-                {
-                    _dlgContextDispose(this, _nmsReqId);
-                }
+                doDispose = true;
+            }
+            // Dismiss us from parent NMS object
+            if (doDispose && _dlgContextDispose != null)
+            {
+                _dlgContextDispose(this, _nmsReqId);
             }
         }
     }
