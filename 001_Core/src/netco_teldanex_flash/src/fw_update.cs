@@ -78,18 +78,18 @@ namespace FwUpdate
         public bool ParseLogic(string conditionstr, Dictionary<string, bool> paramsDict)
         {
             string tempcondition = " " + conditionstr + " ";
-            tempcondition = tempcondition.Replace(" AND ", " && ");
-            tempcondition = tempcondition.Replace(" OR ", " || ");
-            tempcondition = tempcondition.Replace(" and ", " && ");
-            tempcondition = tempcondition.Replace(" or ", " || ");
-            tempcondition = tempcondition.Replace("<>", "!=");
+            tempcondition = tempcondition.Replace("&&", " AND ");
+            tempcondition = tempcondition.Replace("||", " OR ");
+            tempcondition = tempcondition.Replace("|", " OR ");
+            tempcondition = tempcondition.Replace("==", "=");
+            tempcondition = tempcondition.Replace("!=", "<>");
 
            
             foreach (var item in paramsDict)
             {
-                var strReplace = item.Value == true ? "1" : "0";
+                var strReplace = item.Value == true ? "true" : "false";
 
-                tempcondition = tempcondition.Replace("#" + item.Key + "#", "#" + strReplace + "#");
+                tempcondition = tempcondition.Replace("#" + item.Key + "#", strReplace);
             }
 
             System.Data.DataTable table = new System.Data.DataTable();
@@ -314,7 +314,11 @@ namespace FwUpdate
 
                 string errresp;
 
-                ErrReason ret = this.ReopenNMSConnection(interval,timeout,out errresp);
+                ErrReason ret;
+                do
+                {
+                    ret = this.ReopenNMSConnection(interval, timeout > 0 ? timeout : interval / 1000 + 5, out errresp);
+                } while (ret != ErrReason.EC_OK && timeout <= 0);
                 if (ret != ErrReason.EC_OK)
                 {
                     
@@ -441,7 +445,7 @@ namespace FwUpdate
         /// </summary>
         public void CloseMedia(bool detachPrefixSuffix = false)
         {
-            mediaInt.Close();
+            if (mediaInt != null) mediaInt.Close();
         }
         #endregion MEDIA connector
 
