@@ -137,7 +137,9 @@ namespace Norvinia.Data.TELDANEX
         {
             string thumbprint = this.teldanexDocument.SelectNodes("/TELDANEX/PRODUCTDELIVERY/TIMESTAMP").Item(0).InnerXml;
             string serializedPDXML = this.teldanexDocument.SelectNodes("/TELDANEX/TRANSFERMETHODS").Item(0).InnerXml;
-            serializedPDXML = serializedPDXML.Substring(0, serializedPDXML.IndexOf("<SIGNATURES>"));
+            int signaturesIndex = serializedPDXML.IndexOf("<SIGNATURES>");
+            if (signaturesIndex >= 0)
+                serializedPDXML = serializedPDXML.Substring(0, signaturesIndex);
             string checksum_full = serializedPDXML + thumbprint;
             byte[] yourByteArray = StringToByteArray(checksum_full);
             return Hash.ComputeCRC32(this.polynom, this.initial, yourByteArray).ToString("X8");
