@@ -332,6 +332,9 @@ namespace App.Logging
             {
                 _enabled = true;
                 _fileTraceEnabled = true;
+                _listenerListMutex.WaitOne();
+                _listeners.RemoveAll(l => l is global::Messages2.FileTraceListener);
+                _listenerListMutex.ReleaseMutex();
 
                 AddListener(new global::Messages2.FileTraceListener(fnbase, Append));
                 //
@@ -576,7 +579,7 @@ namespace App.Logging
             }
             else
             {
-                TimeSpan ts = d.Subtract(_dtStart);
+                TimeSpan ts = d.ToUniversalTime().Subtract(_dtStart.ToUniversalTime());
                 return (string.Format(StringTable.Nk(), ts.Days, ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds));
             }
         }
@@ -601,7 +604,7 @@ namespace App.Logging
             }
 
             _rawLineCount++;
-            wtrace.deltaMs = d.Subtract(_dtLastWrite).TotalMilliseconds;
+            wtrace.deltaMs = d.Subtract(_dtLastWrite.ToUniversalTime()).TotalMilliseconds;
             if (_traceFilterCb != null)
             {
                 bret = _traceFilterCb(_rawLineCount, _lineCount, wtrace.deltaMs, d, symbol, ref msg);
@@ -927,6 +930,7 @@ namespace App.Logging
                 listener.Flush();
                 listener.Close();
             }
+            _fileTraceEnabled = false;
         }
 
         private sealed class DeltaThresholdHelper

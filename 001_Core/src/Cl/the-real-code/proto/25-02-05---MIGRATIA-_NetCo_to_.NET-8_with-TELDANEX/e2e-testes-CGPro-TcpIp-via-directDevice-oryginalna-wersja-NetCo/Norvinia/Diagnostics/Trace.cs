@@ -121,6 +121,9 @@ namespace Norvinia.Diagnostics
 			if (startHaveConsole==false) {
 				traceEnabled = true;
 				startHaveConsole = true;
+				BL_DataAccessB.WaitOne();
+				tm.RemoveAll(l => l is TextWriterTraceListener);
+				BL_DataAccessB.ReleaseMutex();
 				AddListener (new TextWriterTraceListener (outputFile, resetToEmptyFile));
                 string switchingRestOfOutputToConsoleInfo = df.gs.ky();
 				if (SynchConsoleMode) { switchingRestOfOutputToConsoleInfo = df.gs.kZ();}
@@ -559,6 +562,7 @@ namespace Norvinia.Diagnostics
 				i.Flush();
 				i.Close();
 			}
+			startHaveConsole = false;
 		}
 		#endregion
 	}
