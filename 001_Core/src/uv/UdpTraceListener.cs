@@ -107,10 +107,18 @@ namespace App.Logging
                     var key = iOfs.ToString();
                     iOfs++;
 
-                    udpClient.Connect(s, _UDPServerPort);
-                    RegisterClient(key, udpClient);
+                    try
+                    {
+                        udpClient.Connect(s, _UDPServerPort);
+                        RegisterClient(key, udpClient);
+                    }
+                    catch (Exception)
+                    {
+                        udpClient.Close();
+                    }
 
                 }
+                _upAndRunning = _UDPServerClients.Count > 0;
             }
             catch (Exception)
             {
