@@ -745,7 +745,7 @@ namespace App.Logging
 					result = false;
 				}
 
-				if (valid)
+				if (valid && digit < numbase)
 				{
 					value *= numbase;
 				}
@@ -1277,7 +1277,8 @@ namespace App.Logging
 				case DataType.BYTE:
 				case DataType.Int8:
 					int tmp = ParseIntChecked(s, out success);
-					ret[0] = System.Convert.ToByte(tmp);
+					success = success && tmp >= sbyte.MinValue && tmp <= byte.MaxValue;
+					ret[0] = unchecked((byte)tmp);
 					break;
 				case DataType.UINT16:
 				case DataType.WORD:
