@@ -55,7 +55,7 @@ namespace App.Logging
 			MemoryStream outStream = new MemoryStream();
 			compressMe.Position = 0;
 
-			Stream compressionStream = new ZlibStream(outStream, CompressionMode.Decompress, level);
+			Stream compressionStream = new ZlibStream(outStream, CompressionMode.Compress, level, true);
 			{
 				byte[] buffer = new byte[255];
 				int n;
@@ -65,13 +65,14 @@ namespace App.Logging
 				}
 			}
 
+			compressionStream.Close();
+
 			// Return results
 			MemoryStream o = new MemoryStream();
 			outStream.WriteTo(o);
 			
 
 			outStream.Close();
-			compressionStream.Close();
 
 			return o;
 		}
