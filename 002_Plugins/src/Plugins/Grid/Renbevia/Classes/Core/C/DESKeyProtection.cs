@@ -10,7 +10,7 @@ namespace App.Proxy
    {
       //Der struct des DESKeyProtektor
       private ProtectorKeyData _kpd;
-      private static int position = 0;
+      private int position = 0;
       private System.IO.MemoryStream _msDecrypt;
       private System.Security.Cryptography.CryptoStream _csDecrypt;
 
