@@ -633,11 +633,11 @@ namespace App.Logging
          msRaw.Position = 0;
 
          // ggf. ist der Datencontainer komprimiert...
-         if (fileHeader.dataCompressed == 1 && _isDataCompressed)
+         if (fileHeader.dataCompressed == 1)
          {
             try
             {
-               msDest = Compression.CompressToMemory(msRaw, CompressionLevel.BestCompression);
+               msDest = new MemoryStream(Compression.DecompressBytes(msRaw.ToArray()));
             }
             catch (Exception)
             {
