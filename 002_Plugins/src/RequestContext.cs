@@ -182,11 +182,13 @@ namespace App.Proxy {
         /// <returns>True if endpoint address is found.</returns>
 		public bool TryResolveAddress(string dst, ref string raddr) {
             raddr = Support.StringTable.GetEmpty();
-            foreach (KeyValuePair<string, Registrant> kvp in _dDynamicRegistrants) {
-                if (kvp.Key == dst) {
-                    raddr = kvp.Value.ProtocolAndPort;
-                    RemapCommonNames(ref raddr);
-                    return true;
+            lock(_dDynamicRegistrants) {
+                foreach (KeyValuePair<string, Registrant> kvp in _dDynamicRegistrants) {
+                    if (kvp.Key == dst.Trim().ToLower()) {
+                        raddr = kvp.Value.ProtocolAndPort;
+                        RemapCommonNames(ref raddr);
+                        return true;
+                    }
                 }
             }
             if (raddr == Support.StringTable.GetEmpty()) {
@@ -261,6 +263,7 @@ namespace App.Proxy {
             fheader = Support.StringTable.GetCachedText473();
             foreach (KeyValuePair<string, string> kvp in d) {
                 if (c.Contains(kvp.Key)) {
+                    retAddr = kvp.Value;
                     if (kvp.Value.Contains(Support.StringTable.GetCachedText683())) {
                         fheader = kvp.Value.Substring(0, kvp.Value.IndexOf(':')).ToLower().Trim();
                         retAddr = kvp.Value.Substring(kvp.Value.IndexOf(':') + 1);
@@ -282,7 +285,10 @@ namespace App.Proxy {
                 RemapCommonNames(ref target);
             }
             if (header == Support.StringTable.GetCachedText473()) {
-                if (target.StartsWith(Support.StringTable.GetCachedString1085()) || target.Substring(1, 1) == Support.StringTable.GetCachedText683()) {
+                if (Array.IndexOf(url.Substring(vdir.Length).Split('/', '\\'), "..") >= 0) {
+                    return Support.StringTable.GetEmpty();
+                }
+                if (target.StartsWith(Support.StringTable.GetCachedString1085()) || (target.Length > 1 && target.Substring(1, 1) == Support.StringTable.GetCachedText683())) {
                     target = target + url.Substring(vdir.Length).Replace(Support.StringTable.GetUrlSeparator(), Support.StringTable.GetFileSeparator());
                 } else {
                     target = (System.Environment.CurrentDirectory + global::App.Logging.PlatformInfo.GetDirectorySeparator() + target + url.Substring(vdir.Length)).Replace(Support.StringTable.GetUrlSeparator(), global::App.Logging.PlatformInfo.GetDirectorySeparator());
