@@ -464,6 +464,8 @@ namespace App.Logging
         private static void Output()
         {
             _listenerListMutex.WaitOne();
+            try
+            {
             foreach (TraceListener Listener in _listeners)
             {
                 if (Listener is IUpgradeListener)
@@ -488,7 +490,11 @@ namespace App.Logging
                     Listener.Flush();
                 }
             }
-            _listenerListMutex.ReleaseMutex();
+            }
+            finally
+            {
+                _listenerListMutex.ReleaseMutex();
+            }
         }
 
         static void WriteLoop()

@@ -191,6 +191,7 @@ namespace App.Logging {
 
         private static void FlushWriteQueue() {
             _listenerListMutex.WaitOne();
+            try {
             foreach (TraceListener listener in _listeners) {
                 WriteQueueTo(listener);
             }
@@ -204,7 +205,9 @@ namespace App.Logging {
                     listener.Flush();
                 }
             }
-            _listenerListMutex.ReleaseMutex();
+            } finally {
+                _listenerListMutex.ReleaseMutex();
+            }
         }
 
         static void WriterLoop() {

@@ -254,6 +254,7 @@ namespace Norvinia.Diagnostics
 		//
 		static void Flush() {
 			BL_DataAccessB.WaitOne ();
+			try {
 
 			foreach (System.Diagnostics.TraceListener l in tm) {
 				// Loop through all trace sinks
@@ -280,8 +281,9 @@ namespace Norvinia.Diagnostics
 					l.Flush ();
 				}
 			}
-
-			BL_DataAccessB.ReleaseMutex ();
+			} finally {
+				BL_DataAccessB.ReleaseMutex ();
+			}
 
 		}
 
