@@ -224,16 +224,16 @@ namespace App.Logging
 			retval = retval.Replace(Resource.__ss__, d.ToString(Resource._ss));
 			retval = retval.Replace(Resource.__year__, d.ToString(Resource._yyyy));
 			retval = retval.Replace(Resource.__yy__, d.ToString(Resource._yy));
-			retval = retval.Replace(Resource._monO__, d.ToString(Resource._MM));
-			retval = retval.Replace(Resource._dayO__, d.ToString(Resource._dd));
-			retval = retval.Replace(Resource._hourO__, d.ToString(Resource._HH));
-			retval = retval.Replace(Resource._minO__, d.ToString(Resource._mm));
-			retval = retval.Replace(Resource._ssO__, d.ToString(Resource._ss));
-			retval = retval.Replace(Resource._yearO__, d.ToString(Resource._yyyy));
-			retval = retval.Replace(Resource._yyO__, d.ToString(Resource._yy));
+			retval = retval.Replace(Resource._monO__, d.ToLocalTime().ToString(Resource._MM));
+			retval = retval.Replace(Resource._dayO__, d.ToLocalTime().ToString(Resource._dd));
+			retval = retval.Replace(Resource._hourO__, d.ToLocalTime().ToString(Resource._HH));
+			retval = retval.Replace(Resource._minO__, d.ToLocalTime().ToString(Resource._mm));
+			retval = retval.Replace(Resource._ssO__, d.ToLocalTime().ToString(Resource._ss));
+			retval = retval.Replace(Resource._yearO__, d.ToLocalTime().ToString(Resource._yyyy));
+			retval = retval.Replace(Resource._yyO__, d.ToLocalTime().ToString(Resource._yy));
 
 			// setup file indexing
-			if (retval.IndexOf(Resource.__fileidx__) > 0)
+			if (retval.IndexOf(Resource.__fileidx__) >= 0)
 			{
 				// use file indexing
 				retval = retval.Replace(Resource.__fileidx__, fileIdx.ToString());
@@ -445,7 +445,7 @@ namespace App.Logging
 					} while (fileIdxDone && (_tracefileIndex < cMaxTraceIndex));
 				}
 				
-				if (NewFilename != _FileName)
+				if (!string.IsNullOrEmpty(_Filename_in) && NewFilename != _FileName)
 				{
 					// close old file 
 					if (writer != null)
@@ -481,7 +481,7 @@ namespace App.Logging
 				catch (IOException)
 				{
 					// check for FILE IN USE error
-					_FileName = GetTraceFilePath(gmt, _tracefileIndex);
+					_FileName = GetTraceFilePath(gmt, ++_tracefileIndex);
 					continue;
 				}
 				catch (UnauthorizedAccessException)
