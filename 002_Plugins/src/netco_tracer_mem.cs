@@ -65,9 +65,10 @@ namespace App.Logging
 		/// </summary>
 		public override void Close()
 		{
-			if (_traceBufList != null)
+			if (_traceBufList != null && _memTraceMutex.WaitOne(2000, false))
 			{
 				_traceBufList.Clear();
+				_memTraceMutex.ReleaseMutex();
 			}
 		}
 
