@@ -359,7 +359,7 @@ namespace Norvinia.Protocol
         }
         public void HandleResponse(NMSContent cntRx)
         {
-            _proto.Fix4273(this, cntRx);
+            _proto.CheckReplyAddresses(this, cntRx);
 
             Trace.Msg("Nms rsp: " + _proto.GetMediaTraceName() + "   seq(trn): " + _req.TextTrnWorkQueueId.ToString() + "->nms:" + _req.GetWorkQueueId().ToString() + "   " + NMSFrameUtil.toString(cntRx));
             if (cntRx.Command.Type == NMSCommand.commandType.ERROR)
@@ -404,7 +404,7 @@ namespace Norvinia.Protocol
         /// <summary>
         /// Hook for the special handling of ERR 5 on ValueAccessAuth items.
         /// </summary>
-        protected void Fix5116()
+        protected void HandleValueAccessAuthError5()
         {
         }
 
@@ -450,7 +450,7 @@ namespace Norvinia.Protocol
                         {
                             if (origContent.ItemOp.IndexOf("ValueAccessAuth") >= 0 && rxText.ToLower().IndexOf("err 5") >= 0)
                             {
-                                Fix5116();
+                                HandleValueAccessAuthError5();
 
                                 Trace.Warn("NMS: Special handling of item ValueAccessAuth (0/0/255) = ERR 5 on nmsReqSrc:" + _proto.GetMediaTraceName() + "  seq(trn): " + _req.TextTrnWorkQueueId.ToString() + "->nms:" + _req.GetWorkQueueId().ToString() + " to OK");
                                 lDoneOK = true;

@@ -489,7 +489,7 @@ namespace Norvinia.Protocol
             }
         }
 
-        public void Fix4273(NorviniaNmsContext ctx, NMSContent reply)
+        public void CheckReplyAddresses(NorviniaNmsContext ctx, NMSContent reply)
         {
             NMSContent request = ctx._req.GetContent();
             TextTransactionItem origText = ctx._req.GetOriginalTextTransaction();
