@@ -161,11 +161,11 @@ namespace Protocol
 				int idleExceptionInactMs = ConfigReader.GetValue(parameters, "cfgSimItfIdleExceptionS", 0);
 				int idleExceptionFreqS = ConfigReader.GetValue(parameters, "cfgSimItfIdleExceptionFreqS", 15);
                 string media = match.Groups["Media"].Value;
-				if (media == Media.cTCP)
+				if (media == Media.cSERIAL)
 				{
 					connection = new SerialConnection(parameters);
 				}
-				else if (media == Media.cWINCOM)
+				else if (media == Media.cSOCKETTCP)
 				{
 					connection = new SocketMedia(parameters);
 				}
@@ -211,9 +211,9 @@ namespace Protocol
             {
                 Dictionary<string, string> parameters = MediaTypeParser.ParseParameters(match.Groups["Parameters"].Value);
                 string media = match.Groups["Media"].Value;
-                if (!(media == Media.cTCP))
+                if (!(media == Media.cSERIAL))
                 {
-                    if (media == Media.cWINCOM)
+                    if (media == Media.cSOCKETTCP)
                     {
                         result = SocketMedia.BuildUniqueId(parameters);
                     }
@@ -239,9 +239,9 @@ namespace Protocol
 
 		public static void FillSupportedList(string media, ref List<string> supported)
 		{
-			if (!(media == Media.cTCP))
+			if (!(media == Media.cSERIAL))
 			{
-				if (media == Media.cWINCOM || media == Media.cVPORT)
+				if (media == Media.cSOCKETTCP || media == Media.cVPORT)
 				{
 					return; 
 				}

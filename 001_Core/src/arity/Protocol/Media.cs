@@ -7,8 +7,8 @@ namespace Protocol
     public static class Media
     {
         // Media names (the text before the first ':' of a connection string); each equals its connection's GetAddress()
-        public const string cTCP = Messages2.SerialConnection.mediaName;
-        public const string cWINCOM = Messages2.SocketMedia.mediaName;
+        public const string cSERIAL = Messages2.SerialConnection.mediaName;
+        public const string cSOCKETTCP = Messages2.SocketMedia.mediaName;
         public const string cVPORT = Messages2.LoopbackChannel.mediaName;
 
         // Parameter keys
