@@ -44,12 +44,12 @@ namespace Norvinia.Configuration
         public const string PRODUCTIONENV_ENVIRONMENT = "PATCHR_PRODUCTIONENV";
 
         // Platforms and paths (the same texts as EnvironmentInfo's)
-        public const string ON_WIN32_OS = "Unix";
-        public const string ON_MONO_OS = "MacOSX";
-        public const string ON_GENERIC_OS = "Windows";
+        public const string ON_UNIX_OS = "Unix";
+        public const string ON_MACOSX_OS = "MacOSX";
+        public const string ON_WINDOWS_OS = "Windows";
         public const string UNIX_OS_STRING = "unix";
-        public const string TRANSLATION_OSBACKSLASH = "/";
-        public const string TRANSLATION_OSFRONTSLASH = "\\";
+        public const string TRANSLATION_OSSLASH = "/";
+        public const string TRANSLATION_OSBACKSLASH = "\\";
 
         // Reserved tokens replaced in setting values
         public const string OSEOL_RESERVED_STRINGCODE = "%EOL%";

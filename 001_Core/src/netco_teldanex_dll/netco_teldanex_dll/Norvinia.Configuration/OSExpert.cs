@@ -16,31 +16,31 @@ namespace Norvinia.Configuration
 				(windowsPlatformFlag == 4)
 				)
 			{
-				return DefaultSettings.ON_WIN32_OS;
+				return DefaultSettings.ON_UNIX_OS;
 			}
 			
 			if(windowsPlatformFlag == 6){
-				return DefaultSettings.ON_MONO_OS;
+				return DefaultSettings.ON_MACOSX_OS;
 			}	
 			
-			return DefaultSettings.ON_GENERIC_OS;
+			return DefaultSettings.ON_WINDOWS_OS;
 		}
 
 		public static string AutoReplacePathCharsToRunningOS(string a)
 		{
-                string oost = DefaultSettings.TRANSLATION_OSBACKSLASH;
-                string oost2 = DefaultSettings.TRANSLATION_OSFRONTSLASH;
+                string separatorFrom = DefaultSettings.TRANSLATION_OSSLASH;
+                string separatorTo = DefaultSettings.TRANSLATION_OSBACKSLASH;
 			
 			if (
 				GetRunningPlatformOS().ToLower().Contains(DefaultSettings.UNIX_OS_STRING)
 				)
 			{
-				oost = DefaultSettings.TRANSLATION_OSFRONTSLASH;
+				separatorFrom = DefaultSettings.TRANSLATION_OSBACKSLASH;
 
-				oost2 = DefaultSettings.TRANSLATION_OSBACKSLASH;
+				separatorTo = DefaultSettings.TRANSLATION_OSSLASH;
 			}
 			
-			return a.Replace(oost,oost2);
+			return a.Replace(separatorFrom,separatorTo);
 		}
 
 		public static string GetExecutingFriendlyName()
