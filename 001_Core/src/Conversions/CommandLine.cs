@@ -37,19 +37,19 @@ namespace Conversions {
         public static ConfigReader Parse(string[] args) {
             ConfigReader reader = new ConfigReader();
             NameValueCollection values = ToNameValues(args);
-            reader.A(values);
+            reader.SetFirstNvc(values);
             return reader;
         }
         public static ConfigReader ParseWithProgram(string name, string[] args) {
             ConfigReader reader = new ConfigReader(name);
             NameValueCollection values = ToNameValues(args);
-            reader.A(values);
+            reader.SetFirstNvc(values);
             return reader;
         }
         public static ConfigReader ParseEmpty() {
             ConfigReader reader = new ConfigReader();
             NameValueCollection values = new NameValueCollection();
-            reader.A(values);
+            reader.SetFirstNvc(values);
             return reader;
         }
         public static void SetInfoCallback(LogHandler callback) {
@@ -89,8 +89,8 @@ namespace Conversions {
                 }
             }
             reader = new ConfigReader(name);
-            reader.A(values);
-            values = reader.b();
+            reader.SetFirstNvc(values);
+            values = reader.GetValues();
             if (values[StringTable.QO()] != null) {
                 PrintHelp(false);
                 return false;

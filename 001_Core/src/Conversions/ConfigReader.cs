@@ -11,29 +11,11 @@ namespace Conversions {
         }
         public ConfigReader(bool useDefaultFile) : base(null) {
         }
-        public void A(NameValueCollection values) {
-            SetFirstNvc(values);
-        }
-        public NameValueCollection b() {
-            return SettingCollection;
-        }
         public NameValueCollection GetValues() {
             return SettingCollection;
         }
         public string GetString(string key, string defaultValue) {
             return Get(key, defaultValue);
-        }
-        public string C(string key, string defaultValue) {
-            return Get(key, defaultValue);
-        }
-        public static string A(Dictionary<string, string> values, string key, string defaultValue) {
-            return GetWithDefaultValue(values, key, defaultValue);
-        }
-        public static bool A(Dictionary<string, string> values, string key, bool defaultValue) {
-            return GetBoolWithDefaultValue(values, key, defaultValue);
-        }
-        public static ushort A(string value, ushort defaultValue) {
-            return GetWithDefaultValue(value, defaultValue);
         }
         public static string GetValue(Dictionary<string, string> values, string key) {
             return GetRequiredKey(values, key);

@@ -34,7 +34,7 @@ namespace Conversions
 		public static bool FetchRemoteVersion(string appid, string appVersion, out RequirementLevel reason, out string message, out string optionalInfo)
 		{
 			ConfigReader configReader = new ConfigReader(true);
-			string url = configReader.C(StringTable.SB(), StringTable.Sb());
+			string url = configReader.GetString(StringTable.SB(), StringTable.Sb());
 			// Prepare the web page we will be asking for
 			string url2 = url + StringTable.SC() + appid + StringTable.Sc() + appVersion;
 			HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url2);

@@ -43,10 +43,10 @@ namespace Messages2
         ///</summary>
         public LoopbackChannel(Dictionary<string, string> settings ) 
         {
-            id = ConfigReader.A(settings, StringTable.GetString225(), StringTable.Ts()); 
-            uniqopts = ConfigReader.A(settings, StringTable.TT(), StringTable.GetString2());
-            opts = ConfigReader.A(settings, StringTable.Tt(), StringTable.GetString2());
-            readInFile = ConfigReader.A(settings, StringTable.TU(), StringTable.GetString2());
+            id = ConfigReader.GetValue(settings, StringTable.GetString225(), StringTable.Ts()); 
+            uniqopts = ConfigReader.GetValue(settings, StringTable.TT(), StringTable.GetString2());
+            opts = ConfigReader.GetValue(settings, StringTable.Tt(), StringTable.GetString2());
+            readInFile = ConfigReader.GetValue(settings, StringTable.TU(), StringTable.GetString2());
         }
 
         ///<summary>
@@ -346,7 +346,7 @@ namespace Messages2
         #endregion UNNAMED
         public static string BuildMediaKey(Dictionary<string, string> settings)
         {
-            return StringTable.TV() + ConfigReader.A(settings, StringTable.GetString225(), StringTable.Ts());
+            return StringTable.TV() + ConfigReader.GetValue(settings, StringTable.GetString225(), StringTable.Ts());
         }
 
     } // @end  public class LoopbackChannel : ConnectionBase

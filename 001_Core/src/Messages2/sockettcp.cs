@@ -50,7 +50,7 @@ namespace Messages2
     }
 
     private static void configure(Dictionary<string ,string> cfg,ref string host,ref int port,ref string extra)
-    { host=ConfigReader.A(cfg,StringTable.mE(),cDefaultHost);
+    { host=ConfigReader.GetValue(cfg,StringTable.mE(),cDefaultHost);
       string portStr=StringTable.GetString2();
       string[] parts=host.Split(':');
       if (parts.Length==2)
@@ -58,19 +58,19 @@ namespace Messages2
         host=parts[0];
       }
       else
-      { portStr=ConfigReader.A(cfg,StringTable.me(),cDefaultPort.ToString());
+      { portStr=ConfigReader.GetValue(cfg,StringTable.me(),cDefaultPort.ToString());
       }
-      extra=ConfigReader.A(cfg,StringTable.MR(),StringTable.GetString2());
+      extra=ConfigReader.GetValue(cfg,StringTable.MR(),StringTable.GetString2());
       if (portStr.ToLower()==StringTable.uH() || portStr.ToLower()==StringTable.uh() || portStr.ToLower()==StringTable.uI())
       { portStr=cDefaultPort.ToString();
       }
-      port=ConfigReader.A(portStr,(ushort)cDefaultPort);
+      port=ConfigReader.GetWithDefaultValue(portStr,(ushort)cDefaultPort);
     }
 
     private void configure(Dictionary<string ,string> cfg)
     { string extra=StringTable.GetString2();
       configure(cfg,ref hostname,ref iPortNr,ref extra);
-      cfgTextHandshake=ConfigReader.A(cfg,StringTable.mF(),false);
+      cfgTextHandshake=ConfigReader.GetValue(cfg,StringTable.mF(),false);
     }
     
     ///This is done by the listener.
