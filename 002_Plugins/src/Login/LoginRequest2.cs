@@ -34,19 +34,19 @@ namespace Login
                 this.SetContent(content);
             }
             base.ParseContent();
-            content.origin_ip = jsonp.D(StringTable.mM());
-            content.servicename = jsonp.D(StringTable.mm());
-            content.username = jsonp.D(StringTable.b());
-            content.password = jsonp.D(StringTable.mN());
-            content.for_username = jsonp.D(StringTable.mn());
-            content.newpassword = jsonp.D(StringTable.mO());
-            content.authstatus = jsonp.D(StringTable.mo());
-            content.securesessionid = jsonp.D(StringTable.mP());
-            content.groupinfo_json = jsonp.D(StringTable.mp());
-            content.userinfo_json = jsonp.D(StringTable.mQ());
-            content.ha = jsonp.D(StringTable.mq());
-            content.salt = jsonp.D(StringTable.mR());
-            content.hashlength = jsonp.A(StringTable.mr(), 0);
+            content.origin_ip = jsonp.GetText(StringTable.mM());
+            content.servicename = jsonp.GetText(StringTable.mm());
+            content.username = jsonp.GetText(StringTable.b());
+            content.password = jsonp.GetText(StringTable.mN());
+            content.for_username = jsonp.GetText(StringTable.mn());
+            content.newpassword = jsonp.GetText(StringTable.mO());
+            content.authstatus = jsonp.GetText(StringTable.mo());
+            content.securesessionid = jsonp.GetText(StringTable.mP());
+            content.groupinfo_json = jsonp.GetText(StringTable.mp());
+            content.userinfo_json = jsonp.GetText(StringTable.mQ());
+            content.ha = jsonp.GetText(StringTable.mq());
+            content.salt = jsonp.GetText(StringTable.mR());
+            content.hashlength = jsonp.GetInt(StringTable.mr(), 0);
         }
 
         public override bool Load(string c)
@@ -69,14 +69,14 @@ namespace Login
         {
             string text = base.SerializeFields(c);
             text += StringTable.o();
-            FieldWriter.A(false, ref text, StringTable.mM(), this.Content.origin_ip, c, true);
-            FieldWriter.A(true, ref text, StringTable.mm(), this.Content.servicename, c, true);
-            FieldWriter.A(true, ref text, StringTable.b(), this.Content.username, c, true);
-            FieldWriter.A(true, ref text, StringTable.mN(), this.Content.password, c, true);
-            FieldWriter.A(true, ref text, StringTable.mn(), this.Content.for_username, c, true);
-            FieldWriter.A(true, ref text, StringTable.mO(), this.Content.newpassword, c, true);
-            FieldWriter.A(true, ref text, StringTable.mo(), this.Content.authstatus, c, true);
-            FieldWriter.A(true, ref text, StringTable.mP(), this.Content.securesessionid, c, true);
+            FieldWriter.AppendField(false, ref text, StringTable.mM(), this.Content.origin_ip, c, true);
+            FieldWriter.AppendField(true, ref text, StringTable.mm(), this.Content.servicename, c, true);
+            FieldWriter.AppendField(true, ref text, StringTable.b(), this.Content.username, c, true);
+            FieldWriter.AppendField(true, ref text, StringTable.mN(), this.Content.password, c, true);
+            FieldWriter.AppendField(true, ref text, StringTable.mn(), this.Content.for_username, c, true);
+            FieldWriter.AppendField(true, ref text, StringTable.mO(), this.Content.newpassword, c, true);
+            FieldWriter.AppendField(true, ref text, StringTable.mo(), this.Content.authstatus, c, true);
+            FieldWriter.AppendField(true, ref text, StringTable.mP(), this.Content.securesessionid, c, true);
             bool flag = !string.IsNullOrEmpty(this.Content.userinfo_json);
             if (flag)
             {

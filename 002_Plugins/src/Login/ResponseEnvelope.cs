@@ -79,7 +79,7 @@ namespace Login
     /// <summary>Writes one field of a JSON message.</summary>
     public static class FieldWriter
     {
-        public static void A(bool separate, ref string text, string name, string value, string c, bool quoted)
+        public static void AppendField(bool separate, ref string text, string name, string value, string c, bool quoted)
         {
             text += (separate ? "," : string.Empty) + c + JsonSerializer.Serialize(name) + ":"
                 + (value == null ? "null" : quoted ? JsonSerializer.Serialize(value) : value);
@@ -120,7 +120,7 @@ namespace Login
         }
 
         /// <summary>The text of a string field, the JSON text of any other value, null when absent.</summary>
-        public string D(string name)
+        public string GetText(string name)
         {
             JsonElement value;
             if (!_fields.TryGetValue(name, out value) || value.ValueKind == JsonValueKind.Null)
@@ -130,10 +130,10 @@ namespace Login
             return value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
         }
 
-        public int A(string name, int defaultValue)
+        public int GetInt(string name, int defaultValue)
         {
             int number;
-            return int.TryParse(D(name), out number) ? number : defaultValue;
+            return int.TryParse(GetText(name), out number) ? number : defaultValue;
         }
     }
 }
