@@ -66,11 +66,11 @@ namespace Protocol {
 
 			if(iSTX + MCL < dataBuffer.Count) {
 
-				ushort iPayloadLength = ByteConverter.B( dataBuffer.GetRange( iSTX + 1, 2 ).ToArray() );
+				ushort iPayloadLength = ByteConverter.ToUInt16( dataBuffer.GetRange( iSTX + 1, 2 ).ToArray() );
 				int    iFrameLength   = iPayloadLength + MCL;
 
 				if(iPayloadLength <= MAX_PAYLOAD_LEN && iPayloadLength > 5 && iSTX + iFrameLength <= dataBuffer.Count) { 
-					ushort iFrameChecksum = ByteConverter.B( dataBuffer.GetRange( iSTX + iFrameLength - 2, 2 ).ToArray() );
+					ushort iFrameChecksum = ByteConverter.ToUInt16( dataBuffer.GetRange( iSTX + iFrameLength - 2, 2 ).ToArray() );
 					ushort iCalculatedCheck = Checksum.Compute( dataBuffer.GetRange( iSTX + 3, iPayloadLength ).ToArray() );
 
 					Logger.LogDebug( StringTable.LookupString1064() + sPrefix + StringTable.LookupString1065() + iPayloadLength.ToString() + StringTable.LookupString1066() + iSTX.ToString() + StringTable.LookupString1067() + iFrameLength.ToString() + StringTable.LookupString1068() + dataBuffer.Count.ToString() + StringTable.LookupString1069() + iFrameChecksum.ToString() + StringTable.LookupString1070() + iCalculatedCheck.ToString() );

@@ -523,7 +523,7 @@ namespace Conversions {
                 if (bytes.Length != 2) {
                     ok = false;
                 }
-                value = global::App.Logging.ByteConverter.b(bytes);
+                value = global::App.Logging.ByteConverter.ToUInt16(bytes);
             }
             return value;
         }
@@ -545,7 +545,7 @@ namespace Conversions {
                 if (bytes.Length != 4) {
                     ok = false;
                 }
-                value = global::App.Logging.ByteConverter.d(bytes);
+                value = global::App.Logging.ByteConverter.ToUInt32(bytes);
             }
             return value;
         }
@@ -567,7 +567,7 @@ namespace Conversions {
                 if (bytes.Length != 1) {
                     ok = false;
                 }
-                value = global::App.Logging.ByteConverter.C(bytes);
+                value = global::App.Logging.ByteConverter.ToByteValue(bytes);
             }
             return value;
         }
@@ -589,7 +589,7 @@ namespace Conversions {
                 if (bytes.Length != 2) {
                     ok = false;
                 }
-                value = global::App.Logging.ByteConverter.c(bytes);
+                value = global::App.Logging.ByteConverter.ToInt16(bytes);
             }
             return value;
         }
@@ -611,7 +611,7 @@ namespace Conversions {
                 if (bytes.Length != 4) {
                     ok = false;
                 }
-                value = global::App.Logging.ByteConverter.D(bytes);
+                value = global::App.Logging.ByteConverter.ToInt32(bytes);
             }
             return value;
         }
@@ -656,16 +656,16 @@ namespace Conversions {
                         break;
                     case DataKind.UINT16:
                     case DataKind.WORD:
-                        result = string.Format(format, global::App.Logging.ByteConverter.B(data));
+                        result = string.Format(format, global::App.Logging.ByteConverter.ToUInt16(data));
                         break;
                     case DataKind.INT16:
-                        result = string.Format(format, global::App.Logging.ByteConverter.c(data));
+                        result = string.Format(format, global::App.Logging.ByteConverter.ToInt16(data));
                         break;
                     case DataKind.UINT32:
-                        result = string.Format(format, global::App.Logging.ByteConverter.d(data));
+                        result = string.Format(format, global::App.Logging.ByteConverter.ToUInt32(data));
                         break;
                     case DataKind.INT32:
-                        result = string.Format(format, global::App.Logging.ByteConverter.D(data));
+                        result = string.Format(format, global::App.Logging.ByteConverter.ToInt32(data));
                         break;
                     default:
                         result = BytesToHexString(data);
@@ -695,16 +695,16 @@ namespace Conversions {
                     break;
                 case DataKind.UINT16:
                 case DataKind.WORD:
-                    result = global::App.Logging.ByteConverter.B(ParseUInt16Checked(text, out ok));
+                    result = global::App.Logging.ByteConverter.UInt16ToBytes(ParseUInt16Checked(text, out ok));
                     break;
                 case DataKind.INT16:
-                    result = global::App.Logging.ByteConverter.a(ParseInt16Checked(text, out ok));
+                    result = global::App.Logging.ByteConverter.Int16ToBytes(ParseInt16Checked(text, out ok));
                     break;
                 case DataKind.UINT32:
-                    result = global::App.Logging.ByteConverter.A(ParseUInt32Checked(text, out ok));
+                    result = global::App.Logging.ByteConverter.ToFourBytes(ParseUInt32Checked(text, out ok));
                     break;
                 case DataKind.INT32:
-                    result = global::App.Logging.ByteConverter.A(ParseInt32Checked(text, out ok));
+                    result = global::App.Logging.ByteConverter.ToFourBytes(ParseInt32Checked(text, out ok));
                     break;
                 default:
                     result = ToUtf8Bytes(text);

@@ -29,14 +29,14 @@ namespace Messages2 {
 
 		public ErrorMessage(List<byte> data) : base( FrameKinds.FrameKind.ERROR ) {
 			_errorCmd  = (FrameKinds.FrameKind)data[1];
-			_errorCode = (ProtocolHelper.ErrorCode)ByteConverter.B( data.GetRange( 2, 2 ).ToArray() );
+			_errorCode = (ProtocolHelper.ErrorCode)ByteConverter.ToUInt16( data.GetRange( 2, 2 ).ToArray() );
 		}
 
 
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
 			data.Add( (byte)_errorCmd );
-			data.AddRange( ByteConverter.B( (ushort)_errorCode ) );
+			data.AddRange( ByteConverter.UInt16ToBytes( (ushort)_errorCode ) );
 		}
 
 		public override List<byte> ToBytes() {

@@ -22,13 +22,13 @@ namespace Messages2 {
 		}
 
 		public GetValueRequest(List<byte> data) : base( FrameKinds.FrameKind.GETVAL ) {
-			_id = (NmsId)ByteConverter.B( data.GetRange( 1, 2 ).ToArray() );
+			_id = (NmsId)ByteConverter.ToUInt16( data.GetRange( 1, 2 ).ToArray() );
 		}
 
 
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
-			data.AddRange( ByteConverter.B( (ushort)_id ) );
+			data.AddRange( ByteConverter.UInt16ToBytes( (ushort)_id ) );
 		}
 
 		public override string ToString() {

@@ -31,7 +31,7 @@ namespace Messages2 {
 
 		public SetValueRequest(List<byte> data) : base( FrameKinds.FrameKind.SETVAL ) {
 			int len = data[1];
-			_id = (NmsId)ByteConverter.B( data.GetRange( 2, 2 ).ToArray() );
+			_id = (NmsId)ByteConverter.ToUInt16( data.GetRange( 2, 2 ).ToArray() );
 			int count = System.Math.Max( 0, System.Math.Min( len - 2, data.Count - 4 ) );
 			_data.AddRange( data.GetRange( 4, count ) );
 		}
@@ -49,7 +49,7 @@ namespace Messages2 {
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
 			data.Add( (byte)(_data.Count + 2) );
-			data.AddRange( ByteConverter.B( (ushort)_id ) );
+			data.AddRange( ByteConverter.UInt16ToBytes( (ushort)_id ) );
 			data.AddRange( _data );
 		}
 

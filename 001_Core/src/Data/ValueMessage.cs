@@ -33,7 +33,7 @@ namespace Messages2 {
 
 		public ValueMessage(List<byte> data) : base( FrameKinds.FrameKind.VALUE ) {
 			int len = data[1];
-			_id = (NmsId)ByteConverter.B( data.GetRange( 2, 2 ).ToArray() );
+			_id = (NmsId)ByteConverter.ToUInt16( data.GetRange( 2, 2 ).ToArray() );
 			int count = System.Math.Max( 0, System.Math.Min( len - 2, data.Count - 4 ) );
 			_data.AddRange( data.GetRange( 4, count ) );
 		}
@@ -46,7 +46,7 @@ namespace Messages2 {
 		public override void Serialize(List<byte> data) {
 			data.Add( (byte)_dType );
 			data.Add( (byte)(_data.Count + 2) );
-			data.AddRange( ByteConverter.B( (ushort)_id ) );
+			data.AddRange( ByteConverter.UInt16ToBytes( (ushort)_id ) );
 			data.AddRange( _data );
 		}
 

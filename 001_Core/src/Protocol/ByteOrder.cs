@@ -3,35 +3,35 @@ namespace App.Logging {
 	public static class ByteOrder
 	{
 		public static ushort BytesToUInt16(byte[] data) {
-			return ByteConverter.B( data );
+			return ByteConverter.ToUInt16( data );
 		}
 
 		public static byte[] UInt16ToBytes(ushort value) {
-			return ByteConverter.B( value );
+			return ByteConverter.UInt16ToBytes( value );
 		}
 
 		public static ushort Convert(byte[] data) {
-			return ByteConverter.B( data );
+			return ByteConverter.ToUInt16( data );
 		}
 
 		public static byte[] Convert(ushort value) {
-			return ByteConverter.B( value );
+			return ByteConverter.UInt16ToBytes( value );
 		}
 
 		public static ushort ToUInt16(byte[] data) {
-			return ByteConverter.B( data );
+			return ByteConverter.ToUInt16( data );
 		}
 
 		public static byte[] ToBytes(ushort value) {
-			return ByteConverter.B( value );
+			return ByteConverter.UInt16ToBytes( value );
 		}
 
 		public static uint BytesToUInt32(byte[] data) {
-			return ByteConverter.d( data );
+			return ByteConverter.ToUInt32( data );
 		}
 
 		public static byte[] UInt32ToBytes(uint value) {
-			return ByteConverter.A( value );
+			return ByteConverter.ToFourBytes( value );
 		}
 	}
 }

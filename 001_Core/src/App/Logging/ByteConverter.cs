@@ -16,34 +16,31 @@ namespace App.Logging {
             }
             return data;
         }
-        public static ushort b(byte[] data) {
+        public static ushort ToUInt16(byte[] data) {
             return (ushort)Join(data);
         }
-        public static ushort B(byte[] data) {
-            return b(data);
-        }
-        public static short c(byte[] data) {
+        public static short ToInt16(byte[] data) {
             return (short)Join(data);
         }
-        public static int C(byte[] data) {
+        public static int ToByteValue(byte[] data) {
             return (byte)Join(data);
         }
-        public static uint d(byte[] data) {
+        public static uint ToUInt32(byte[] data) {
             return (uint)Join(data);
         }
-        public static int D(byte[] data) {
+        public static int ToInt32(byte[] data) {
             return (int)Join(data);
         }
-        public static byte[] B(ushort value) {
+        public static byte[] UInt16ToBytes(ushort value) {
             return Split(value, 2);
         }
-        public static byte[] a(short value) {
+        public static byte[] Int16ToBytes(short value) {
             return Split(value, 2);
         }
-        public static byte[] A(uint value) {
+        public static byte[] ToFourBytes(uint value) {
             return Split(value, 4);
         }
-        public static byte[] A(int value) {
+        public static byte[] ToFourBytes(int value) {
             return Split(value, 4);
         }
     }

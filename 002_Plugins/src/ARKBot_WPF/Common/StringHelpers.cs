@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using R = App.Logging.ByteConverter;
 
 namespace App.Logging
 {
@@ -979,7 +978,7 @@ namespace App.Logging
 					error = false;
 				}
 
-				ret = R.b(Y);
+				ret = ByteConverter.ToUInt16(Y);
 			}
 
 			return ret;
@@ -1023,7 +1022,7 @@ namespace App.Logging
 					error = false;
 				}
 
-				ret = R.d(Y);
+				ret = ByteConverter.ToUInt32(Y);
 			}
 
 			return ret;
@@ -1067,7 +1066,7 @@ namespace App.Logging
 					error = false;
 				}
 
-				ret = R.C(Y);
+				ret = ByteConverter.ToByteValue(Y);
 			}
 
 			return ret;
@@ -1111,7 +1110,7 @@ namespace App.Logging
 					error = false;
 				}
 				
-				ret = R.c(Y);
+				ret = ByteConverter.ToInt16(Y);
 			}
 
 			return ret;
@@ -1155,7 +1154,7 @@ namespace App.Logging
 					error = false;
 				}
 
-				ret = R.D(Y);
+				ret = ByteConverter.ToInt32(Y);
 			}
 
 			return ret;
@@ -1238,16 +1237,16 @@ namespace App.Logging
                         break;
 					case DataType.UINT16:
 					case DataType.WORD:
-						hexString = string.Format(format, R.B(value));
+						hexString = string.Format(format, ByteConverter.ToUInt16(value));
 						break;
                     case DataType.Int16:
-                        hexString = string.Format(format, R.c(value));
+                        hexString = string.Format(format, ByteConverter.ToInt16(value));
 						break;
 					case DataType.UINT32:
-						hexString = string.Format(format, R.d(value));
+						hexString = string.Format(format, ByteConverter.ToUInt32(value));
 						break;
 					case DataType.Int32:
-						hexString = string.Format(format, R.D(value));
+						hexString = string.Format(format, ByteConverter.ToInt32(value));
 						break;
 					default:
 						hexString = ToHexString(value);
@@ -1282,16 +1281,16 @@ namespace App.Logging
 					break;
 				case DataType.UINT16:
 				case DataType.WORD:
-					ret = R.B(ParseUInt16Checked(s, out success));
+					ret = ByteConverter.UInt16ToBytes(ParseUInt16Checked(s, out success));
 					break;
 				case DataType.Int16:
-					ret = R.a(ParseInt16Checked(s, out success));
+					ret = ByteConverter.Int16ToBytes(ParseInt16Checked(s, out success));
 					break;
 				case DataType.UINT32:
-					ret = R.A(ParseUInt32Checked(s, out success));
+					ret = ByteConverter.ToFourBytes(ParseUInt32Checked(s, out success));
 					break;
 				case DataType.Int32:
-					ret = R.A(ParseInt32Checked(s, out success));
+					ret = ByteConverter.ToFourBytes(ParseInt32Checked(s, out success));
 					break;
 				default:
 					ret = GetUtf8Bytes(s);

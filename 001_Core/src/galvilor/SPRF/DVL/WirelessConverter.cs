@@ -7,27 +7,27 @@ namespace App.Logging
     /// </summary>
     public static class WirelessConverter
     {
-        public static uint fourBytesBigEdian(byte[] buf) { return ByteConverter.d(buf); }
+        public static uint fourBytesBigEdian(byte[] buf) { return ByteConverter.ToUInt32(buf); }
 
-        public static uint GetInt(byte[] buf) { return ByteConverter.d(buf); }
+        public static uint GetInt(byte[] buf) { return ByteConverter.ToUInt32(buf); }
 
-        public static int GetInteger(byte[] buf) { return ByteConverter.D(buf); }
+        public static int GetInteger(byte[] buf) { return ByteConverter.ToInt32(buf); }
 
-        public static short GetShort(byte[] buf) { return ByteConverter.c(buf); }
+        public static short GetShort(byte[] buf) { return ByteConverter.ToInt16(buf); }
 
         public static int GetSignedInt(byte[] buf)
         {
             int shift = 32 - 8 * buf.Length;
-            return (ByteConverter.D(buf) << shift) >> shift;
+            return (ByteConverter.ToInt32(buf) << shift) >> shift;
         }
 
-        public static byte[] GetBytes(ushort value) { return ByteConverter.B(value); }
+        public static byte[] GetBytes(ushort value) { return ByteConverter.UInt16ToBytes(value); }
 
-        public static byte[] GetBytes(uint value) { return ByteConverter.A(value); }
+        public static byte[] GetBytes(uint value) { return ByteConverter.ToFourBytes(value); }
 
-        public static byte[] GetBytes(int value) { return ByteConverter.A(value); }
+        public static byte[] GetBytes(int value) { return ByteConverter.ToFourBytes(value); }
 
-        public static byte[] GetShortBytes(short value) { return ByteConverter.a(value); }
+        public static byte[] GetShortBytes(short value) { return ByteConverter.Int16ToBytes(value); }
 
         /// <summary>Младший байт первым (порядок машины)</summary>
         public static byte[] GetBytes(short value) { return BitConverter.GetBytes(value); }
