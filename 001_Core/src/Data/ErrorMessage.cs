@@ -50,7 +50,7 @@ namespace Messages2 {
 		}
 
 		public override string ToString() {
-			return base.b() + StringTable.TS() + _errorCode.ToString() + StringTable.Tr() + _errorCmd.ToString() + StringTable.GetCachedText431();
+			return base.GetKindName() + StringTable.TS() + _errorCode.ToString() + StringTable.Tr() + _errorCmd.ToString() + StringTable.GetCachedText431();
 		}
 
 		public override NmsId GetKey() {

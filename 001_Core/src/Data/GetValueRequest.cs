@@ -32,7 +32,7 @@ namespace Messages2 {
 		}
 
 		public override string ToString() {
-			return b() + StringTable.GetString8() + _id.FormatId();
+			return GetKindName() + StringTable.GetString8() + _id.FormatId();
 		}
 
 		public override List<byte> ToBytes() {

@@ -43,7 +43,7 @@ namespace Messages2 {
 
 
 		public override string ToString() {
-			return base.b() + StringTable.GetString8() + _id.FormatId() + StringTable.Tq() + StringTable.GetString8() + BinaryText.FormatBytesCompact( _data.ToArray() );
+			return base.GetKindName() + StringTable.GetString8() + _id.FormatId() + StringTable.Tq() + StringTable.GetString8() + BinaryText.FormatBytesCompact( _data.ToArray() );
 		}
 
 		public override void Serialize(List<byte> data) {

@@ -41,7 +41,7 @@ namespace Protocol {
 			return _dType;
 		}
 
-		public string b() {
+		public string GetKindName() {
 			return _dType.ToString();
 		}
 

@@ -38,7 +38,7 @@ namespace Messages2 {
 		}
 
 		public override string ToString() {
-			return base.b() + StringTable.TR() + _ackType.ToString() + StringTable.Tr() + _ackCmd.ToString() + StringTable.GetCachedText431();
+			return base.GetKindName() + StringTable.TR() + _ackType.ToString() + StringTable.Tr() + _ackCmd.ToString() + StringTable.GetCachedText431();
 		}
 
 		public override List<byte> ToBytes() {
