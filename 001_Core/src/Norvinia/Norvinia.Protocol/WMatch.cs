@@ -65,30 +65,9 @@ namespace Norvinia.Media
             }
             else
             {
-                this._actualPos = this.FallbackPos (check);
+                this._actualPos = global::Protocol.ByteSequenceMatcher.FallbackIndex (this._wtm, this._actualPos, check);
             }
             return false;
-        }
-
-        /// <summary>
-        /// Longest prefix of the word that ends the matched part followed by the byte
-        /// </summary>
-        /// <param name="check"></param>
-        /// <returns></returns>
-        private int FallbackPos (byte check)
-        {
-            for (int k = this._actualPos; k > 0; k--)
-            {
-                if (this._wtm [k - 1] != check)
-                    continue;
-                int off = this._actualPos - k + 1;
-                int i = 0;
-                while (i < k - 1 && this._wtm [off + i] == this._wtm [i])
-                    i++;
-                if (i == k - 1)
-                    return k;
-            }
-            return 0;
         }
     }
 }

@@ -1142,7 +1142,7 @@ namespace Protocol {
                                 return true;
                         }
                 } else {
-                        _indexIn = FallbackIndex(inByte);
+                        _indexIn = FallbackIndex(_byteBuf, _indexIn, inByte);
                 }
         return false;
         }
@@ -1150,14 +1150,16 @@ namespace Protocol {
         /// <summary>
         /// Length of the longest pattern prefix ending with the given byte after the current partial match
         /// </summary>
+        /// <param name="pattern">Bytes searched for</param>
+        /// <param name="matched">Number of pattern bytes matched before the given byte</param>
         /// <param name="inByte">Byte that broke the current match</param>
         /// <returns>New match position</returns>
-        private int FallbackIndex(byte inByte)
+        public static int FallbackIndex(byte[] pattern, int matched, byte inByte)
         {
-                for (int k = _indexIn; k > 0; k--) {
-                        bool ok = _byteBuf[k - 1] == inByte;
+                for (int k = matched; k > 0; k--) {
+                        bool ok = pattern[k - 1] == inByte;
                         for (int i = 0; ok && i < k - 1; i++) {
-                                ok = _byteBuf[i] == _byteBuf[_indexIn - k + 1 + i];
+                                ok = pattern[i] == pattern[matched - k + 1 + i];
                         }
                         if (ok) {
                                 return k;

@@ -304,30 +304,10 @@ namespace Norvinia.Protocol
 			}
 			else
 			{
-				_SearchIndex = FallbackIndex(b);
+				_SearchIndex = global::Protocol.ByteSequenceMatcher.FallbackIndex(_Search, _SearchIndex, b);
 			}
 
 			return false;
-		}
-
-		/// <summary>
-		/// Length of the longest search word prefix ending with the given byte after the current partial match
-		/// </summary>
-		private int FallbackIndex(byte b)
-		{
-			for (int k = _SearchIndex; k > 0; k--)
-			{
-				bool ok = _Search[k - 1] == b;
-				for (int i = 0; ok && i < k - 1; i++)
-				{
-					ok = _Search[i] == _Search[_SearchIndex - k + 1 + i];
-				}
-				if (ok)
-				{
-					return k;
-				}
-			}
-			return 0;
 		}
 	}
 
