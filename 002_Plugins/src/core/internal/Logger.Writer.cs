@@ -258,11 +258,7 @@ namespace App.Logging {
                 }
             }
             _queueMutex.WaitOne();
-            foreach (string line in _queue) {
-                if (line.IndexOf(StringTable.Bn()) != 0) {
-                    _writequeue.Add(line);
-                }
-            }
+            _writequeue.AddRange(_queue.FindAll(item => item.message.IndexOf(StringTable.Bn()) != 0));
             _queue.Clear();
             _queueMutex.ReleaseMutex();
             FlushWriteQueue();
