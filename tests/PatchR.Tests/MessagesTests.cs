@@ -32,6 +32,40 @@ namespace PatchR.Tests
             Assert.Equal(expected, frame);
         }
 
+        [Fact]
+        public void A_SET_request_with_an_array_command_carries_the_command_before_its_data()
+        {
+            List<byte> data = new List<byte>();
+            new SetValueRequest(new NmsId(1, 772), ProtocolHelper.ArrayCommand.AddNewItem, new byte[] { 0x4E }).Serialize(data);
+
+            Assert.Equal(new byte[] { 4, 0x13, 0x04, 2, 0x4E }, data.Skip(1).ToArray());
+        }
+
+        [Theory]
+        [InlineData("192.168.1.12/24 ab", ValueBase.DataType.IP_ADDR_ARRAY)]
+        [InlineData("10,-10", ValueBase.DataType.RSSI_RECORD_TYPE_2)]
+        [InlineData("Route cost A: 100, B: 200, hops: 3", ValueBase.DataType.PRROUTE_ARRAY)]
+        public void A_value_is_parsed_back_from_the_text_it_is_shown_as(string text, ValueBase.DataType type)
+        {
+            byte[] buf = ValueBase.ParseValue(text, type);
+
+            Assert.Equal(text, ValueBase.FormatValue(buf, type).TrimEnd('\0'));
+        }
+
+        [Fact]
+        public void An_exact_copy_of_a_text_transaction_keeps_its_devices_and_operation()
+        {
+            Transaction3 source = new Transaction3();
+            source.Content.SetOperation("get");
+            source.Content.SetOperation("set");
+            source.Content.SetFromDevice("5");
+            source.Content.SetToDevice("7");
+
+            Transaction3 copy = new Transaction3(source, true);
+
+            Assert.Equal(new[] { "set", "5", "7" }, new[] { copy.Content.GetOperation(), copy.Content.GetFromDevice(), copy.Content.GetToDevice() });
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

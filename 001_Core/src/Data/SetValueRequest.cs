@@ -38,6 +38,7 @@ namespace Messages2 {
 
 		public SetValueRequest(NmsId id, ProtocolHelper.ArrayCommand command, byte[] data) : base( FrameKinds.FrameKind.SETVAL ) {
 			_id = id;
+			if( command != ProtocolHelper.ArrayCommand.None ) _data.Add( (byte)command );
 			_data.AddRange( data );
 		}
 

@@ -723,17 +723,17 @@ namespace Protocol {
 
 
         /// <summary>
-        /// Copies the content fields, swapping from and to device
+        /// Copies the content fields
         /// </summary>
         public static void CopyContentFields(Transaction3 ttiFrom, Transaction3 ttiTo)
         {
             ttiTo.Content.trnid = ttiFrom.Content.trnid;
 
-            ttiTo.Content.SetOperation(ttiFrom.Content.GetOriginalVerb());
+            ttiTo.Content.SetOperation(ttiFrom.Content.GetOperation());
             ttiTo.Content.verbattr        = ttiFrom.Content.verbattr;
             ttiTo.Content.SetNetwork(ttiFrom.Content.GetNetwork());
-            ttiTo.Content.SetFromDevice(ttiFrom.Content.GetToDevice());
-            ttiTo.Content.SetToDevice(ttiFrom.Content.GetFromDevice());
+            ttiTo.Content.SetFromDevice(ttiFrom.Content.GetFromDevice());
+            ttiTo.Content.SetToDevice(ttiFrom.Content.GetToDevice());
             ttiTo.Content.retrybudget     = ttiFrom.Content.retrybudget;
             ttiTo.Content.meta1           = ttiFrom.Content.meta1;
             ttiTo.Content.parallelism     = ttiFrom.Content.parallelism;

@@ -372,7 +372,7 @@ namespace App.Logging {
                         outValue = BinaryText.DecodeUtf8(buf);
                         break;
                     case DataType.RSSI_RECORD_TYPE_2:
-                        outValue = string.Format(format, WirelessConverter.fourBytesBigEdian(buf));
+                        outValue = string.Format(format, WirelessConverter.fourBytesBigEdian(reduceBuffer(buf, 0, 2)));
                         outValue += StringTable.GetString235();
                         outValue += string.Format(format, (sbyte)buf[2]); 
                         break;
@@ -573,7 +573,7 @@ namespace App.Logging {
                 valueBytes = value.Split(new char[]{'/'});
                 if (buf.Length >= 5 && valueBytes.Length == 2)
                 {
-                    buf[4] = BinaryText.ParseByte(valueBytes[1]);
+                    buf[4] = BinaryText.ParseByte(valueBytes[1].Split(new char[]{' '})[0]);
                 }
                 valueBytes  = value.Split(new char[]{' '});
                 if (buf.Length >= 9 && valueBytes.Length == 2)
@@ -590,7 +590,7 @@ namespace App.Logging {
                 }
                 break;
             case DataType.PRROUTE_ARRAY: 
-                valueBytes = value.Split(new char[]{' '});
+                valueBytes = value.Split(value.IndexOf(',') >= 0 ? new char[]{','} : new char[]{' '});
                 ushort costA = 0;
                 ushort costI = 0;
                 byte hopcount = 0;
