@@ -269,6 +269,7 @@ namespace Conversions
             return ExecuteTransaction(tid, workitem, _noJobMeta);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public override Transaction ExecuteTransaction(int tid, Transaction workitem, object jobmeta)
         {
             Response response = null;

@@ -91,6 +91,24 @@ namespace PatchR.Tests
             }
         }
 
+        // The bridge counts the values of a read-all only: its handler listens only while that read runs
+        [Fact]
+        public void ViewModelBridge_reads_a_value_by_id_without_counting_it_as_read_all()
+        {
+            using (StandIn device = StandIn.OnTcp(Registers()))
+            {
+                ConnectionBase connection = MediaTypeParser.CreateConnection(device.TcpConnectionString);
+                ViewModelBridge bridge = new ViewModelBridge(connection, (NmsClient)ProtocolParser.CreateProtocolInstance(StringTable.DefaultProtocol()), new NmsDatabase());
+                ValueBaseWorker values = new ValueBaseWorker();
+
+                bridge.RunGetOneById(new Address(0), new Address(0), values, (NmsId)StringTable.DeviceIdObjectId());
+
+                Assert.Equal("PKG-7", Encoding.UTF8.GetString(values.GetItem((NmsId)StringTable.DeviceIdObjectId()).DevValue.GetBytes()));
+                Assert.Equal(0, bridge._counter);
+                connection.Disconnect();
+            }
+        }
+
         [Fact]
         public void TryHandshake_wakes_the_device_and_reads_its_model()
         {

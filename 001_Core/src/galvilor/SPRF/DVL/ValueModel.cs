@@ -25,7 +25,7 @@ namespace App.Logging {
 
         public ViewModelBridge(ConnectionBase mif, NmsClient proto, NmsDatabase model)
         {
-            _handlers = new ValueRouter(mif, proto, this.NotifyReceived);
+            _handlers = new ValueRouter(mif, proto, null);
             _model = model;
         }
 

@@ -213,6 +213,7 @@ namespace Norvinia.Protocol
             return ExecuteTransactionItem(jobId, item, _defaultJobMeta);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public override TransactionItem ExecuteTransactionItem(int jobId, TransactionItem item, object meta)
         {
             NMSResponse response = null;
