@@ -43,6 +43,15 @@ namespace PatchR.Tests
             Assert.Equal(System.IO.Ports.StopBits.One, port.StopBits);
         }
 
+        [Fact]
+        public void CreateConnection_takes_the_connection_timeout_and_the_expected_prefix_answer_from_their_keys()
+        {
+            ConnectionBase connection = MediaTypeParser.CreateConnection("sockettcp://host=127.0.0.1;port=4001;conntmo=1500;verbose=1;prefix_res=OK;");
+
+            Assert.Equal(1500, connection.GetConnectionTimeout());
+            Assert.Equal("OK", connection.CONNPREFIX_RES);
+        }
+
         [Theory]
         [InlineData("modem://port=1;", "Unrecognized protocol")]
         [InlineData("/dev/ttyUSB0", "is not supported")]

@@ -13,7 +13,7 @@ namespace Protocol
 		private static string mediaList = Media.cRVCID + "|" + Media.cCONNTMO + "|" + Media.cPREFIXTYPE + "|" + Media.cPREFIX + "|" + Media.cPREFIX_RES + "|" + Media.cSUFFIXTYPE + "|" + Media.cSUFFIX + "|" + Media.cSUFFIX_RES + "|" + Media.cITF + "|"
 						+ Media.cIPV4 + "|" + Media.cIPV6 + "|" + Media.cPROTOCOL + "|" + Media.cSRCPORT + "|" + Media.cDSTPORT + "|" + Media.cTHR + "|" + Media.cCOM + "|" + Media.cFD + "|" + Media.cFILENAME + "|" + Media.cBAUDRATE + "\",*";
 		private static Regex mediaTypeRegExp = new Regex("^(?<Media>[a-z|0-9|.]*):(?:(?>//)|(?:(/?))|(?:(~))|(?:([a-z]*://)))(?:(.*)]$|(?<Parameters>.*)$|(\"" + mediaList + "))");
-		private static Regex parametersRegExp = new Regex("(?<key>[a-z]+)=(?<value>.*?);");
+		private static Regex parametersRegExp = new Regex("(?<key>[a-z_]+)=(?<value>.*?);");
 
 		private static string GetGroupValue(string input, string groupName, Regex regex)
 		{
@@ -190,7 +190,7 @@ namespace Protocol
 				connection.cfgSimWriteExceptionCallCount = writeExceptionCallCount;
 				connection.cfgSimIdleExceptionInactMs = idleExceptionInactMs;
 				connection.cfgSimIdleExceptionFreqS = idleExceptionFreqS;
-				connection.SetConnectionTimeout(verbose);
+				connection.SetConnectionTimeout(ConfigReader.GetValue(parameters, Media.cCONNTMO, 0));
 				return connection;
 			}
             Logger.LogErrorMessage("Protocol " + connectionText + " is not supported by SerialHeroHal, please use one of " + MediaTypeParser.mediaList.Replace("|", ""));
