@@ -240,10 +240,10 @@ namespace App.Logging
 			startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 			startInfo.FileName = "cmd.exe";
 			startInfo.Arguments = Resource._c_ + command;
-			startInfo.RedirectStandardOutput = true;
+			startInfo.RedirectStandardOutput = !shellExecFlag;
 			startInfo.CreateNoWindow = true;
 			startInfo.UseShellExecute = shellExecFlag;
-			startInfo.StandardOutputEncoding = System.Text.Encoding.ASCII;
+			startInfo.StandardOutputEncoding = shellExecFlag ? null : System.Text.Encoding.ASCII;
 			prc.StartInfo = startInfo;
 			prc.EnableRaisingEvents = true;
 			prc.Exited += new EventHandler(OnSysProcessExited);
@@ -272,12 +272,13 @@ namespace App.Logging
 
 			if (started)
 			{
-				prc.BeginOutputReadLine();
+				if (!shellExecFlag)
+					prc.BeginOutputReadLine();
 				if (prc.WaitForExit(10000))
 				{
 					prc.WaitForExit();
 				}
-				else
+				else if (!shellExecFlag)
 				{
 					prc.CancelOutputRead();
 				}
@@ -511,6 +512,7 @@ namespace App.Logging
 				if (System.DateTime.Now.Subtract(t1).TotalMilliseconds > maxWaitTime)
 				{
 					retValue = false;
+					break;
 				}
 			}
 			Logger.ReportInfo(Resource.ExtThreadWaitIsOK + retValue.ToString());

@@ -75,5 +75,26 @@ namespace PatchR.Tests
                 Logger.Enabled = false;
             }
         }
+
+        // StartProcess hands on each output line before the process counts as done; WaitUntilDone gives up after its time
+        [Fact]
+        public void A_started_process_hands_on_all_its_output_and_the_wait_for_it_ends_at_its_time()
+        {
+            ProcessRunner runner = new ProcessRunner();
+            int lines = 0;
+            runner.SetOutputHandler((ProcessRunner.OutputLineHandler)delegate (bool data, string line) { if (data) lines++; });
+
+            for (int run = 1; run <= 3; run++)
+            {
+                Assert.True(runner.StartProcess("/bin/sh", "-c \"seq 1 100000\"", Path.GetTempPath(), true));
+                Assert.True(runner.WaitUntilDone(20000));
+                Assert.Equal(run * 100000, lines);
+            }
+
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.True(runner.StartProcess("/bin/sh", "-c \"sleep 5\"", Path.GetTempPath(), true));
+            Assert.False(runner.WaitUntilDone(300));
+            Assert.True(watch.ElapsedMilliseconds < 3000);
+        }
     }
 }

@@ -150,9 +150,9 @@ namespace App.Logging
        ps.WindowStyle=System.Diagnostics.ProcessWindowStyle.Hidden;
        ps.FileName=StringTable.mj();
        ps.Arguments=StringTable.mn()+commandstr;
-       ps.RedirectStandardOutput=true;ps.CreateNoWindow=true;
+       ps.RedirectStandardOutput=!useShellExecute;ps.CreateNoWindow=true;
        ps.UseShellExecute=useShellExecute;
-       ps.StandardOutputEncoding=System.Text.Encoding.ASCII;
+       ps.StandardOutputEncoding=useShellExecute?null:System.Text.Encoding.ASCII;
        userProcess.StartInfo=ps;
        userProcess.EnableRaisingEvents=true;
        userProcess.Exited+= new EventHandler(OnSysCmdExited); 
@@ -174,9 +174,9 @@ namespace App.Logging
          _processId=-1;
        }
        if (outIt)
-       { userProcess.BeginOutputReadLine();
+       { if (!useShellExecute) userProcess.BeginOutputReadLine();
          if (userProcess.WaitForExit(10000)) { userProcess.WaitForExit(); }
-         else { userProcess.CancelOutputRead(); }
+         else if (!useShellExecute) { userProcess.CancelOutputRead(); }
          _processId=-1;
        }
        _stopTime=System.DateTime.Now;
@@ -353,7 +353,9 @@ namespace App.Logging
      return _stopTime.Subtract(_startTime);
    }
    protected void OnUserProcessExited(object sendingProcess, EventArgs oe)
-   { _extProcessRunning=false;
+   { try { _userProcess.WaitForExit(); }
+     catch(Exception){}
+     _extProcessRunning=false;
      _stopTime=System.DateTime.Now;
      Logger.LogInfoAlt(StringTable.mV()+GetElapsed().TotalMilliseconds.ToString(StringTable.mm())+StringTable.GetString40());
      if (_processOutputHandler !=null) { _processOutputHandler(false,StringTable.GetString2()); } 
