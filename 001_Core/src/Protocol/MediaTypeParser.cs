@@ -123,7 +123,7 @@ namespace Protocol
 			{
 				Dictionary<string, string> parameters = MediaTypeParser.ParseParameters(match.Groups["Parameters"].Value);
 				ConnectionBase connection = null;
-                int verbose = ConfigReader.GetValue(parameters, "verbose", 0);
+                int connectionTimeout = ConfigReader.GetValue(parameters, Media.cCONNTMO, 0);
 				string rvcid = ConfigReader.GetValue(parameters, Media.cRVCID, "");
 				string prefixType = ConfigReader.GetValue(parameters, Media.cPREFIXTYPE, Media.cPROCESS);
 				if (prefixType.Length == 0)
@@ -190,7 +190,7 @@ namespace Protocol
 				connection.cfgSimWriteExceptionCallCount = writeExceptionCallCount;
 				connection.cfgSimIdleExceptionInactMs = idleExceptionInactMs;
 				connection.cfgSimIdleExceptionFreqS = idleExceptionFreqS;
-				connection.SetConnectionTimeout(ConfigReader.GetValue(parameters, Media.cCONNTMO, 0));
+				connection.SetConnectionTimeout(connectionTimeout);
 				return connection;
 			}
             Logger.LogErrorMessage("Protocol " + connectionText + " is not supported by SerialHeroHal, please use one of " + MediaTypeParser.mediaList.Replace("|", ""));
